@@ -1,0 +1,58 @@
+using Ixdelin.Bridge;
+using Ixdelin.Event;
+using HotFix_Project.Base;
+using UnityEngine;
+
+namespace HotFix_Project.Subject2.Game.Controller
+{
+    /// <summary>
+    /// Holds the border hint line, the first child of the bridge transform.
+    /// </summary>
+    public class BorderLineController : Singleton<BorderLineController>
+    {
+        private GameObject _line;
+
+        private bool _isHighLighting;
+
+        public bool IsHighLighting => _isHighLighting;
+
+        private void Init()
+        {
+            instance = this;
+            _line = GetTransform().GetChild(0).gameObject;
+            _line.SetActive(false);
+            _isHighLighting = false;
+            EventManager.RegisterEventListener("HighLightBorderHintLine", OnHighLight);
+        }
+
+        private Transform GetTransform()
+        {
+            return BorderHintBridge.GetTransform();
+        }
+
+        /// <summary>
+        /// True only sets the flag and leaves showing the line to SetLineActive. False also hides
+        /// the line at once.
+        /// </summary>
+        private void OnHighLight(EventData obj)
+        {
+            bool highLight = (bool)obj.data;
+            if (highLight)
+            {
+                _isHighLighting = true;
+            }
+            else
+            {
+                _isHighLighting = false;
+                _line.SetActive(false);
+            }
+        }
+
+        public void SetLineActive(bool active) => _line.SetActive(active);
+
+        private void OnDestroy()
+        {
+            EventManager.RemoveEventListener("HighLightBorderHintLine", OnHighLight);
+        }
+    }
+}
