@@ -32,7 +32,7 @@ namespace HotFix_Project.Controller
 
 
         private Queue<string> initList;
-        private List<AsyncOperationHandle> abCache;
+        private List<AsyncOperationHandle> abCache = new List<AsyncOperationHandle>();
         private int _counts;
         private float _minNum = 0.0003f;
         private bool _trueProgressFinished;

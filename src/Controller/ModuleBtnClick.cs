@@ -55,23 +55,23 @@ namespace HotFix_Project.Controller
             {
                 // 科目二 && 科目三 共用按钮
                 case "倒车入库":
-                    ExamStore.area = ExamArea.DaoCheRuKu;
+                    ExamStore.area = ExamArea.Reversing;
                     videoName = "倒车入库";
                     break;
                 case "曲线行驶":
-                    ExamStore.area = ExamArea.QuXianXingShi;
+                    ExamStore.area = ExamArea.CurveDriving;
                     videoName = "曲线行驶";
                     break;
                 case "直角转弯":
-                    ExamStore.area = ExamArea.ZhiJiaoZhuanWan;
+                    ExamStore.area = ExamArea.RightAngleTurn;
                     videoName = "直角转弯";
                     break;
                 case "坡道起步":
-                    ExamStore.area = ExamArea.PoDaoQiBu;
+                    ExamStore.area = ExamArea.SeveralRamps;
                     videoName = "坡道定点停车与起步";
                     break;
                 case "侧方停车":
-                    ExamStore.area = ExamArea.CeFangTingChe;
+                    ExamStore.area = ExamArea.SideParking;
                     videoName = "侧方位停车";
                     break;
                 case "模拟考场":

@@ -1,5 +1,4 @@
 using Ixdelin.Component;
-using Ixdelin.Constant;
 
 namespace HotFix_Project.Subject2.Entity
 {

@@ -117,15 +117,15 @@ namespace HotFix_Project.Subject2.Manager
         {
             switch (AreaManager.Instance.ExamArea)
             {
-                case ExamArea.GarageStock:
+                case ExamArea.Reversing:
                     return "倒车入库";
-                case ExamArea.Secondary:
+                case ExamArea.SideParking:
                     return "侧方停车";
-                case ExamArea.Curve:
+                case ExamArea.CurveDriving:
                     return "曲线行驶";
-                case ExamArea.Right:
+                case ExamArea.RightAngleTurn:
                     return "直角转弯";
-                case ExamArea.Hill:
+                case ExamArea.SeveralRamps:
                     return "坡道起步";
             }
             // Empty for ExamArea.None and for any area not listed.
@@ -216,7 +216,7 @@ namespace HotFix_Project.Subject2.Manager
             EventManager.FireEvent("ShowMessage", new EventData { data = message });
             // The curve exercise deducts 5 per stop. From 100, four stops leave 80, and a fifth
             // gives 75 and fails.
-            if (AreaManager.Instance.ExamArea == ExamArea.Curve)
+            if (AreaManager.Instance.ExamArea == ExamArea.CurveDriving)
             {
                 Score -= 5;
             }

@@ -7,7 +7,7 @@ namespace HotFix_Project.Subject2.Game.Area
     /// When this trigger leaves a collider tagged Area, it broadcasts EnterExamArea with the given
     /// component as payload.
     /// </summary>
-    public class AreaChange
+    public class AreaChange : MonoBehaviour
     {
         public ExamArea examArea;
 

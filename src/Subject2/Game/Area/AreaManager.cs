@@ -14,7 +14,6 @@ using HotFix_Project.Subject2.Game.Exam;
 using HotFix_Project.Subject2.Manager;
 using HotFix_Project.Util;
 using UnityEngine;
-using Utils = HotFix_Project.Util.Utils;
 using EventManager = Ixdelin.Event.EventManager;
 
 namespace HotFix_Project.Subject2.Game.Area
@@ -113,7 +112,7 @@ namespace HotFix_Project.Subject2.Game.Area
             // Assessment runs every area in one session: start the overall timer, poll for areas
             // to highlight, and place the car at the default point. Otherwise the car starts at
             // the point named after the chosen area.
-            if (ExamStore.check == CheckMode.Assessment)
+            if (ExamStore.check == CheckMode.Exam)
             {
                 TimeUtils.Start("subject2");
                 TaskManager.Instance.AddTask(RaycastExamArea(), RaycastExamAreaCoro);
@@ -150,7 +149,7 @@ namespace HotFix_Project.Subject2.Game.Area
             // Single-area practice: cast from the rear-left wheel toward the front-left wheel, 10
             // units on the Area layer. The hit's sibling named Area is remembered and blinked
             // until the car moves.
-            if (ExamStore.check != CheckMode.Assessment && ExamStore.mode == Mode.Practice)
+            if (ExamStore.check != CheckMode.Exam && ExamStore.mode == Mode.Teach)
             {
                 var position = _carControllerV3.RearLeftWheelTransform.position;
                 var raycastWithLayer = RaycastUtil.GetRaycastWithLayer(position,
@@ -176,9 +175,9 @@ namespace HotFix_Project.Subject2.Game.Area
         /// placement fails the run for 100 points. This relies on _area having been set by
         /// ChangePosition.
         /// </summary>
-        private void AfterSwitchExam(ExamAreaChange area)
+        private void AfterSwitchExam(AreaChange area)
         {
-            if (ExamStore.check == CheckMode.Practice && ExamStore.mode == Mode.Practice)
+            if (ExamStore.check == CheckMode.Free && ExamStore.mode == Mode.Teach)
             {
                 //当方向不正确
                 if (area.transform.parent != _area.parent)
@@ -195,7 +194,7 @@ namespace HotFix_Project.Subject2.Game.Area
         /// controls and UI are reset through events and the score is reset. Every area is marked
         /// unfinished and unhighlighted, so the completion count and the highlight poll start over.
         /// </summary>
-        void ResetStatus()
+        public void ResetStatus()
         {
             _examArea = ExamArea.None;
             
@@ -230,11 +229,11 @@ namespace HotFix_Project.Subject2.Game.Area
         void OnEnterExamArea(EventData eventData)
         {
             if (Ixdelin.Entity.ReplayStore.IsReplay) return;
-            var areaChange = (ExamAreaChange) eventData.data;
+            var areaChange = (AreaChange) eventData.data;
             var examArea = areaChange.examArea;
             if (_examArea == ExamArea.None)
             {
-                if (ExamStore.check != CheckMode.Assessment)
+                if (ExamStore.check != CheckMode.Exam)
                 {
                     // Outside assessment, only the selected area starts a check; entering any
                     // other area is ignored. Messages and scores are cleared per attempt and the
@@ -248,14 +247,14 @@ namespace HotFix_Project.Subject2.Game.Area
                 else
                 {
                     // In assessment, an area already finished is not started again.
-                    if (ExamStore.check == CheckMode.Assessment && _areaMsg[examArea].isFinished) return;
+                    if (ExamStore.check == CheckMode.Exam && _areaMsg[examArea].isFinished) return;
                 }
 
                 _examArea = examArea;
 
                 //考核模式下重复进入
                 if (_areaMsg[examArea].isFinished && ExamStore.mode == Mode.Exam &&
-                    ExamStore.check == CheckMode.Assessment)
+                    ExamStore.check == CheckMode.Exam)
                 {
                     Logs.Log("重复进入");
                     ExamBase.Instance.ReduceScore(ExamFailedMessage.NotDrivingOnFixedRoute,100);
@@ -266,7 +265,7 @@ namespace HotFix_Project.Subject2.Game.Area
             }
             else
             {
-                if (ExamStore.check != CheckMode.Assessment)
+                if (ExamStore.check != CheckMode.Exam)
                 {
                     TimeUtils.End(examArea.ToString());
                     ModalMessageController.Instance.ClearMsgHistory();
@@ -300,7 +299,7 @@ namespace HotFix_Project.Subject2.Game.Area
         /// 切换考试区域
         /// </summary>
         /// <param name="area"></param>
-        void SwitchExam(ExamAreaChange area)
+        void SwitchExam(AreaChange area)
         {
             // Exam mode gets the scored checks, with curve driving and the right-angle turn
             // sharing GenerallyCheck. Every other mode gets the free-mode version. An area outside
@@ -380,7 +379,7 @@ namespace HotFix_Project.Subject2.Game.Area
         /// </summary>
         void IsFinished()
         {
-            if (ExamStore.check == CheckMode.Assessment)
+            if (ExamStore.check == CheckMode.Exam)
             {
                 var count = 0;
                 foreach (var area in _areaMsg.Keys)
@@ -401,7 +400,7 @@ namespace HotFix_Project.Subject2.Game.Area
                     if (ScoreManager.Instance.Score > 80)
                     {
                         //练习模式
-                        if (ExamStore.mode == Mode.Practice)
+                        if (ExamStore.mode == Mode.Teach)
                         {
                             EventManager.FireEvent("PracticeEndMessageBox",
                                 new PracticeMessageEventData()
@@ -432,7 +431,7 @@ namespace HotFix_Project.Subject2.Game.Area
                     {
                         //成绩未超过80
                         //练习模式
-                        if (ExamStore.mode == Mode.Practice)
+                        if (ExamStore.mode == Mode.Teach)
                         {
                             EventManager.FireEvent("PracticeEndMessageBox",
                                 new PracticeMessageEventData()
@@ -500,10 +499,10 @@ namespace HotFix_Project.Subject2.Game.Area
                         _carControllerV3.RearLeftWheelTransform.position, 5, 1 << LayerMask.NameToLayer("Area"));
                     if (info != null)
                     {
-                        var area = info.item.GetComponent<ExamAreaChange>();
-                        Logs.LogInfo($"info : {info.item.name}  ---- ishighlighted : {_areaMsg[area.examArea].isHighLighted}");
+                        var area = info.item.GetComponent<AreaChange>();
                         if (area != null && _areaMsg[area.examArea].isHighLighted == false)
                         {
+                            Logs.LogInfo($"info : {info.item.name}  ---- ishighlighted : {_areaMsg[area.examArea].isHighLighted}");
                             _areaMsg[area.examArea].isHighLighted = true;
                             TaskManager.Instance.AddTask(HighLightArea(info.item.parent.Find("Area").gameObject));
                         }

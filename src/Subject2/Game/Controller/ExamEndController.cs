@@ -3,7 +3,6 @@ using Ixdelin.Entity;
 using Ixdelin.Event;
 using Ixdelin.Base;
 using Ixdelin.ExamManager;
-using Ixdelin.Vehicle;
 using HotFix_Project.Subject2.Manager;
 using HotFix_Project.Util;
 using UnityEngine;
@@ -37,13 +36,13 @@ namespace HotFix_Project.Subject2.Game.Controller
 
         private void ResetState()
         {
-            ExamScoreManager.Instance.scoreBridge.ResetState();
-            ExamAreaManager.Instance.areaManagerBridge.ResetState();
+            ScoreManager.Instance.ResetState();
+            AreaManager.Instance.ResetStatus();
         }
 
         private void OnExamEnd(EventData obj)
         {
-            if (ExamStore.check == CheckMode.Exams)
+            if (ExamStore.check == CheckMode.Exam)
             {
                 EventManager.FireEvent("AbsoultStopCar");
                 EventManager.FireEvent("KillEngine");
@@ -77,7 +76,7 @@ namespace HotFix_Project.Subject2.Game.Controller
                 title = "科目二",
                 texture = texture2D,
                 isPass = false,
-                content = ExamScoreManager.Instance.scoreBridge.Messages.Distinct().ToArray(),
+                content = ScoreManager.Instance.Messages.Distinct().ToArray(),
                 time = "考试时间:" + TimeUtils.GetTimeUseS("subject2"),
                 ExitEvent = Utils.BackToSubject2Home,
                 ResetEvnt = ResetState

@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Ixdelin.Base;
 using Ixdelin.Event;
-using Ixdelin.Interface;
 using UnityEngine;
 using EventManager = Ixdelin.Event.EventManager;
 

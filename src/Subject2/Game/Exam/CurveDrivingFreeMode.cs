@@ -56,15 +56,15 @@ namespace HotFix_Project.Subject2.Game.Exam
             _eventData = new EventData();
             // Reset before GetData, which can deduct 100 when the car is off the curve; resetting
             // afterwards would erase that deduction.
-            if (ExamStore.check == CheckMode.Practice)
+            if (ExamStore.check == CheckMode.Free)
             {
                 ScoreManager.Instance.ResetState();
             }
             GetData();
-            _isTeachingMode = ExamStore.check == CheckMode.Teaching;
+            _isTeachingMode = ExamStore.check == CheckMode.Teach;
             if (_isTeachingMode)
             {
-                _eventData.data = ExamArea.Curve;
+                _eventData.data = ExamArea.CurveDriving;
                 EventManager.FireEvent("InitGuidMessage", _eventData);
             }
 
@@ -98,8 +98,8 @@ namespace HotFix_Project.Subject2.Game.Exam
                 }
                 _isTaskWorked = true;
             }
-            // Finishes once GetCurve yields no curve transform.
-            _isStepFinished = GetCurve() == null;
+            // Even frames are skipped; on odd frames it finishes once GetCurve yields no curve transform.
+            _isStepFinished = Time.frameCount % 2 != 0 && GetCurve() == null;
             if (_isStepFinished)
             {
                 _isTaskWorked = false;
@@ -381,13 +381,13 @@ namespace HotFix_Project.Subject2.Game.Exam
             _carControllerV3.handbrakeInput = 1f;
             _isRemove = false;
             // The score is reset only in Practice; in other modes a retry keeps it.
-            if (ExamStore.check == CheckMode.Practice)
+            if (ExamStore.check == CheckMode.Free)
             {
                 ScoreManager.Instance.ResetState();
             }
             StopTask();
             HighLightOff();
-            AreaManager.Instance.ChangePosition(ExamArea.Curve.ToString());
+            AreaManager.Instance.ChangePosition(ExamArea.CurveDriving.ToString());
         }
 
         void CheckRoute()
@@ -445,7 +445,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                 {
                     head = "练习完成",
                     title = "练习项目: 曲线行驶",
-                    time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.Curve.ToString()),
+                    time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.CurveDriving.ToString()),
                     strs = ScoreManager.Instance.Messages.Distinct().ToArray(),
                     ExitEvent = Utils.BackToSubject2Home,
                     ResetEvnt = ResetState,
@@ -460,7 +460,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                     title = "练习项目: 曲线行驶",
                     strs = ScoreManager.Instance.Messages.Distinct().ToArray(),
                     ExitEvent = Utils.BackToSubject2Home,
-                    time = "练习时间:" + Ixdelin.Util.TimeUtils.GetTimeUseS(ExamArea.Curve.ToString()),
+                    time = "练习时间:" + Ixdelin.Util.TimeUtils.GetTimeUseS(ExamArea.CurveDriving.ToString()),
                     ResetEvnt = ResetState,
                     isPass = false
                 });

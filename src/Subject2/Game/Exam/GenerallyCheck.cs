@@ -51,13 +51,13 @@ namespace HotFix_Project.Subject2.Game.Exam
             // The steer listener and wall lookup apply only to the right-angle turn.
             // RemoveListener tests the same condition, so _area must not change between Init and
             // teardown.
-            if (_area == ExamArea.RightAngle)
+            if (_area == ExamArea.RightAngleTurn)
             {
                 EventManager.RegisterEventListener("SteerChange", SteerChange);
                 GetData();
             }
 
-            if (ExamStore.check == CheckMode.Examination)
+            if (ExamStore.check == CheckMode.Exam)
             {
                 // The timer is keyed by the area name. TimeUtils.End and GetTimeUseS in OnDestroy
                 // must use the same key.
@@ -71,7 +71,7 @@ namespace HotFix_Project.Subject2.Game.Exam
         {
             EventManager.RemoveEventListener("ParkingOrRunning", OnParking);
             EventManager.RemoveEventListener("PushCurveLine", OnPushLine);
-            if (_area == ExamArea.RightAngle)
+            if (_area == ExamArea.RightAngleTurn)
             {
                 EventManager.RemoveEventListener("SteerChange", SteerChange);
             }
@@ -179,7 +179,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             AreaManager.Instance.ChangePosition(_area.ToString());
             _isLighted = false;
             // Scores are kept only in examination mode, so practice runs leave them untouched.
-            if (ExamStore.check == CheckMode.Examination)
+            if (ExamStore.check == CheckMode.Exam)
             {
                 ScoreManager.Instance.ResetState();
             }
@@ -205,7 +205,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             _isParking = (bool) eventData.data;
             // On the curve only a stop of at least two seconds counts. Moving off cancels the
             // timer and clears the count. In other areas every stop counts at once.
-            if (AreaManager.Instance.ExamArea == ExamArea.Arc)
+            if (AreaManager.Instance.ExamArea == ExamArea.CurveDriving)
             {
                 if (_isParking)
                 {
@@ -296,7 +296,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                 5, 1 << LayerMask.NameToLayer("Area"));
             if (target != null)
             {
-                if (_area == ExamArea.Arc)
+                if (_area == ExamArea.CurveDriving)
                 {
                     if (target.GetComponent<CurveDrivingData>())
                     {
@@ -328,18 +328,18 @@ namespace HotFix_Project.Subject2.Game.Exam
 
             EventManager.FireEvent("OpenOrCloseBorderCamera", new EventData {data = false});
             // The result is recorded and shown only in examination mode and never during playback.
-            if (ExamStore.check == CheckMode.Examination && !PlaybackManager.instance.isPlaybackState)
+            if (ExamStore.check == CheckMode.Exam && !PlaybackManager.instance.isPlaybackState)
             {
-                Playback_Settings.instance.pass = ScoreManager.Instance.Score >= 80;
+                Playback_Settings.Instance.pass = ScoreManager.Instance.Score >= 80;
                 EventManager.FireEvent("PlayBackRec", new EventData {data = false});
                 EventManager.FireEvent("AbsoultStopCar", null);
                 _carControllerV3.KillEngine();
-                if (ExamStore.check == CheckMode.Examination)
+                if (ExamStore.check == CheckMode.Exam)
                 {
                     TimeUtils.End(_area.ToString());
                 }
 
-                string areaName = _area == ExamArea.Arc ? "曲线行驶" : "直角转弯";
+                string areaName = _area == ExamArea.CurveDriving ? "曲线行驶" : "直角转弯";
                 // 80 points or more is a pass. The screenshot arrives asynchronously, so the score
                 // is read again inside the callback.
                 if (ScoreManager.Instance.Score >=

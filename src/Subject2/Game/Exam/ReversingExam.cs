@@ -44,9 +44,9 @@ namespace HotFix_Project.Subject2.Game.Exam
             _carControllerV3 = ExamBase.Instance.carControllerV3;
             _countDown = GameObject.FindGameObjectWithTag("countDown");
             _parkCount = 0;
-            if (ExamStore.check == CheckMode.Examination)
+            if (ExamStore.check == CheckMode.Exam)
             {
-                TimeUtils.Start(ExamArea.ReversingExam.ToString());
+                TimeUtils.Start(ExamArea.Reversing.ToString());
             }
         }
 
@@ -169,12 +169,12 @@ namespace HotFix_Project.Subject2.Game.Exam
             _carControllerV3.StartEngine();
             _carControllerV3.handbrakeInput = 1;
             EventManager.FireEvent("SetSteerCircle", new EventData {data = SteerCircle.Stop});
-            if (ExamStore.check == CheckMode.Examination)
+            if (ExamStore.check == CheckMode.Exam)
             {
                 ScoreManager.Instance.ResetState();
             }
 
-            AreaManager.Instance.ChangePosition(ExamArea.ReversingExam.ToString());
+            AreaManager.Instance.ChangePosition(ExamArea.Reversing.ToString());
             EventManager.FireEvent("PlayBackRec", new EventData {data = true});
         }
 
@@ -217,15 +217,15 @@ namespace HotFix_Project.Subject2.Game.Exam
             // Stops the countdown so it cannot deduct after the exam has ended.
             TaskManager.Instance.RemoveTask(WaitTimeCoro);
             _countDown.transform.GetChild(0).gameObject.SetActive(false);
-            if (ExamStore.check == CheckMode.Examination && !PlaybackManager.instance.isPlaybackState)
+            if (ExamStore.check == CheckMode.Exam && !PlaybackManager.instance.isPlaybackState)
             {
-                Playback_Settings.instance.pass = ScoreManager.Instance.Score >= 80;
+                Playback_Settings.Instance.pass = ScoreManager.Instance.Score >= 80;
                 EventManager.FireEvent("PlayBackRec", new EventData {data = false});
                 EventManager.FireEvent("AbsoultStopCar", null);
                 _carControllerV3.KillEngine();
-                if (ExamStore.check == CheckMode.Examination)
+                if (ExamStore.check == CheckMode.Exam)
                 {
-                    TimeUtils.End(ExamArea.ReversingExam.ToString());
+                    TimeUtils.End(ExamArea.Reversing.ToString());
                 }
 
                 // 80 points or more is a pass. The score is read again inside the screenshot
@@ -245,7 +245,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                                 texture = texture2D,
                                 ExitEvent = Utils.BackToSubject2Home,
                                 currentTime =
-                                    TimeUtils.GetTimeUseS(ExamArea.ReversingExam.ToString()),
+                                    TimeUtils.GetTimeUseS(ExamArea.Reversing.ToString()),
                                 content = ScoreManager.Instance.Messages.Distinct().ToArray(),
                                 ResetEvnt = ResetState,
                                 isPass = true
@@ -266,7 +266,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                                 score = ScoreManager.Instance.Score,
                                 content = ScoreManager.Instance.Messages.Distinct().ToArray(),
                                 currentTime =
-                                    TimeUtils.GetTimeUseS(ExamArea.ReversingExam.ToString()),
+                                    TimeUtils.GetTimeUseS(ExamArea.Reversing.ToString()),
                                 texture = texture2D,
                                 ExitEvent = Utils.BackToSubject2Home,
                                 isPass = false,

@@ -9,9 +9,7 @@ using Ixdelin.Event;
 using Ixdelin.ExamManager;
 using Ixdelin.Tasks;
 using Ixdelin.Util;
-using HotFix_Project.Subject2.Base;
 using HotFix_Project.Subject2.Game.Area;
-using HotFix_Project.Subject2.Game.Common.UI;
 using HotFix_Project.Subject2.Game.Controller;
 using HotFix_Project.Subject2.Manager;
 using UnityEngine;
@@ -98,10 +96,10 @@ namespace HotFix_Project.Subject2.Game.Exam
             // Needs _car and _carControllerV3 to be set just above, because the ray is cast from
             // the car toward its last position.
             GetData();
-            _isTeachingMode = ExamStore.check == CheckMode.Teaching;
+            _isTeachingMode = ExamStore.check == CheckMode.Teach;
             if (_isTeachingMode)
             {
-                _eventData.data = ExamArea.ParkingOutboundAreaA;
+                _eventData.data = ExamArea.Reversing;
                 EventManager.FireEvent("InitGuidMessage", _eventData);
             }
 
@@ -781,7 +779,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                 new EventData() {data = SteerCircle.CarHaveNotStarted});
             _carControllerV3.StartEngine();
             _carControllerV3.handbrakeInput = 1;
-            if (ExamStore.check == CheckMode.Usual)
+            if (ExamStore.check == CheckMode.Free)
             {
                 ScoreManager.Instance.ResetState();
             }
@@ -791,7 +789,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             StopTask();
             HighLightOff();
             _isTaskWorked = false;
-            AreaManager.Instance.ChangePosition(ExamArea.ParkingOutboundAreaA.ToString());
+            AreaManager.Instance.ChangePosition(ExamArea.Reversing.ToString());
         }
 
         /// <summary>
@@ -844,7 +842,7 @@ namespace HotFix_Project.Subject2.Game.Exam
 
             _parkCount = 0;
             // TeachingOnly leaves the car running and shows no result dialog.
-            if (ExamStore.check != CheckMode.TeachingOnly)
+            if (ExamStore.check != CheckMode.Teach)
             {
                 EventManager.FireEvent("AbsoultStopCar", null);
                 _carControllerV3.KillEngine();
@@ -857,7 +855,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                     {
                         head = "练习完成",
                         title = "练习项目: 倒车入库",
-                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.ParkingOutboundAreaA.ToString()),
+                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.Reversing.ToString()),
                         strs = ScoreManager.Instance.Messages.Distinct().ToArray(),
                         ExitEvent = Utils.BackToSubject2Home,
                         ResetEvnt = ResetState,
@@ -874,7 +872,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                         title = "练习项目: 倒车入库",
                         strs = ScoreManager.Instance.Messages.Distinct().ToArray(),
                         ExitEvent = Utils.BackToSubject2Home,
-                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.ParkingOutboundAreaA.ToString()),
+                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.Reversing.ToString()),
                         ResetEvnt = ResetState,
                         isPass = false
                     };

@@ -55,18 +55,18 @@ namespace HotFix_Project.Subject2.Game.Exam
             _openBorder = true;
             _carControllerV3 = ExamBase.Instance.carControllerV3;
             GetData();
-            if (ExamStore.check == CheckMode.ExamMode)
+            if (ExamStore.check == CheckMode.Exam)
             {
                 ScoreManager.Instance.ResetState();
             }
 
             _isLighted = false;
 
-            _isTeachingMode = ExamStore.check == CheckMode.LearnMode;
+            _isTeachingMode = ExamStore.check == CheckMode.Teach;
 
             if (_isTeachingMode)
             {
-                EventManager.FireEvent("InitGuidMessage", new EventData {data = ExamArea.RightTurn});
+                EventManager.FireEvent("InitGuidMessage", new EventData {data = ExamArea.RightAngleTurn});
             }
         }
 
@@ -260,9 +260,9 @@ namespace HotFix_Project.Subject2.Game.Exam
             _isLighted = false;
 
             HighLightOff();
-            AreaManager.Instance.ChangePosition(ExamArea.RightTurn.ToString());
+            AreaManager.Instance.ChangePosition(ExamArea.RightAngleTurn.ToString());
 
-            if (ExamStore.check == CheckMode.ExamMode)
+            if (ExamStore.check == CheckMode.Exam)
             {
                 ScoreManager.Instance.ResetState();
             }
@@ -312,7 +312,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             EventManager.FireEvent("ShowMessage", null);
             // Learn and exam modes both stop the car and show the dialog. Practice mode shows
             // nothing.
-            if (ExamStore.check != CheckMode.PracticeMode)
+            if (ExamStore.check != CheckMode.Free)
             {
                 EventManager.FireEvent("AbsoultStopCar", null);
                 _carControllerV3.KillEngine();
@@ -326,7 +326,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                     data = new PracticeMessageEventData
                     {
                         head = "练习完成", title = "练习项目: 直角转弯",
-                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.RightTurn.ToString()),
+                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.RightAngleTurn.ToString()),
                         strs = ScoreManager.Instance.Messages.Distinct().ToArray(),
                         ExitEvent = Utils.BackToSubject2Home,
                         ResetEvnt = ResetState, isPass = true
@@ -342,7 +342,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                         head = "练习完成", title = "练习项目: 直角转弯",
                         strs = ScoreManager.Instance.Messages.Distinct().ToArray(),
                         ExitEvent = Utils.BackToSubject2Home,
-                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.RightTurn.ToString()),
+                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.RightAngleTurn.ToString()),
                         ResetEvnt = ResetState, isPass = false
                     };
 

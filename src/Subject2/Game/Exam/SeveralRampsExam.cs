@@ -60,9 +60,9 @@ namespace HotFix_Project.Subject2.Game.Exam
             TimeManager.Instance.onUpdate += Update;
             EventManager.RegisterEventListener("ParkingOrRunning", OnParking);
 
-            if (ExamStore.check == CheckMode.ExamMode)
+            if (ExamStore.check == CheckMode.Exam)
             {
-                TimeUtils.Start(ExamArea.SeveralRampsExam.ToString());
+                TimeUtils.Start(ExamArea.SeveralRamps.ToString());
             }
 
             GetMessage();
@@ -242,7 +242,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                 {
                     // The comparison includes 3: a left indicator that has been on for exactly 3 s
                     // is still penalised.
-                    if (instance.Light == CarTurnLight.LeftLight && instance.LightTime <= 3 && isFirstStop == true)
+                    if (instance.Light == CarTurnLight.Left && instance.LightTime <= 3 && isFirstStop == true)
                     {
                         ExamBase.Instance.ReduceScore("打转向灯不足三秒钟,扣十分", 10);
                     }
@@ -275,12 +275,12 @@ namespace HotFix_Project.Subject2.Game.Exam
             _carControllerV3.StartEngine();
             _carControllerV3.handbrakeInput = 1f;
 
-            if (ExamStore.check == CheckMode.ExamMode)
+            if (ExamStore.check == CheckMode.Exam)
             {
                 ScoreManager.Instance.ResetState();
             }
 
-            AreaManager.Instance.ChangePosition(ExamArea.SeveralRampsExam.ToString());
+            AreaManager.Instance.ChangePosition(ExamArea.SeveralRamps.ToString());
             EventManager.FireEvent("PlayBackRec", new EventData {data = true});
         }
 
@@ -332,17 +332,17 @@ namespace HotFix_Project.Subject2.Game.Exam
 
             // The pass flag, the end of recording and the result dialog apply only to a live exam,
             // not to playback. Here a pass means a score of 80 or more.
-            if (ExamStore.check == CheckMode.ExamMode && !PlaybackManager.instance.isPlaybackState)
+            if (ExamStore.check == CheckMode.Exam && !PlaybackManager.instance.isPlaybackState)
             {
-                Playback_Settings.instance.pass = ScoreManager.Instance.Score >= 80;
+                Playback_Settings.Instance.pass = ScoreManager.Instance.Score >= 80;
                 EventManager.FireEvent("PlayBackRec", new EventData {data = false});
 
                 EventManager.FireEvent("AbsoultStopCar", null);
                 _carControllerV3.KillEngine();
 
-                if (ExamStore.check == CheckMode.ExamMode)
+                if (ExamStore.check == CheckMode.Exam)
                 {
-                    TimeUtils.End(ExamArea.SeveralRampsExam.ToString());
+                    TimeUtils.End(ExamArea.SeveralRamps.ToString());
                 }
 
                 if (ScoreManager.Instance.Score >= 80)
@@ -355,7 +355,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                         ExamMessageEventData data = new ExamMessageEventData
                         {
                             head = "考试完成", title = "坡道起步",
-                            currentTime = TimeUtils.GetTimeUseS(ExamArea.SeveralRampsExam.ToString()),
+                            currentTime = TimeUtils.GetTimeUseS(ExamArea.SeveralRamps.ToString()),
                             content = ScoreManager.Instance.Messages.Distinct().ToArray(), texture = texture2D,
                             score = ScoreManager.Instance.Score,
                             ExitEvent = Utils.BackToSubject2Home, ResetEvnt = ResetState, isPass = true
@@ -374,7 +374,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                         {
                             head = "考试失败", title = "坡道起步", score = ScoreManager.Instance.Score,
                             content = ScoreManager.Instance.Messages.Distinct().ToArray(),
-                            currentTime = TimeUtils.GetTimeUseS(ExamArea.SeveralRampsExam.ToString()), texture = texture2D,
+                            currentTime = TimeUtils.GetTimeUseS(ExamArea.SeveralRamps.ToString()), texture = texture2D,
                             ExitEvent = Utils.BackToSubject2Home,
                             isPass = false, ResetEvnt = ResetState
                         };

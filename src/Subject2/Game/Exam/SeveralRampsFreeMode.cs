@@ -77,7 +77,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             if (_isTeachingMode)
             {
                 //演示模式下的文字提示
-                EventManager.FireEvent("InitGuidMessage", new EventData() {data = ExamArea.RampSteps,});
+                EventManager.FireEvent("InitGuidMessage", new EventData() {data = ExamArea.SeveralRamps,});
             }
         }
 
@@ -124,6 +124,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                 if (!_messageData.stopLine)
                 {
                     yield return null;
+                    continue;
                 }
 
                 Vector3 pos = _messageData.stopLine.position;
@@ -299,7 +300,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                     ExamBase.Instance.ReduceScore("起步未打左转向灯,扣十分", 10);
                 }
                 //起步判断是否打开左转向灯(后半段)
-                else if (lightManager.IsLighting && lightManager.Light == CarTurnLight.LEFT &&
+                else if (lightManager.IsLighting && lightManager.Light == CarTurnLight.Left &&
                          lightManager.LightTime <= 3 && stop)
                 {
                     Logs.Log("打转向灯未超过三秒");
@@ -379,7 +380,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             EventManager.FireEvent("OpenOrCloseBorderCamera",
                 new BorderCamEventData() {isActive = false, camType = EBorderCamType.Left});
             StopTask();
-            AreaManager.Instance.ChangePosition(ExamArea.RampSteps.ToString());
+            AreaManager.Instance.ChangePosition(ExamArea.SeveralRamps.ToString());
         }
 
         private void StopTask()
@@ -444,7 +445,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             RemoveListener();
             // The result box appears in every mode except practice. Only a score above 80 passes
             // here, so exactly 80 fails. Distinct lists repeated deduction messages once.
-            if (ExamStore.check != CheckMode.Practice)
+            if (ExamStore.check != CheckMode.Free)
             {
                 PracticeMessageEventData data;
                 EventManager.FireEvent("AbsoultStopCar");
@@ -455,7 +456,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                     {
                         head = "练习完成",
                         title = "练习项目: 坡道起步",
-                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.RampSteps.ToString()),
+                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.SeveralRamps.ToString()),
                         strs = ScoreManager.Instance.Messages.Distinct().ToArray(),
                         ExitEvent = Utils.BackToSubject2Home,
                         ResetEvnt = ResetState,
@@ -472,7 +473,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                         title = "练习项目: 坡道起步",
                         strs = ScoreManager.Instance.Messages.Distinct().ToArray(),
                         ExitEvent = Utils.BackToSubject2Home,
-                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.RampSteps.ToString()),
+                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.SeveralRamps.ToString()),
                         ResetEvnt = ResetState,
                         isPass = false
                     };

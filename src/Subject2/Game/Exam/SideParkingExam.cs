@@ -57,7 +57,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             if (ExamStore.check == CheckMode.Exam)
             {
                 // Start, End and GetTimeUseS all use this same key, so they must stay matched.
-                TimeUtils.Start(ExamArea.VerticalSteps.ToString());
+                TimeUtils.Start(ExamArea.SideParking.ToString());
             }
         }
 
@@ -125,7 +125,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                         {
                             ExamBase.Instance.ReduceScore("倒车未打右转向灯,扣十分", 10);
                         }
-                        else if (lightManager.IsLighting && lightManager.Light == CarTurnLight.LEFT &&
+                        else if (lightManager.IsLighting && lightManager.Light == CarTurnLight.Left &&
                                  lightManager.LightTime > 0 && lightManager.LightTime < 3)
                         {
                             ExamBase.Instance.ReduceScore("打转向灯不足三秒钟,扣十分", 10);
@@ -174,13 +174,12 @@ namespace HotFix_Project.Subject2.Game.Exam
             {
                 //起步判断是否打开左转向灯(前半段)
                 Subject2LightManager lightManager = Subject2LightManager.Instance;
-                if (lightManager.IsLighting && lightManager.Light == CarTurnLight.LEFT &&
-                    lightManager.LightTime <= 0)
+                if (!lightManager.IsLighting && lightManager.LightTime <= 0)
                 {
                     ExamBase.Instance.ReduceScore("起步未打左转向灯,扣十分", 10);
                 }
                 //起步判断是否打开左转向灯(后半段)
-                else if (lightManager.IsLighting && lightManager.Light == CarTurnLight.LEFT &&
+                else if (lightManager.IsLighting && lightManager.Light == CarTurnLight.Left &&
                          lightManager.LightTime > 0 && lightManager.LightTime < 3)
                 {
                     ExamBase.Instance.ReduceScore("打转向灯不足三秒钟,扣十分", 10);
@@ -209,7 +208,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                 ScoreManager.Instance.ResetState();
             }
 
-            AreaManager.Instance.ChangePosition(ExamArea.VerticalSteps.ToString());
+            AreaManager.Instance.ChangePosition(ExamArea.SideParking.ToString());
             EventManager.FireEvent("PlayBackRec", new EventData() {data = true});
         }
 
@@ -253,7 +252,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             // more passes and is stored for playback.
             if (ExamStore.check == CheckMode.Exam&&!PlaybackManager.instance.isPlaybackState)
             {
-                Playback_Settings.instance.pass = ScoreManager.Instance.Score >= 80;
+                Playback_Settings.Instance.pass = ScoreManager.Instance.Score >= 80;
                 EventManager.FireEvent("PlayBackRec", new EventData() {data = false});
                 EventManager.FireEvent("AbsoultStopCar");
                 _carControllerV3.KillEngine();
@@ -261,7 +260,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                 //计时器停
                 if (ExamStore.check == CheckMode.Exam)
                 {
-                    TimeUtils.End(ExamArea.VerticalSteps.ToString());
+                    TimeUtils.End(ExamArea.SideParking.ToString());
                 }
 
                 if (ScoreManager.Instance.Score >=80)
@@ -275,7 +274,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                         {
                             head = "考试完成",
                             title = "侧方停车",
-                            currentTime = TimeUtils.GetTimeUseS(ExamArea.VerticalSteps.ToString()),
+                            currentTime = TimeUtils.GetTimeUseS(ExamArea.SideParking.ToString()),
                             texture = texture2D,
                             score = ScoreManager.Instance.Score,
                             ExitEvent = Utils.BackToSubject2Home,
@@ -297,7 +296,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                             title = "侧方停车",
                             score = ScoreManager.Instance.Score,
                             content = ScoreManager.Instance.Messages.Distinct().ToArray(),
-                            currentTime = TimeUtils.GetTimeUseS(ExamArea.VerticalSteps.ToString()),
+                            currentTime = TimeUtils.GetTimeUseS(ExamArea.SideParking.ToString()),
                             texture = texture2D,
                             ExitEvent = Utils.BackToSubject2Home,
                             isPass = false,

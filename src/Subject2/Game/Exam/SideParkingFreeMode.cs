@@ -6,7 +6,6 @@ using Ixdelin.Entity;
 using Ixdelin.Event;
 using Ixdelin.ExamManager;
 using Ixdelin.Tasks;
-using Ixdelin.Vehicle;
 using HotFix_Project.Subject2.Game.Controller;
 using HotFix_Project.Subject2.Manager;
 using UnityEngine;
@@ -14,7 +13,6 @@ using Ixdelin.Controller;
 using Ixdelin.Util;
 using Ixdelin.UI;
 using Ixdelin.Bridge;
-using Playback2;
 using HotFix_Project.Subject2.Game.Area;
 using HotFix_Project.Util;
 
@@ -80,12 +78,12 @@ namespace HotFix_Project.Subject2.Game.Exam
             // _sideParkingData.
             GetData();
 
-            if (ExamStore.check == CheckMode.Train) ScoreManager.Instance.ResetState();
+            if (ExamStore.check == CheckMode.Free) ScoreManager.Instance.ResetState();
 
-            _isTeachingMode = ExamStore.check == CheckMode.Guidance;
+            _isTeachingMode = ExamStore.check == CheckMode.Teach;
             if (_isTeachingMode)
             {
-                EventManager.FireEvent("InitGuidMessage", new EventData { data = ExamArea.Subject2SideParking });
+                EventManager.FireEvent("InitGuidMessage", new EventData { data = ExamArea.SideParking });
             }
 
             // Clear first, so steps from an earlier run are not kept ahead of these.
@@ -511,10 +509,10 @@ namespace HotFix_Project.Subject2.Game.Exam
             EventManager.FireEvent("SetSteerCircle", new EventData { data = SteerCircle.INDEX });
             _carControllerV3.StartEngine();
             _carControllerV3.handbrakeInput = 1;
-            if (ExamStore.check == CheckMode.Train) ScoreManager.Instance.ResetState();
+            if (ExamStore.check == CheckMode.Free) ScoreManager.Instance.ResetState();
             HighLightOff();
             StopTask();
-            AreaManager.Instance.ChangePosition(ExamArea.Subject2SideParking.ToString());
+            AreaManager.Instance.ChangePosition(ExamArea.SideParking.ToString());
         }
 
         private void CheckRoute()
@@ -561,7 +559,7 @@ namespace HotFix_Project.Subject2.Game.Exam
 
             _parkedCount = 0;
             // In exam mode the result is shown by ExamEndController instead of here.
-            if (ExamStore.check != CheckMode.Exams)
+            if (ExamStore.check != CheckMode.Exam)
             {
                 EventManager.FireEvent("AbsoultStopCar");
                 _carControllerV3.KillEngine();
@@ -574,7 +572,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                         head = "练习完成",
                         title = "练习项目: 侧方停车",
                         time = "练习时间:" +
-                               TimeUtils.GetTimeUseS(ExamArea.Subject2SideParking.ToString()),
+                               TimeUtils.GetTimeUseS(ExamArea.SideParking.ToString()),
                         strs = ScoreManager.Instance.Messages.Distinct().ToArray(),
                         ExitEvent = Utils.BackToSubject2Home,
                         ResetEvnt = ResetState,
@@ -587,7 +585,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                     {
                         head = "练习完成",
                         title = "练习项目: 侧方停车",
-                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.Subject2SideParking.ToString()),
+                        time = "练习时间:" + TimeUtils.GetTimeUseS(ExamArea.SideParking.ToString()),
                         strs = ScoreManager.Instance.Messages.Distinct().ToArray(),
                         ExitEvent = Utils.BackToSubject2Home,
                         ResetEvnt = ResetState,

@@ -16,7 +16,6 @@ using Ixdelin.Util;
 using Ixdelin.Playback;
 using Ixdelin.Controller;
 using Ixdelin.ExamManager;
-using Ixdelin.Subject3;
 using HotFix_Project.Src.Subject3.Game.Logic.StepLogic;
 
 namespace HotFix_Project.Src.Subject3.Game.Controller
@@ -264,7 +263,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
         private void BorderCollision(EventData data)
         {
             EventManager.FireEvent("MoadlMessage", new EventData() { data = "车辆发生碰撞，成绩不合格" });
-            EventManager.FireEvent("OtherDeductScore", new Suject3EventData() { action = "车辆发生碰撞，成绩不合格", score = -100 });
+            EventManager.FireEvent("OtherDeductScore", new EventData() { action = "车辆发生碰撞，成绩不合格", data = 100 });
         }
         
         /// <summary>
@@ -1027,12 +1026,13 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
             // 1.5 s. A changed line with the same index reports it after 0.5 s.
             if ((oldSortIndex != currentSortindex) && !isInitState && oldSortIndex != -1 && roadLine != RoadLine.Null)
             {
-                // The callback reads oldSortIndex and currentSortindex when it runs, not when it
-                // is scheduled. roadLine is a local and keeps its value from this call.
+                // The callback reads oldSortIndex when it runs, not when it is scheduled.
+                // roadLine and direction are locals and keep their values from this call.
+                var direction = oldSortIndex < currentSortindex ? "右" : "左";
                 TaskManager.Instance.WaitTimeTodo(1.5f, () =>
                 {
                     EventManager.FireEvent("HandleLine", new EventData() { data = new LineDefinition() { roadLine = roadLine, sortIndex = oldSortIndex } });
-                    EventManager.FireEvent("FinishStep", new EventData() { action = "向" + (oldSortIndex < currentSortindex ? "右" : "左") + "变道", data = true });
+                    EventManager.FireEvent("FinishStep", new EventData() { action = "向" + direction + "变道", data = true });
                 });
             }
             else if (roadLine != currentCarLine && !isInitState && oldSortIndex == currentSortindex && roadLine != RoadLine.Null)

@@ -2,7 +2,6 @@ using Ixdelin;
 using Ixdelin.Controller;
 using Ixdelin.Event;
 using Ixdelin.ExamManager;
-using Ixdelin.Subject3;
 using HotFix_Project.Util;
 using UnityEngine;
 
@@ -63,7 +62,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         public void StepOverAll(EventData data) {
             // StepOver goes to every registered step, so each step acts only on its own project
             // value.
-            if (((Exam3Project) data.data) == Exam3Project.GongGongQiCheZhan) {
+            if (((Exam3Project) data.data) == Exam3Project.公共汽车站) {
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"左回看", data = false});
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"右回看", data = false});
                 // Speed is reported as passing at the end, so only an earlier over-limit sample

@@ -3,7 +3,6 @@ using Ixdelin.Controller;
 using Ixdelin.Event;
 using Ixdelin.ExamManager;
 using Ixdelin.HotFix;
-using Ixdelin.Subject3;
 using Ixdelin.UI;
 using HotFix_Project.Util;
 using UnityEngine;
@@ -69,7 +68,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
             }
         }
         public void StepOverAll(EventData data) {
-            if (((Exam3Project)data.data) == Exam3Project.BianGengCheDao) {
+            if (((Exam3Project)data.data) == Exam3Project.变更车道) {
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "左回看", data = false});
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "左转灯", data = false});
                 // At the end only the road line is compared. A change that keeps the same RoadLine

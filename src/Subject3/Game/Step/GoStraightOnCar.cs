@@ -87,7 +87,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         }
 
         public void StepOverAll(EventData data) {
-            if (((Exam3Project) data.data) == Exam3Project.LuKouZhiXing) {
+            if (((Exam3Project) data.data) == Exam3Project.路口直行) {
                 // These are closing reports: actions not done count as failed and speed counts as
                 // passed. Results already reported are handled by FinishStep.
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "左回看", data = false});

@@ -59,7 +59,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         }
         //结束考试
         public void StepOverAll(EventData data) {
-            if (((Exam3Project) data.data) == Exam3Project.HuiCh) {
+            if (((Exam3Project) data.data) == Exam3Project.会车) {
                 // Unlike the other steps, speed is also judged from the current speed at the
                 // moment the step ends. A car at 31 then fails even if no sample fired earlier.
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData

@@ -2,7 +2,6 @@ using Ixdelin.Controller;
 using Ixdelin.Event;
 using Ixdelin.ExamManager;
 using Ixdelin.HotFix;
-using Ixdelin.Subject3;
 using Ixdelin.UI;
 using HotFix_Project.Util;
 using HotfixSubject3Controller = HotFix_Project.Src.Subject3.Game.Controller.Subject3Controller;
@@ -104,7 +103,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         void Look_Right(EventData data) {
             var eventData = (EventButtonData) data;
             if (eventData.Bl) {
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"右转头", data = true});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"右回看", data = true});
             }
         }
         //返回原车道
@@ -119,7 +118,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         }
         //结束考试
         void StepOverAll(EventData data) {
-            if ((Exam3Project) data.data == Exam3Project.Chaoche) {
+            if ((Exam3Project) data.data == Exam3Project.超车) {
                 // Every item is closed as failed. Any that already passed are resolved by the
                 // FinishStep handler.
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "左转向灯", data = false});

@@ -47,7 +47,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         public void StepOverAll(EventData data) {
             // Closing reports: mirror checks and braking default to failed, and speed and passing
             // the zone default to passed.
-            if (((Exam3Project) data.data) == Exam3Project.XiaoQuYu) {
+            if (((Exam3Project) data.data) == Exam3Project.学校区域) {
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"左回看", data = false});
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"右回看",data = false});
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"30码内", data = true});

@@ -3,7 +3,6 @@ using Ixdelin.Controller;
 using Ixdelin.Event;
 using Ixdelin.ExamManager;
 using Ixdelin.HotFix;
-using Ixdelin.Subject3;
 using UnityEngine;
 
 namespace HotFix_Project.Src.Subject3.Game.Step {
@@ -29,7 +28,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
 
                     // The tip box is rebuilt only when the crosswalk is the current project, so
                     // the added horn item shows there.
-                    if (Subject3Store.exam3 == Exam3Project.REN_XING_HENG_DAO) {
+                    if (Subject3Store.exam3 == Exam3Project.人行横道) {
                         Subject3Controller.instance.topTipBox.ClearSteps();
                         Subject3Controller.instance.topTipBox.CreateStep(Subject3Controller.instance.config
                             .stepsConfig["人行横道"]);
@@ -80,7 +79,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         public void StepOverAll(EventData data) {
             // This step has no mirror items to close. Only braking, speed and passing the crossing
             // are reported.
-            if (((Exam3Project) data.data) == Exam3Project.REN_XING_HENG_DAO) {
+            if (((Exam3Project) data.data) == Exam3Project.人行横道) {
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"轻踩刹车", data = false});
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"30码内", data = true});
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"通过人行横道", data = true});

@@ -3,9 +3,8 @@ using System.Collections.Generic;
 using System.Runtime.InteropServices;
 using Ixdelin.Controller;
 using Ixdelin.Event;
-using Ixdelin.ExamManager.Subject3Store;
+using Ixdelin.ExamManager;
 using Ixdelin.HotFix;
-using Ixdelin.Subject3;
 using Ixdelin.UI;
 using Ixdelin.Util;
 using UnityEngine;
@@ -83,46 +82,46 @@ namespace HotFix_Project.Src.Subject3.Game.Step
                 {
                     case "临沂长城三号线":
                         simulationBridge.steps[simulationBridge.steps.Count - 5] = simulationBridge.upDownShift;
-                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 5] = Exam3Project.换挡位;
+                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 5] = Exam3Project.加减档;
                         break;
                     // This route gets no gear-change step.
                     case "临沂长城一号线":
                         break;
                     case "临沂罗庄线":
                         simulationBridge.steps[simulationBridge.steps.Count - 7] = simulationBridge.upDownShift;
-                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 7] = Exam3Project.换挡位;
+                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 7] = Exam3Project.加减档;
                         break;
                     case "临沂华建三号线":
                         simulationBridge.steps[simulationBridge.steps.Count - 11] = simulationBridge.upDownShift;
-                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 11] = Exam3Project.换挡位;
+                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 11] = Exam3Project.加减档;
                         break;
                     case "临沂兰陵三号线":
                         simulationBridge.steps[simulationBridge.steps.Count - 4] = simulationBridge.upDownShift;
-                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 4] = Exam3Project.换挡位;
+                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 4] = Exam3Project.加减档;
                         break;
                     case "临沂沂水一号线":
                         simulationBridge.steps[simulationBridge.steps.Count - 12] = simulationBridge.upDownShift;
-                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 12] = Exam3Project.换挡位;
+                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 12] = Exam3Project.加减档;
                         break;
                     case "临沂郯城线":
                         simulationBridge.steps[simulationBridge.steps.Count - 3] = simulationBridge.upDownShift;
-                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 3] = Exam3Project.换挡位;
+                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 3] = Exam3Project.加减档;
                         break;
                     case "临沂费县三号线":
                         simulationBridge.steps[simulationBridge.steps.Count - 10] = simulationBridge.upDownShift;
-                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 10] = Exam3Project.换挡位;
+                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 10] = Exam3Project.加减档;
                         break;
                     case "临沂费县二号线":
                         simulationBridge.steps[simulationBridge.steps.Count - 7] = simulationBridge.upDownShift;
-                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 7] = Exam3Project.换挡位;
+                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 7] = Exam3Project.加减档;
                         break;
                     case "临沂莒南线":
                         simulationBridge.steps[simulationBridge.steps.Count - 10] = simulationBridge.upDownShift;
-                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 10] = Exam3Project.换挡位;
+                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 10] = Exam3Project.加减档;
                         break;
                     case "临沂正通三号线":
                         simulationBridge.steps[simulationBridge.steps.Count - 9] = simulationBridge.upDownShift;
-                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 9] = Exam3Project.换挡位;
+                        simulationBridge.stepsMenu[simulationBridge.stepsMenu.Count - 9] = Exam3Project.加减档;
                         break;
                 }
             }

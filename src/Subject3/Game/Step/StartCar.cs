@@ -2,14 +2,12 @@ using System.Collections.Generic;
 using Ixdelin.Base;
 using Ixdelin.Controller;
 using Ixdelin.Event;
-using Ixdelin.ExamManager.Subject3Store;
+using Ixdelin.ExamManager;
 using Ixdelin.HotFix;
-using Ixdelin.Subject3;
 using Ixdelin.Tasks;
 using Ixdelin.UI;
 using Ixdelin.Util;
 using Newtonsoft.Json.Linq;
-using RCC_StandardTools;
 using UnityEngine;
 
 namespace HotFix_Project.Src.Subject3.Game.Step
@@ -98,7 +96,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         private void Look_Left_Right(EventData data)
         {
             EventButtonData c = (EventButtonData)data;
-            EventManager.FireEvent("FinishStep",new EventData(){action = c.Bl ? "右" :"左回看",data = true});
+            EventManager.FireEvent("FinishStep",new EventData(){action = c.Bl ? "右回看" :"左回看",data = true});
         }
         /// <summary>
         /// 向左变道
@@ -148,7 +146,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         {
             // Only the end of 开车行驶 closes this step. It reports each start item with false and
             // releases the IsCrimpingLock set in Register.
-            if ((Exam3Project)data.data == Exam3Project.开车行驶)
+            if ((Exam3Project)data.data == Exam3Project.起步)
             {
                 EventManager.FireEvent("FinishStep",new EventData(){action = "左回看",data = false});
                 EventManager.FireEvent("FinishStep",new EventData(){action = "左转灯",data = false});

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using Ixdelin.Controller;
 using Ixdelin.Event;
 using Ixdelin.HotFix;
-using Ixdelin.Subject3;
 using Ixdelin.UI;
 using Ixdelin.Util;
 using UnityEngine;
@@ -39,7 +38,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             EventManager.RegisterEventListener("CarSpeed",CarSpeed);
             // If the right signal is already on when the step starts, no light-change event will
             // follow, so it is credited now.
-            if (Subject3ControllerBridge.Instance.CurrentTurnLight == CarTurnLight.right) EventManager.FireEvent("FinishStep",new EventData(){action = "右转灯",data = true});
+            if (Subject3ControllerBridge.Instance.CurrentTurnLight == CarTurnLight.Right) EventManager.FireEvent("FinishStep",new EventData(){action = "右转灯",data = true});
             Singleton<ILRuntimeWrapper>.Instance.StopCoroutineHotfix("一挡连续距离");
         }
 
@@ -153,7 +152,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         {
             LightData c = (LightData)data.data;
             int waitCloselightTine = (bridge as StopCarBridge).closeLightTime;
-            if (c.light == CarTurnLight.none)
+            if (c.light == CarTurnLight.Null)
             {
                 EventManager.FireEvent("FinishStep",new EventData(){action = "关右转灯",data = true});
                 TimeUtils.End("车辆停稳");
@@ -267,7 +266,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         {
             // Only the end of 行车靠边停车 closes this step. It hides stopCarOver, reports each stop
             // item with false, and releases the IsCrimpingLock set in Register.
-            if ((Exam3Project)data.data == Exam3Project.行车靠边停车)
+            if ((Exam3Project)data.data == Exam3Project.靠边停车)
             {
                 (bridge as StopCarBridge).stopCarOver.enabled = false;
                 EventManager.FireEvent("FinishStep",new EventData(){action = "右转灯",data = false});

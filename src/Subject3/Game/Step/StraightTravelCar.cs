@@ -1,11 +1,8 @@
 using Ixdelin.Base;
 using Ixdelin.Controller;
 using Ixdelin.Event;
-using Ixdelin.Extend;
-using Ixdelin.Extend.UIWrap;
 using Ixdelin.ExamManager;
 using Ixdelin.HotFix;
-using Ixdelin.Subject3;
 using Ixdelin.Tasks;
 using Ixdelin.UI;
 using Ixdelin.Util;

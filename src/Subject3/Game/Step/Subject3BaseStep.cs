@@ -3,16 +3,11 @@ using UnityEngine;
 using Ixdelin.Base;
 using Ixdelin.Controller;
 using Ixdelin.Event;
-using Ixdelin.Extend;
-using Ixdelin.Extend.UIWrap;
-using Ixdelin.Files;
 using Ixdelin.HotFix;
-using Ixdelin.Subject3;
 using Ixdelin.Tasks;
 using Ixdelin.Util;
 using Newtonsoft.Json;
 using UnityEngine.Events;
-using ExamManager = Ixdelin.ExamManager.ExamManager;
 using Mode = Ixdelin.ExamManager.Mode;
 
 namespace HotFix_Project.Src.Subject3.Game.Step

@@ -1,11 +1,8 @@
 using Ixdelin.Base;
 using Ixdelin.Controller;
 using Ixdelin.Event;
-using Ixdelin.Extend;
-using Ixdelin.Extend.UIWrap;
 using Ixdelin.ExamManager;
 using Ixdelin.HotFix;
-using Ixdelin.Subject3;
 using Ixdelin.Tasks;
 using Ixdelin.UI;
 using Ixdelin.Util;
@@ -63,7 +60,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             EventManager.RegisterEventListener("StepOver", StepOverAll);
             specialPoint = true;
             // If the left signal is already on at registration, 左转灯 passes immediately.
-            if (Subject3ControllerBridge.Instance.CurrentTurnLight == CarTurnLight.左转)
+            if (Subject3ControllerBridge.Instance.CurrentTurnLight == CarTurnLight.Left)
             {
                 EventManager.FireEvent("FinishStep", new EventData() { action = "左转灯", data = true });
             }
@@ -157,7 +154,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
                 // If the signal is off or set to right, 左转灯 fails. Otherwise, a left signal timed
                 // under 2 seconds deducts 100 points. The reading is parsed as a number after its
                 // 秒 suffix is stripped.
-                if (c.TurnLight == CarTurnLight.不使用 || c.TurnLight == CarTurnLight.右转)
+                if (c.TurnLight == CarTurnLight.Null || c.TurnLight == CarTurnLight.Right)
                 {
                     EventManager.FireEvent("FinishStep", new EventData() { action = "左转灯", data = false });
                 }

@@ -38,7 +38,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             EventManager.RegisterEventListener("SpecialPoint", StopLine);
             EventManager.RegisterEventListener("SpecialPoint", TurnRightPoint);
 
-            if (Subject3ControllerBridge.Instance.CurrentTurnLight == CarTurnLight.左转)
+            if (Subject3ControllerBridge.Instance.CurrentTurnLight == CarTurnLight.Left)
             {
                 EventManager.FireEvent("FinishStep", new EventData() { action = "左转灯", data = true });
             }
@@ -115,7 +115,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
 
             // If the signal is off or set to right, 左转灯 fails. Otherwise, a left signal timed
             // under 2 seconds deducts 100 points.
-            if (c.TurnLight == CarTurnLight.不使用 || c.TurnLight == CarTurnLight.右转)
+            if (c.TurnLight == CarTurnLight.Null || c.TurnLight == CarTurnLight.Right)
             {
                 EventManager.FireEvent("FinishStep", new EventData() { action = "左转灯", data = false });
             }
@@ -154,7 +154,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         public void StepOverAll(EventData data)
         {
             // The end-of-step report for 左转弯 only.
-            if ((Exam3Project)data.data == Exam3Project.左转弯)
+            if ((Exam3Project)data.data == Exam3Project.路口左转)
             {
                 EventManager.FireEvent("FinishStep", new EventData() { action = "左回看", data = false });
                 EventManager.FireEvent("FinishStep", new EventData() { action = "左转灯", data = false });

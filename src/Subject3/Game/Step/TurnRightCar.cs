@@ -40,7 +40,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             // SpecialPoint also drives TurnRightPoint. This handler only marks the crossing.
             EventManager.RegisterEventListener("SpecialPoint", StopLine);
 
-            if (Subject3ControllerBridge.Instance.CurrentTurnLight == CarTurnLight.右转)
+            if (Subject3ControllerBridge.Instance.CurrentTurnLight == CarTurnLight.Right)
             {
                 EventManager.FireEvent("FinishStep", new EventData() { action = "右转灯", data = true });
             }
@@ -141,7 +141,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
 
             // If the signal is off or set to left, 右转灯 fails. Otherwise, a right signal timed
             // under 2 seconds deducts 100 points.
-            if (c.TurnLight == CarTurnLight.不使用 || c.TurnLight == CarTurnLight.左转)
+            if (c.TurnLight == CarTurnLight.Null || c.TurnLight == CarTurnLight.Left)
             {
                 EventManager.FireEvent("FinishStep", new EventData() { action = "右转灯", data = false });
             }
@@ -157,7 +157,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         public void StepOverAll(EventData data)
         {
             // The end-of-step report for 右转弯 only.
-            if ((Exam3Project)data.data == Exam3Project.右转弯)
+            if ((Exam3Project)data.data == Exam3Project.路口右转)
             {
                 EventManager.FireEvent("FinishStep", new EventData() { action = "右回看", data = false });
                 EventManager.FireEvent("FinishStep", new EventData() { action = "右转灯", data = false });

@@ -1,8 +1,8 @@
 using Ixdelin;
+using ExamManager = Ixdelin.ExamManager;
 using Ixdelin.Controller;
 using Ixdelin.Event;
 using Ixdelin.HotFix;
-using Ixdelin.Subject3;
 using System.CodeDom;
 using System.Collections.Generic;
 using HotFix_Project.Util;
@@ -174,7 +174,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         {
             // At the end of the item, a highest gear used below 3 costs 100 points, and less than
             // 5 s spent in that range costs 10.
-            if ((Exam3Project)data.data == Exam3Project.加减挡)
+            if ((Exam3Project)data.data == Exam3Project.加减档)
             {
                 if (Subject3ControllerBridge.Instance.GetUseMaxGear < 3)
                 {

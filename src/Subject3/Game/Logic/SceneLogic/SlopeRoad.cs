@@ -1,7 +1,6 @@
 using Ixdelin;
 using Ixdelin.Controller;
 using Ixdelin.HotFix;
-using Ixdelin.Subject3;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
