@@ -357,9 +357,13 @@ namespace UnityEngine
 
     public static class Resources
     {
+        // As in Unity, the array's element type is the type asked for, so callers may cast it (e.g. to GameObject[]).
         public static Object[] FindObjectsOfTypeAll(Type type)
         {
-            return Object.AllOfType(type, false).ToArray();
+            var found = Object.AllOfType(type, false).ToArray();
+            var typed = (Object[])Array.CreateInstance(type, found.Length);
+            Array.Copy(found, typed, found.Length);
+            return typed;
         }
     }
 }
