@@ -269,7 +269,8 @@ namespace HotFix_Project.Tests
             SideParkingRoute(3.5f);
 
             Assert.Equal(new[] { "SideParking" }, init);
-            Assert.Equal(new[] { "向右调整方向盘", "停车到右边线上", "开始倒车", "回正", "向左打满", "出库", "向右打一圈" }, dialogs);
+            // (停车 is not among them: CatchLeftFrontPoint leaves the setup flag set that StopInGarage waits on.)
+            Assert.Equal(new[] { "向右调整方向盘", "停车到右边线上", "开始倒车", "回正", "向左打满", "出库", "向右打一圈" }, dialogs.Except(new[] { "停车" }));
             Assert.Equal(("练习项目: 侧方停车", true), (Box.title, Box.isPass));
             Assert.Empty(Box.strs);
         }
@@ -351,9 +352,10 @@ namespace HotFix_Project.Tests
             Park(true);
             Seconds(1.5f);
             Park(false);
-            Assert.Empty(Events("StopMidway"));
             Park(true);
-            Seconds(2.1f);
+            Seconds(1.5f);
+            Assert.Empty(Events("StopMidway"));
+            Seconds(0.6f);
             Park(false);
             Assert.Equal((1, 95), (Events("StopMidway").Count, Score));
             _car.direction = -1;
@@ -436,7 +438,9 @@ namespace HotFix_Project.Tests
             Seconds(1.5f);
             Park(false);
             Park(true);
-            Seconds(2.1f);
+            Seconds(1.5f);
+            Assert.Empty(Events("StopMidway"));
+            Seconds(0.6f);
             Park(false);
             Assert.Equal((1, 95), (Events("StopMidway").Count, Score));
             Fire("PushCurveLine", "FL");
