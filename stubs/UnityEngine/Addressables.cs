@@ -167,9 +167,5 @@ namespace UnityEngine.AddressableAssets
         public static void Release(AsyncOperationHandle handle)
         {
         }
-
-        public static void Release<T>(AsyncOperationHandle<T> handle)
-        {
-        }
     }
 }

@@ -246,29 +246,6 @@ namespace UnityEngine
             return default(T);
         }
 
-        // Depth first, this object first; inactive objects only when asked.
-        public T GetComponentInChildren<T>(bool includeInactive = false)
-        {
-            if (!includeInactive && !activeInHierarchy)
-            {
-                return default(T);
-            }
-            var own = GetComponent<T>();
-            if (own != null)
-            {
-                return own;
-            }
-            foreach (var child in transform.children)
-            {
-                var found = child.gameObject.GetComponentInChildren<T>(includeInactive);
-                if (found != null)
-                {
-                    return found;
-                }
-            }
-            return default(T);
-        }
-
         public static GameObject FindGameObjectWithTag(string tag)
         {
             return world.FirstOrDefault(go => go.activeInHierarchy && go.tag == tag);

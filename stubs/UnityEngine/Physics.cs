@@ -104,15 +104,5 @@ namespace UnityEngine
             }
             return layer;
         }
-
-        public static int GetMask(params string[] layerNames)
-        {
-            var mask = 0;
-            foreach (var n in layerNames)
-            {
-                mask |= 1 << NameToLayer(n);
-            }
-            return mask;
-        }
     }
 }
