@@ -1,26 +1,24 @@
 using System;
 using System.Collections.Generic;
 using Ixdelin.Base;
-using UnityEngine;
+using Ixdelin.Times;
 
 namespace Ixdelin.Component
 {
     /// <summary>
-    /// 引导步骤队列：每帧调用当前步骤，返回 true 时进入下一步。
-    /// 通过一个隐藏的 GameObject 上的 StepManagerRunner 接入引擎的 Update。
+    /// 引导步骤队列：每帧（TimeManager.onUpdate）调用当前步骤，返回 true 时进入下一步。
     /// </summary>
     public class StepManager : Singleton<StepManager>
     {
         private readonly List<Func<bool>> steps = new List<Func<bool>>();
-        private StepManagerRunner runner;
+
+        public StepManager()
+        {
+            Singleton<TimeManager>.Instance.onUpdate += Tick;
+        }
 
         public void AddStep(Func<bool> step)
         {
-            if (!runner)
-            {
-                runner = new GameObject("[StepManager]").AddComponent<StepManagerRunner>();
-                runner.onUpdate = Tick;
-            }
             steps.Add(step);
         }
 
@@ -29,7 +27,7 @@ namespace Ixdelin.Component
             steps.Clear();
         }
 
-        private void Tick()
+        private void Tick(float deltaTime)
         {
             if (steps.Count == 0)
             {
@@ -41,19 +39,6 @@ namespace Ixdelin.Component
             {
                 steps.RemoveAt(0);
             }
-        }
-    }
-
-    /// <summary>
-    /// StepManager 的每帧驱动
-    /// </summary>
-    internal class StepManagerRunner : MonoBehaviour
-    {
-        public Action onUpdate;
-
-        private void Update()
-        {
-            onUpdate?.Invoke();
         }
     }
 }
