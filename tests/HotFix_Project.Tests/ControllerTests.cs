@@ -19,13 +19,6 @@ namespace HotFix_Project.Tests
     {
         private const string C = "HotFix_Project.Controller.";
 
-        public ControllerTests()
-        {
-            Application.platform = RuntimePlatform.WindowsEditor;
-            GlobalStore.Version = "1.5.5.5";
-            ReplayStore.IsReplay = false;
-        }
-
         private static AddressInitController Panel => AddressInitController.Instance;
 
         private static string Temp()

@@ -34,7 +34,6 @@ namespace HotFix_Project.Tests
             ExamStore.check = check;
             ExamStore.mode = Mode.Exam;
             ExamStore.area = area;
-            ReplayStore.IsReplay = false;
             var points = new GameObject("Points") { tag = "Points" }.transform;
             Subject2Scene.Child(points, "Reversing", Vector3.zero);
             Subject2Scene.Child(points, "SideParking", new Vector3(50, 0, 0));

@@ -455,8 +455,6 @@ namespace HotFix_Project.Tests
         [Fact]
         public void J40_StraightTravelCar_NoDriftSameLanePasses_SpeedOverTheBridgeLimitDeductsOnce()
         {
-            GlobalStore.Version = "1.5.5.5";
-            Application.platform = RuntimePlatform.WindowsEditor;
             World(new StraightTravelBridge { maxCarSpeed = 50 });
             Main.instance.Car = new GameObject("car");
             Main.instance.normalizationCar = Subject2Scene.Child(new GameObject("road").transform, "normal", Vector3.zero);
@@ -474,8 +472,6 @@ namespace HotFix_Project.Tests
         [Fact]
         public void J40_StraightTravelCar_DriftOver0point6OrAWheelOnALineFails()
         {
-            GlobalStore.Version = "1.5.5.5";
-            Application.platform = RuntimePlatform.WindowsEditor;
             World(new StraightTravelBridge());
             Main.instance.Car = new GameObject("car");
             Main.instance.normalizationCar = Subject2Scene.Child(new GameObject("road").transform, "normal", Vector3.zero);

@@ -10,12 +10,6 @@ namespace HotFix_Project.Tests
     {
         private const string U = "HotFix_Project.Util.";
 
-        public UtilTests()
-        {
-            Application.platform = RuntimePlatform.WindowsEditor;
-            GlobalStore.Version = "1.5.5.5";
-        }
-
         private int Count(string line)
         {
             return System.Text.RegularExpressions.Regex.Matches(Logged, "(?m)^" + line + "\r?$").Count;

@@ -48,6 +48,10 @@ namespace HotFix_Project.Tests
                 Object.Destroy(go);
             }
             Time.timeScale = 1;
+            // The client's own version on the stand-in's default platform, not a replay.
+            Application.platform = RuntimePlatform.WindowsEditor;
+            Ixdelin.Entity.GlobalStore.Version = "1.5.5.5";
+            Ixdelin.Entity.ReplayStore.IsReplay = false;
             ((IDictionary)typeof(EventManager).GetField("Listeners", Statics).GetValue(null)).Clear();
             ((IDictionary)typeof(Ixdelin.Util.TimeUtils).GetField("Timers", Statics).GetValue(null)).Clear();
             foreach (var assembly in new[] { typeof(EventManager).Assembly, HotFix })
