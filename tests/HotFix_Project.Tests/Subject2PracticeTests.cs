@@ -104,6 +104,20 @@ namespace HotFix_Project.Tests
 
         private PracticeMessageEventData Box => (PracticeMessageEventData)Events("PracticeEndMessageBox").Single();
 
+        /// <summary>A 1.5 s stop costs nothing; a stop of two seconds or more is a StopMidway, 5 in the curve.</summary>
+        private void ShortStopFreeLongStopCostsFive()
+        {
+            Park(true);
+            Seconds(1.5f);
+            Park(false);
+            Park(true);
+            Seconds(1.5f);
+            Assert.Empty(Events("StopMidway"));
+            Seconds(0.6f);
+            Park(false);
+            Assert.Equal((1, 95), (Events("StopMidway").Count, Score));
+        }
+
         // ---- J16 ReversingFreeMode ----
 
         /// <summary>
@@ -349,15 +363,7 @@ namespace HotFix_Project.Tests
             var messages = Said("ShowMessage");
             Enter();
 
-            Park(true);
-            Seconds(1.5f);
-            Park(false);
-            Park(true);
-            Seconds(1.5f);
-            Assert.Empty(Events("StopMidway"));
-            Seconds(0.6f);
-            Park(false);
-            Assert.Equal((1, 95), (Events("StopMidway").Count, Score));
+            ShortStopFreeLongStopCostsFive();
             _car.direction = -1;
             Frames(3);
             _car.direction = 1;
@@ -434,15 +440,7 @@ namespace HotFix_Project.Tests
             var pushes = Said("PushDeathLine");
             Enter();
 
-            Park(true);
-            Seconds(1.5f);
-            Park(false);
-            Park(true);
-            Seconds(1.5f);
-            Assert.Empty(Events("StopMidway"));
-            Seconds(0.6f);
-            Park(false);
-            Assert.Equal((1, 95), (Events("StopMidway").Count, Score));
+            ShortStopFreeLongStopCostsFive();
             Fire("PushCurveLine", "FL");
             Fire("PushCurveLine", "FR");
             Drive(0, 30);
