@@ -14,8 +14,8 @@ namespace Ixdelin.Controller
     }
 
     /// <summary>
-    /// 本次考试的全局评判设置。键为热更 Subject3Controller 的设置方法名（如 "SetMaxCarSpeed"），
-    /// Init 把这些设置重新交给热更控制器，撤掉项目中途改过的值。
+    /// 本次考试的全局评判设置。键为热更 Subject3Controller 的设置方法名（如 "SetMaxCarSpeed"）或公有字段名
+    /// （如 "activeTurnLightTime"），Init 把这些设置重新交给热更控制器，撤掉项目中途改过的值。
     /// </summary>
     public class GlobalConfig
     {

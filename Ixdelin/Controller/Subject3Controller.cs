@@ -7,7 +7,8 @@ namespace Ixdelin.Controller
 {
     /// <summary>
     /// 科目三场景控制器（主工程）：持有场景对象与配置。考试状态由热更 Subject3Controller 持有，
-    /// 这里的状态属性都经 Subject3ControllerBridge 读写同一份状态。创建时成为 instance。
+    /// 这里的状态属性都经 Subject3ControllerBridge 读写同一份状态。创建时成为 instance；
+    /// 场景开始（Start）时把配置和档位车速区间交给热更控制器，并注册它的主工程事件。
     /// </summary>
     public class Subject3Controller : MonoBehaviour
     {
@@ -30,10 +31,24 @@ namespace Ixdelin.Controller
         /// </summary>
         public Dictionary<string, bool> stepStateDic = new Dictionary<string, bool>();
         public TopTipBox topTipBox = new TopTipBox();
+        /// <summary>
+        /// 手动挡各档位（0-4）的车速区间
+        /// </summary>
+        public Dictionary<int, GearRegion> gearRegion = new Dictionary<int, GearRegion>();
 
         public Subject3Controller()
         {
             instance = this;
+        }
+
+        private void Start()
+        {
+            config.globalConfig.Init();
+            foreach (KeyValuePair<int, GearRegion> region in gearRegion)
+            {
+                Subject3ControllerBridge.GetGearRegion()[region.Key] = region.Value;
+            }
+            Subject3ControllerBridge.Instance.CallHotfix("RegisterEventListenerToMain");
         }
 
         public Exam3Project currentProject

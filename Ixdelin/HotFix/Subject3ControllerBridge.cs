@@ -102,13 +102,17 @@ namespace Ixdelin.HotFix
         }
 
         /// <summary>
-        /// 按方法名调用热更控制器的方法
+        /// 按方法名调用热更控制器的方法；没有该名的方法时，设置该名的公有字段
         /// </summary>
-        internal void CallHotfix(string method, object value)
+        internal void CallHotfix(string method, params object[] values)
         {
-            hotfix.GetType()
-                .GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
-                .Invoke(hotfix, new[] { value });
+            MethodInfo info = hotfix.GetType().GetMethod(method, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (info == null)
+            {
+                hotfix.GetType().GetField(method).SetValue(hotfix, values[0]);
+                return;
+            }
+            info.Invoke(hotfix, values);
         }
     }
 }

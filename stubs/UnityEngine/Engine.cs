@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's player loop (UnityEngine.Time, Coroutine, WaitForSeconds, MonoBehaviour.Update calls)
+// Stand-in for the Unity engine's player loop (UnityEngine.Time, Coroutine, WaitForSeconds, MonoBehaviour.Start and Update calls)
 // plus the stand-in-only Engine.Step that advances one frame, and small engine statics (Debug, Application, Input, Random).
 using System;
 using System.Collections;
@@ -11,10 +11,10 @@ namespace UnityEngine
     public static class Engine
     {
         internal static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        private static readonly Dictionary<Type, MethodInfo> updateMethods = new Dictionary<Type, MethodInfo>();
+        private static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 
         // One frame: time advances, pending Addressables operations complete, Update() runs on active enabled
-        // MonoBehaviours, then waiting coroutines resume.
+        // MonoBehaviours (Start() once before their first Update()), then waiting coroutines resume.
         public static void Step(float deltaTime)
         {
             Time.deltaTime = deltaTime * Time.timeScale;
@@ -27,18 +27,12 @@ namespace UnityEngine
                 {
                     if (c is MonoBehaviour mb && mb && mb.enabled && go.activeInHierarchy)
                     {
-                        var update = FindUpdate(mb.GetType());
-                        if (update != null)
+                        if (!mb.started)
                         {
-                            try
-                            {
-                                update.Invoke(mb, null);
-                            }
-                            catch (TargetInvocationException e)
-                            {
-                                Debug.LogError(e.InnerException);
-                            }
+                            mb.started = true;
+                            Run(mb, "Start");
                         }
+                        Run(mb, "Update");
                     }
                 }
             }
@@ -56,18 +50,25 @@ namespace UnityEngine
             coroutines.RemoveAll(co => co.done);
         }
 
-        private static MethodInfo FindUpdate(Type type)
+        private static void Run(MonoBehaviour mb, string name)
         {
-            if (!updateMethods.TryGetValue(type, out var m))
+            if (!methods.TryGetValue((mb.GetType(), name), out var m))
             {
-                for (var t = type; m == null && t != typeof(MonoBehaviour); t = t.BaseType)
+                for (var t = mb.GetType(); m == null && t != typeof(MonoBehaviour); t = t.BaseType)
                 {
-                    m = t.GetMethod("Update", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
+                    m = t.GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly,
                         null, Type.EmptyTypes, null);
                 }
-                updateMethods[type] = m;
+                methods[(mb.GetType(), name)] = m;
             }
-            return m;
+            try
+            {
+                m?.Invoke(mb, null);
+            }
+            catch (TargetInvocationException e)
+            {
+                Debug.LogError(e.InnerException);
+            }
         }
     }
 

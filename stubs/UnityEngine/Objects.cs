@@ -298,6 +298,8 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
+        internal bool started;
+
         // Runs the routine up to its first yield now; the engine resumes it each frame (see Engine).
         public Coroutine StartCoroutine(IEnumerator routine)
         {

@@ -457,6 +457,22 @@ namespace HotFix_Project.Tests
             Assert.Equal(new[] { "中途停车,扣一百分", "倒车未打右转向灯,扣十分", "未完全停入车库,扣一百分", "中途停车,扣一百分", "在规定时间内未完成,扣一百分" }, Shown());
         }
 
+        // Issue 14 item 2: the first commit timed the left signal here, so a right one on for 1 s cost nothing.
+        [Fact]
+        public void J17_SideParking_ReversingWithTheRightSignalOnUnder3sCosts10()
+        {
+            Course(CheckMode.Exam);
+            Pass(ExamArea.SideParking);
+            Fire("PushBorderLine", true);
+            Fire("ParkingOrRunning", true);
+            Fire("CurrentGearChange", -1);
+            Light(CarTurnLight.Right);
+            Seconds(1);
+            Fire("ParkingOrRunning", false);
+            Assert.Equal(new[] { "打转向灯不足三秒钟,扣十分" }, Shown());
+            Assert.Equal(90, score.Score);
+        }
+
         // Issue 9 item 6: the first commit deducted only when the left signal was on for 0 s, so no signal cost nothing.
         [Fact]
         public void J17_SideParking_PullingAwayWithNoSignalCosts10_ShortSignalCosts10()

@@ -10,13 +10,14 @@ using Bridge = Ixdelin.HotFix.Subject3ControllerBridge;
 
 namespace HotFix_Project.Tests
 {
-    /// <summary>The hot-fix 科目三 controller wired to the main one as the scene wires it (J24, J25, J26).</summary>
+    /// <summary>The hot-fix 科目三 controller wired to the main one as the scene wires it, started by the first frame (J24, J25, J26).</summary>
     public class Subject3ControllerTests : WorldTest
     {
         private object s3;
         private Ixdelin.Controller.Subject3Controller main;
 
-        private void Start(bool automatic = true)
+        /// <summary>The README's 科目三 start: scene data set on the main controller before its first frame.</summary>
+        private void Start(bool automatic = true, Action<Ixdelin.Controller.Subject3Controller> scene = null)
         {
             RCC_Settings.Instance.useAutomaticGear = automatic;
             Subject3Store.exam3 = Exam3Project.未定义;
@@ -28,7 +29,8 @@ namespace HotFix_Project.Tests
             Bridge.RemoveScoreEventListenerAll();
             main = new GameObject().AddComponent<Ixdelin.Controller.Subject3Controller>();
             main.Car = new GameObject("car");
-            Call(s3, "RegisterEventListenerToMain");
+            scene?.Invoke(main);
+            Frames(1);
             Listen("OtherDeductScore", "MoadlMessage", "FinishStep", "HandleLine", "QuickStop", "PracticeEndMessageBox", "AbsoultStopCar");
         }
 
@@ -63,6 +65,37 @@ namespace HotFix_Project.Tests
         private static void Light(CarTurnLight light)
         {
             Fire("ChangeLightStatus", new LightData { light = light });
+        }
+
+        [Fact]
+        public void J24_SceneStart_HandsOverSettingsAndGearBands_RegistersTheListeners()
+        {
+            Start(false, scene =>
+            {
+                scene.config.globalConfig.settings["SetMaxCarSpeed"] = 40f;
+                scene.config.globalConfig.settings["SetTurnLightTime"] = 3;
+                scene.config.globalConfig.settings["SetTurnLightOpenMaxTime"] = 10;
+                scene.config.globalConfig.settings["activeTurnLightTime"] = true;
+                for (int gear = 0; gear < 5; gear++)
+                {
+                    scene.gearRegion[gear] = new GearRegion { mixSpeed = gear * 10, maxSpeed = gear * 10 + 20 };
+                }
+            });
+            Wheels(RoadLine.FrontLeft, 1);
+            main.IsInitState = false;
+            main.Crossing = false;
+            Fire("HandChangeGear", 1);
+            Fire("HandChangeGear", 2);
+            Fire("CarSpeed", 30f);
+            Seconds(1);
+            Fire("CarSpeed", 30f);
+            Assert.Empty(Deducted());
+            Fire("CarSpeed", 45f);
+            Assert.Equal(new[] { "不按规定速度行驶，扣100分" }, Deducted());
+            Light(CarTurnLight.Right);
+            Seconds(1);
+            Wheels(RoadLine.FrontRight, 2);
+            Assert.Equal(new[] { "不按规定速度行驶，扣100分", "转向灯开启时间少于3秒，扣100分" }, Deducted());
         }
 
         [Fact]
@@ -105,7 +138,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_StopMidway_OncePerStopOutsideInitStateAndProject16()
+        public void J24_StopMidway_OncePerStopOutsideInitStateAndPullingOver()
         {
             Start();
             Fire("CarSpeed", 5f);
@@ -119,7 +152,7 @@ namespace HotFix_Project.Tests
             Assert.Equal(new[] { "中途停车，扣100分" }, Deducted());
             Fire("CarSpeed", 0f);
             Fire("CarSpeed", 5f);
-            Subject3Store.exam3 = Exam3Project.Exam3Project_16;
+            Subject3Store.exam3 = Exam3Project.靠边停车;
             Fire("CarSpeed", 0f);
             Assert.Single(Deducted());
         }
@@ -177,17 +210,17 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_FirstGearDistance_Over55Deducts_Projects6And16StopIt()
+        public void J24_FirstGearDistance_Over55Deducts_PullingOverStopsIt()
         {
             Start();
             Fire("HandChangeGear", 0);
             Drive(4);
-            Subject3Store.exam3 = Exam3Project.Exam3Project_6;
+            Subject3Store.exam3 = Exam3Project.靠边停车;
             Fire("HandChangeGear", 0);
-            Drive(4);
+            Drive(8);
             Assert.Empty(Deducted());
-            Subject3Store.exam3 = Exam3Project.Exam3Project_1;
-            Fire("HandChangeGear", 0); // restarted: the previous gear-0 event came in project 6
+            Subject3Store.exam3 = Exam3Project.加减档;
+            Fire("HandChangeGear", 0); // restarted: the previous gear-0 event came in 靠边停车
             Drive(8);
             Assert.Equal(new[] { "行驶中连续使用一挡距离超过50m，扣100分" }, Deducted());
             Fire("HandChangeGear", 0); // not restarted in a listed project
@@ -236,7 +269,7 @@ namespace HotFix_Project.Tests
             Seconds(2);
             Light(CarTurnLight.Null);
             Seconds(5);
-            Subject3Store.exam3 = Exam3Project.Exam3Project_16;
+            Subject3Store.exam3 = Exam3Project.靠边停车;
             Light(CarTurnLight.Left);
             Seconds(5);
             Assert.Single(Deducted());
@@ -245,9 +278,8 @@ namespace HotFix_Project.Tests
         [Fact]
         public void J24_GearSpeedBand_ManualMismatchForGearRegionTimeDeducts10()
         {
-            Start(automatic: false);
+            Start(false, scene => scene.gearRegion[1] = new GearRegion { mixSpeed = 10, maxSpeed = 20 });
             Set("SetGearRegionTime", 2);
-            Bridge.GetGearRegion()[1] = new GearRegion { mixSpeed = 10, maxSpeed = 20 };
             Fire("HandChangeGear", 1);
             Fire("CarSpeed", 25f);
             Seconds(1);
@@ -298,23 +330,22 @@ namespace HotFix_Project.Tests
             Wheel(CarWheelType.RR, RoadLine.FrontRight, 2);
             var line = (LineDefinition)Events("HandleLine")[^1].data;
             Assert.Equal((RoadLine.FrontRight, 2), (line.roadLine, line.sortIndex));
-            Assert.DoesNotContain(Events("FinishStep"), e => e.action == "向右变道");
+            Assert.Empty(Events("FinishStep"));
             Seconds(1.6f);
-            Assert.Equal("向右变道", Events("FinishStep")[^1].action);
+            Assert.Equal(new[] { "向右变道" }, Events("FinishStep").ConvertAll(e => e.action));
         }
 
         [Fact]
         public void J25_SignalSideAndOnTime_CheckedOnTheFirstWheel()
         {
-            Start();
+            Start(scene: scene => scene.config.globalConfig.settings["activeTurnLightTime"] = true);
             Set("SetTurnLightOpenMaxTime", 100);
+            Set("SetTurnLightTime", 3);
             Wheels(RoadLine.FrontLeft, 1);
             main.IsInitState = false;
             main.Crossing = false;
             Light(CarTurnLight.Right);
             Seconds(3.5f);
-            s3.GetType().GetField("activeTurnLightTime").SetValue(s3, true);
-            Set("SetTurnLightTime", 3);
             Wheels(RoadLine.FrontRight, 2);
             Seconds(1.1f);
             Light(CarTurnLight.Left);
@@ -399,10 +430,10 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J26_SecondHighGearTime_AddsUpAbove2InProject18()
+        public void J26_SecondHighGearTime_AddsUpAbove2InGearShifting()
         {
             Start();
-            Subject3Store.exam3 = Exam3Project.Exam3Project_18;
+            Subject3Store.exam3 = Exam3Project.加减档;
             Fire("HandChangeGear", 3);
             Seconds(1);
             Fire("HandChangeGear", 2);

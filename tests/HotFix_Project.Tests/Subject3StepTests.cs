@@ -247,6 +247,7 @@ namespace HotFix_Project.Tests
             World(new StopCarBridge { stopCarOver = new GameObject().AddComponent<RCC_Camera>(), changeNullGearTime = 1, pullHandbrakeTime = 1 });
             Main.instance.Car = new GameObject("car");
             Main.instance.stopTraget = new GameObject("target").transform;
+            Subject3Store.exam3 = Exam3Project.靠边停车;
             Step("StopCar");
             Fire("CarSpeed", 0.5f);
             Fire("CarSpeed", 0f);
@@ -390,7 +391,8 @@ namespace HotFix_Project.Tests
             Look(true);
             Fire("HandleFootBrakeActive", 1f);
             Fire("CarSpeed", 40f);
-            Assert.Equal("右回看+ 轻踩刹车+ 30码内-", Items());
+            // The scene has started by now, so the hot-fix controller's own look check reports 右回看 too.
+            Assert.Equal("右回看+ 右回看+ 轻踩刹车+ 30码内-", Items());
             Assert.Equal("左回看- 右回看- 轻踩刹车- 30码内+ 路口直行+", Over(Exam3Project.路口直行));
             Object.Destroy(points[0]);
             Call(step, "Remove");
@@ -663,14 +665,15 @@ namespace HotFix_Project.Tests
         {
             World(new UpDownShiftBridge(), "临沂费县二号线");
             Main.instance.config.stepsConfig["加减档"] = new Dictionary<string, JudgeData> { { "2档", null } };
+            Subject3Store.exam3 = Exam3Project.加减档;
+            Frames(1); // the scene starts: the hot-fix controller takes the gears and times the high ones
             Step("UpDownShift");
             Assert.Equal("4档,直行", string.Join(",", Main.instance.config.stepsConfig["加减档"].Keys));
             Fire("HandChangeGear", 1);
             Fire("HandChangeGear", 2);
             Fire("HandChangeGear", 3);
             Assert.Equal("2档+ 3档+ 4档+", Items());
-            Set(hot, "useMaxGear", 3);
-            Set(hot.GetType().GetField("detection", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(hot), "useMoreSecondGearTime", 5f);
+            Seconds(6);
             Assert.Equal("4档- 直行+", Over(Exam3Project.加减档));
             Assert.Equal("", Deducted());
         }

@@ -125,7 +125,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                         {
                             ExamBase.Instance.ReduceScore("倒车未打右转向灯,扣十分", 10);
                         }
-                        else if (lightManager.IsLighting && lightManager.Light == CarTurnLight.Left &&
+                        else if (lightManager.IsLighting && lightManager.Light == CarTurnLight.Right &&
                                  lightManager.LightTime > 0 && lightManager.LightTime < 3)
                         {
                             ExamBase.Instance.ReduceScore("打转向灯不足三秒钟,扣十分", 10);

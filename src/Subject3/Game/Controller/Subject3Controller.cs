@@ -340,7 +340,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
         }
         private void PitStop(float speed)
         {
-            if (isInitState || Subject3Store.exam3 == Exam3Project.Exam3Project_16)
+            if (isInitState || Subject3Store.exam3 == Exam3Project.靠边停车)
                 return;
             if (isEnd)
             {
@@ -348,7 +348,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
             }
             // The check is armed once speed exceeds 1. It deducts when speed falls to 0.01 or
             // below, then disarms, so each stop counts once until the car moves again. It is
-            // skipped in the initial state, in project 16 and after the end.
+            // skipped in the initial state, in 靠边停车 and after the end.
             if (pitStopSwitch)
             {
                 if (speed <= 0.01f)
@@ -574,12 +574,19 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
             // when checks begin.
             carLineState[wheelLineData.wheelType] = wheelLineData.lineDefinition.roadLine;
             carLineSort[wheelLineData.wheelType] = wheelLineData.lineDefinition.sortIndex;
+            currentRoadName = wheelLineData.lineDefinition.roadName;
+            currentDirectionType = wheelLineData.lineDefinition.directionType;
+            currentSortindex = wheelLineData.lineDefinition.sortIndex;
+            // Must run after currentSortindex is set above. GetCarLineState compares oldSortIndex
+            // with the new index to detect a finished lane change, then copies the new index into
+            // oldSortIndex.
+            Ixdelin.Controller.RoadLine carLine = GetCarLineState(wheelLineData.lineDefinition);
             if (!isInitState)
             {
-                if (GetCarLineState() != RoadLine.Null)
+                if (carLine != RoadLine.Null)
                 {
 
-                    if (currentCarLine != GetCarLineState())
+                    if (currentCarLine != carLine)
                     {
                         // "变道间隔" starts when all four wheels settle on a line other than the
                         // current one.
@@ -587,13 +594,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
                     }
                 }
             }
-            currentRoadName = wheelLineData.lineDefinition.roadName;
-            currentDirectionType = wheelLineData.lineDefinition.directionType;
-            currentSortindex = wheelLineData.lineDefinition.sortIndex;
-            // Must run after currentSortindex is set above. GetCarLineState compares oldSortIndex
-            // with the new index to detect a finished lane change, then copies the new index into
-            // oldSortIndex.
-            currentCarLine = GetCarLineState(wheelLineData.lineDefinition);
+            currentCarLine = carLine;
             // This is sent after GetCarLineState has moved oldSortIndex to the new index, provided
             // all wheels agree.
             EventManager.FireEvent("HandleLine", new EventData() { data = new LineDefinition() { roadLine = currentCarLine, sortIndex = oldSortIndex } });
@@ -655,9 +656,9 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
                 TimeUtils.Remove("空挡");
                 ILRuntimeWrapper.Instance.StopCoroutineHotfix("空挡");
             }
-            // Gear 0 drives the "一挡连续距离" coroutine. Projects 6 and 16 stop it and set
+            // Gear 0 drives the "一挡连续距离" coroutine. Project 6 and 靠边停车 stop it and set
             // lastProjectAround. The listed projects restart it only if the previous gear-0 event
-            // came during 6 or 16. Unlisted projects always start it.
+            // came during 6 or 靠边停车. Unlisted projects always start it.
             if (currentGear == 0)
             {
                 // The project is read from Ixdelin.Controller.Subject3Controller.instance, which
@@ -679,14 +680,14 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
                     case Exam3Project.Exam3Project_14:
                     case Exam3Project.Exam3Project_15:
                     case Exam3Project.Exam3Project_17:
-                    case Exam3Project.Exam3Project_18:
+                    case Exam3Project.加减档:
                     case Exam3Project.Exam3Project_19:
                     case Exam3Project.Exam3Project_20:
                         if (lastProjectAround) ILRuntimeWrapper.Instance.DoCoroutineHotfix(detection.FristGearTravelDistance(), "一挡连续距离");
                         lastProjectAround = false;
                         break;
                     case Exam3Project.Exam3Project_6:
-                    case Exam3Project.Exam3Project_16:
+                    case Exam3Project.靠边停车:
                         ILRuntimeWrapper.Instance.StopCoroutineHotfix("一挡连续距离");
                         lastProjectAround = true;
                         break;
@@ -699,9 +700,9 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
             {
                 ILRuntimeWrapper.Instance.StopCoroutineHotfix("一挡连续距离");
             }
-            // In project 18, gears above 2 add up time under "次高档使用时间累计". isCumulative stops the
+            // In 加减档, gears above 2 add up time under "次高档使用时间累计". isCumulative stops the
             // coroutine from being started twice, or stopped when it is not running.
-            if (Subject3Store.exam3 == Exam3Project.Exam3Project_18)
+            if (Subject3Store.exam3 == Exam3Project.加减档)
             {
                 if (currentGear > 2)
                 {
@@ -764,8 +765,8 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
                     if (!TimeUtils.ContainsKey("开启转向灯"))
                         TimeUtils.Start("开启转向灯");
                     // isEnd is passed by value when the coroutine starts, so the coroutine does
-                    // not see a later change. No coroutine runs in project 16.
-                    if (Subject3Store.exam3 != Exam3Project.Exam3Project_16)
+                    // not see a later change. No coroutine runs in 靠边停车.
+                    if (Subject3Store.exam3 != Exam3Project.靠边停车)
                         ILRuntimeWrapper.Instance.DoCoroutineHotfix(detection.ITurnLightOpenMaxTime(turnLightOpenMaxTime, isEnd), "开启转向灯");
 
                 }
@@ -779,7 +780,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
                     currentTurnLight = CarTurnLight.Left;
                     if (!TimeUtils.ContainsKey("开启转向灯"))
                         TimeUtils.Start("开启转向灯");
-                    if (Subject3Store.exam3 != Exam3Project.Exam3Project_16)
+                    if (Subject3Store.exam3 != Exam3Project.靠边停车)
                         ILRuntimeWrapper.Instance.DoCoroutineHotfix(detection.ITurnLightOpenMaxTime(turnLightOpenMaxTime, isEnd), "开启转向灯");
                 }
             }
