@@ -144,6 +144,7 @@ namespace HotFix_Project.Controller
                     if (handle.Result == null)
                     {
                         Logs.LogError("未找到的录像文件");
+                        AddressableUtil.Release(asyncOperation);
                         return;
                     }
 
@@ -303,6 +304,7 @@ namespace HotFix_Project.Controller
                             if (handle.Result == null)
                             {
                                 Logs.LogError("未找到的录像文件");
+                                AddressableUtil.Release(asyncOpeartion);
                                 return;
                             }
 

@@ -41,7 +41,7 @@ namespace HotFix_Project.Controller
 
         /// <summary>
         /// Stops both the per-frame and the coroutine updates. The event listeners stay until
-        /// OnDestroy.
+        /// OnDestroy, which stops the updates too.
         /// </summary>
         private void OnBack(EventData obj)
         {
@@ -93,6 +93,7 @@ namespace HotFix_Project.Controller
         {
             EventManager.RemoveEventListener("ReadyToStart", OnReady);
             EventManager.RemoveEventListener("BackToPreviousScene", OnBack);
+            OnBack(null);
         }
     }
 }

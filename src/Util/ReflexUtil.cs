@@ -39,10 +39,10 @@ namespace HotFix_Project.Util
             try
             {
                 PropertyInfo propertyInfo = type.GetProperty(fieldName, BindingFlags.Static | BindingFlags.Public);
-                // A missing property is skipped, and the method still returns true. A property
-                // that is not a string makes SetValue throw.
+                // A missing property is skipped, and the method returns false. A property that is
+                // not a string makes SetValue throw.
                 if (propertyInfo != null) propertyInfo.SetValue(null, Value, null);
-                return true;
+                return propertyInfo != null;
             }
             catch (Exception e)
             {

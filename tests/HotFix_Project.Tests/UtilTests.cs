@@ -49,7 +49,7 @@ namespace HotFix_Project.Tests
             Assert.Equal(true, CallStatic(U + "ReflexUtil", "SetModelValue", "VideoTeachName", "临沂罗庄线", typeof(GlobalStore)));
             Assert.Equal("临沂罗庄线", GlobalStore.VideoTeachName);
             Assert.Equal("临沂罗庄线", CallStatic(U + "ReflexUtil", "GetModelValue", "VideoTeachName", typeof(GlobalStore)));
-            Assert.Equal(true, CallStatic(U + "ReflexUtil", "SetModelValue", "Nope", "x", typeof(GlobalStore)));
+            Assert.Equal(false, CallStatic(U + "ReflexUtil", "SetModelValue", "Nope", "x", typeof(GlobalStore)));
             var e = Assert.Throws<TargetInvocationException>(() => CallStatic(U + "ReflexUtil", "GetModelValue", "Nope", typeof(GlobalStore)));
             Assert.IsType<System.NullReferenceException>(e.InnerException);
             GlobalStore.VideoTeachName = "";
