@@ -409,17 +409,19 @@ namespace HotFix_Project.Tests
             Fire("AcceleratorPedal", false);
             Fire("AcceleratorPedal", true);
             Fire("Whistle");
-            Assert.Equal(new[] { "右回看", "踩油门", "鸣笛" }, Events("FinishStep").ConvertAll(e => e.action));
+            Assert.Equal(new[] { "左回看", "右回看", "踩油门", "鸣笛" }, Events("FinishStep").ConvertAll(e => e.action));
         }
 
         [Fact]
-        public void J26_CollisionCar_ExamShowsPracticeBoxAndStops_OtherModesMessage()
+        public void J26_CollisionCar_PracticeShowsPracticeBoxAndStops_ExamMessage()
         {
             Start();
+            Subject3Store.mode = Mode.Exam;
             Fire("CollisionCar");
             Assert.Equal("车辆发生碰撞损坏，扣100分", Events("MoadlMessage")[0].data);
+            Assert.Empty(Events("PracticeEndMessageBox"));
             Bridge.ResetRecords();
-            Subject3Store.mode = Mode.Exam;
+            Subject3Store.mode = Mode.Teach;
             Fire("CollisionCar");
             Assert.Equal(new[] { "车辆发生碰撞损坏", "车辆发生碰撞损坏" }, Deducted());
             var box = (PracticeMessageEventData)Events("PracticeEndMessageBox")[0];

@@ -320,7 +320,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J36_SidewalkCar_LanlingAddsHornAndTips_ShowsPoints_StepOverCloses_RemoveSkipsNullPoints()
+        public void J36_SidewalkCar_LanlingAddsHornAndTipsOnceOverTwoStarts_ShowsPoints_StepOverCloses_RemoveSkipsNullPoints()
         {
             var point = new GameObject("error");
             point.SetActive(false);
@@ -328,6 +328,8 @@ namespace HotFix_Project.Tests
             Main.instance.config.stepsConfig["人行横道"] = new Dictionary<string, JudgeData>();
             Subject3Store.exam3 = Exam3Project.人行横道;
             var step = Step("SidewalkCar");
+            Call(Create("HotFix_Project.Src.Subject3.Game.Step.SidewalkCar"), "Start");
+            Assert.Single(Main.instance.config.stepsConfig["人行横道"]);
             Assert.True(point.activeSelf);
             Assert.False(Main.instance.stepStateDic["鸣笛"]);
             Assert.Equal("鸣笛", string.Join(",", Main.instance.topTipBox.steps));
@@ -530,6 +532,19 @@ namespace HotFix_Project.Tests
             Assert.Equal("转向灯开启时间少于3秒，扣100分100,不合理高挡位通过，扣100分100,不合理高挡位通过，扣100分100", Deducted());
         }
 
+        [Theory]
+        [InlineData("TurnAroundCar", CarTurnLight.Left, "左转灯")]
+        [InlineData("TurnRightCar", CarTurnLight.Right, "右转灯")]
+        public void J41_J43_SignalOnUnder3sAtTheTurnPoint_Deducts(string step, CarTurnLight light, string timer)
+        {
+            World(light == CarTurnLight.Left ? new TurnAroundBridge { _maxGear = 3 } : (BaseHotfixBridge)new TurnRightBridge { errorpoint1 = new GameObject(), errorpoint2 = new GameObject(), maxGear = 3 });
+            Light(light, timer);
+            Step(step);
+            Seconds(2.5f);
+            Point();
+            Assert.EndsWith("转向灯开启时间少于3秒，扣100分100", Deducted());
+        }
+
         [Fact]
         public void J42_TurnLeftCar_FourthLaneSignal3s_NoDeduction_StepOverCloses()
         {
@@ -554,7 +569,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J42_TurnLeftCar_WrongLaneDeducts_CornerPointSkipsGear_LuozhuangSkipsScoring()
+        public void J42_TurnLeftCar_WrongLaneAndSignalUnder3sDeduct_CornerPointSkipsGear_LuozhuangSkipsScoring()
         {
             World(new TurnLeftBridge { errorpoint1 = new GameObject(), errorpoint2 = new GameObject(), maxGear = 1 });
             Call(hot, "SetCurrentCarLine", RoadLine.Second);
@@ -562,9 +577,9 @@ namespace HotFix_Project.Tests
             RCC_Settings.Instance.useAutomaticGear = false;
             Light(CarTurnLight.Left, "左转灯");
             var step = Step("TurnLeftCar");
-            Seconds(2);
+            Seconds(2.5f);
             Point("边角线");
-            Assert.Equal("未行驶在规定车道，扣100分100", Deducted());
+            Assert.Equal("未行驶在规定车道，扣100分100,转向灯开启时间少于3秒，扣100分100", Deducted());
             Point();
             Assert.EndsWith("不合理高挡位通过，扣100分100", Deducted());
             Call(step, "Remove");
@@ -684,6 +699,7 @@ namespace HotFix_Project.Tests
             World(new UpDownShiftBridge());
             Step("UpDownShift");
             Fire("HandChangeGear", 1);
+            Fire("HandChangeGear", 0);
             Fire("HandChangeGear", 0);
             Fire("HandChangeGear", 3);
             Fire("HandChangeGear", 0);

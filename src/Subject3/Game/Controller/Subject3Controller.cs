@@ -764,8 +764,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
                     currentTurnLight = CarTurnLight.Right;
                     if (!TimeUtils.ContainsKey("开启转向灯"))
                         TimeUtils.Start("开启转向灯");
-                    // isEnd is passed by value when the coroutine starts, so the coroutine does
-                    // not see a later change. No coroutine runs in 靠边停车.
+                    // No coroutine runs in 靠边停车.
                     if (Subject3Store.exam3 != Exam3Project.靠边停车)
                         ILRuntimeWrapper.Instance.DoCoroutineHotfix(detection.ITurnLightOpenMaxTime(turnLightOpenMaxTime, isEnd), "开启转向灯");
 

@@ -19,7 +19,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
                 case "临沂兰陵三号线":
                     // Only in this one exam room is a horn item added to the bus-stop items. This
                     // runs in Start, so it takes effect before the step's items are used.
-                    Subject3Controller.instance.config.stepsConfig["公共汽车站"].Add("鸣笛", new JudgeData("鸣笛", 100, 0, false));
+                    Subject3Controller.instance.config.stepsConfig["公共汽车站"]["鸣笛"] = new JudgeData("鸣笛", 100, 0, false);
                     break;
             }
         }

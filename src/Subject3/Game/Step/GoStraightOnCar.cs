@@ -32,7 +32,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
                 // Because registration is delayed, speed samples in the first 3 seconds are never
                 // judged. Speed then passes by default unless a later sample is over 30.
                 EventManager.RegisterEventListener(EventConsts.CarSpeed, CarSpeed);
-            }, false);
+            }, "路口直行检查车辆速度", false);
             EventManager.RegisterEventListener(EventConsts.HandleFootBrakeActive, HitBrakes);
             EventManager.RegisterEventListener(EventConsts.StepOver, StepOverAll);
             EventManager.RegisterEventListener(EventConsts.SpecialPoint, StopLine);
@@ -51,6 +51,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
                         Logs.Log("这是空的");
                 }
             }
+            Singleton<TaskManager>.Instance.RemoveTask("路口直行检查车辆速度");
             EventManager.RemoveEventListener(EventConsts.CarSpeed, CarSpeed);
             EventManager.RemoveEventListener(EventConsts.HandleFootBrakeActive, HitBrakes);
             EventManager.RemoveEventListener(EventConsts.StepOver, StepOverAll);

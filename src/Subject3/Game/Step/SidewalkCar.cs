@@ -19,7 +19,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
             switch (Subject3Store.ExamRoom) {
                 case "临沂兰陵三号线":
                     // This adds the horn item to the crosswalk items in this room only.
-                    Subject3Controller.instance.config.stepsConfig["人行横道"].Add("鸣笛", new JudgeData("鸣笛", 100, 0, false));
+                    Subject3Controller.instance.config.stepsConfig["人行横道"]["鸣笛"] = new JudgeData("鸣笛", 100, 0, false);
                     // The state key is added only if absent, so running Start again does not throw
                     // on a duplicate key.
                     if (!Subject3Controller.instance.stepStateDic.ContainsKey("鸣笛")) {

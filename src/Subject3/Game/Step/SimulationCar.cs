@@ -63,6 +63,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         {
             GCHandle h = GCHandle.Alloc(o, GCHandleType.WeakTrackResurrection);
             IntPtr addr = GCHandle.ToIntPtr(h);
+            h.Free();
             // The value is written as "0x" plus uppercase hex digits, e.g. 0x1A2B.
             return "0x" + addr.ToString("X");
         }

@@ -60,6 +60,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             EventManager.RemoveEventListener("HandleLine", ChangeLineToLeft);
             changLineLock = true;
             Singleton<TaskManager>.Instance.RemoveTask("具备起步条件但超过10S未起步");
+            Singleton<TaskManager>.Instance.RemoveTask("检查车辆速度");
             EventManager.RemoveEventListener("CarSpeed", CheckStartMove);
 
         }

@@ -152,13 +152,13 @@ namespace HotFix_Project.Src.Subject3.Game.Step
                 // The timer is ended before its duration is read below.
                 TimeUtils.End("左转灯");
                 // If the signal is off or set to right, 左转灯 fails. Otherwise, a left signal timed
-                // under 2 seconds deducts 100 points. The reading is parsed as a number after its
+                // under 3 seconds deducts 100 points. The reading is parsed as a number after its
                 // 秒 suffix is stripped.
                 if (c.TurnLight == CarTurnLight.Null || c.TurnLight == CarTurnLight.Right)
                 {
                     EventManager.FireEvent("FinishStep", new EventData() { action = "左转灯", data = false });
                 }
-                else if (float.Parse(TimeUtils.GetTimeUseS("左转灯").Replace("秒", "")) < 2)
+                else if (float.Parse(TimeUtils.GetTimeUseS("左转灯").Replace("秒", "")) < 3)
                 {
                     EventManager.FireEvent("MoadlMessage", new EventData() { data = "转向灯开启时间少于3秒，扣100分" });
                     EventManager.FireEvent("OtherDeductScore", new EventData() { action = "转向灯开启时间少于3秒，扣100分", data = 100 });

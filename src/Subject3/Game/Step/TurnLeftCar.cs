@@ -29,7 +29,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             turnLeftBridge.errorpoint2.SetActive(true);
             // Speed is watched only 3 after registration, so the first moments of the step are not
             // checked.
-            TaskManager.Instance.WaitTimeTodo(3, () => EventManager.RegisterEventListener("CarSpeed", CarSpeed));
+            TaskManager.Instance.WaitTimeTodo(3, () => EventManager.RegisterEventListener("CarSpeed", CarSpeed), "路口左转检查车辆速度");
             EventManager.RegisterEventListener("ModuleButton", Look_Left_Right);
             EventManager.RegisterEventListener("HandleFootBrakeActive", HitBrakes);
             EventManager.RegisterEventListener("StepOver", StepOverAll);
@@ -53,6 +53,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
                 this.turnLeftBridge.errorpoint1?.SetActive(false);
                 this.turnLeftBridge.errorpoint2?.SetActive(false);
             }
+            TaskManager.Instance.RemoveTask("路口左转检查车辆速度");
             EventManager.RemoveEventListener("CarSpeed", CarSpeed);
             EventManager.RemoveEventListener("ModuleButton", Look_Left_Right);
             EventManager.RemoveEventListener("HandleFootBrakeActive", HitBrakes);
@@ -114,12 +115,12 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             TimeUtils.End("左转灯");
 
             // If the signal is off or set to right, 左转灯 fails. Otherwise, a left signal timed
-            // under 2 seconds deducts 100 points.
+            // under 3 seconds deducts 100 points.
             if (c.TurnLight == CarTurnLight.Null || c.TurnLight == CarTurnLight.Right)
             {
                 EventManager.FireEvent("FinishStep", new EventData() { action = "左转灯", data = false });
             }
-            else if (float.Parse(TimeUtils.GetTimeUseS("左转灯").Replace("秒", "")) < 2)
+            else if (float.Parse(TimeUtils.GetTimeUseS("左转灯").Replace("秒", "")) < 3)
             {
                 EventManager.FireEvent("MoadlMessage", new EventData() { data = "转向灯开启时间少于3秒，扣100分" });
                 EventManager.FireEvent("OtherDeductScore", new EventData() { action = "转向灯开启时间少于3秒，扣100分", data = 100 });

@@ -33,7 +33,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             EventManager.RegisterEventListener("SpecialPoint", TurnRightPoint);
             // Speed is watched only 3 after registration, so the first moments of the step are not
             // checked.
-            TaskManager.Instance.WaitTimeTodo(3, () => EventManager.RegisterEventListener("CarSpeed", CarSpeed));
+            TaskManager.Instance.WaitTimeTodo(3, () => EventManager.RegisterEventListener("CarSpeed", CarSpeed), "路口右转检查车辆速度");
             EventManager.RegisterEventListener("ModuleButton", Look_Left_Right);
             EventManager.RegisterEventListener("HandleFootBrakeActive", HitBrakes);
             EventManager.RegisterEventListener("StepOver", StepOverAll);
@@ -56,6 +56,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             }
 
             EventManager.RemoveEventListener("SpecialPoint", TurnRightPoint);
+            TaskManager.Instance.RemoveTask("路口右转检查车辆速度");
             EventManager.RemoveEventListener("CarSpeed", CarSpeed);
             EventManager.RemoveEventListener("ModuleButton", Look_Left_Right);
             EventManager.RemoveEventListener("HandleFootBrakeActive", HitBrakes);
@@ -140,12 +141,12 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             TimeUtils.End("右转灯");
 
             // If the signal is off or set to left, 右转灯 fails. Otherwise, a right signal timed
-            // under 2 seconds deducts 100 points.
+            // under 3 seconds deducts 100 points.
             if (c.TurnLight == CarTurnLight.Null || c.TurnLight == CarTurnLight.Left)
             {
                 EventManager.FireEvent("FinishStep", new EventData() { action = "右转灯", data = false });
             }
-            else if (float.Parse(TimeUtils.GetTimeUseS("右转灯").Replace("秒", "")) < 2)
+            else if (float.Parse(TimeUtils.GetTimeUseS("右转灯").Replace("秒", "")) < 3)
             {
                 EventManager.FireEvent("MoadlMessage", new EventData() { data = "转向灯开启时间少于3秒，扣100分" });
                 EventManager.FireEvent("OtherDeductScore", new EventData() { action = "转向灯开启时间少于3秒，扣100分", data = 100 });

@@ -167,6 +167,8 @@ namespace HotFix_Project.Src.Subject3.Game.Step
                         targetGear = (bridge as UpDownShiftBridge).order.Dequeue();
                         EventManager.FireEvent("FinishStep", new EventData() { action = targetGear + "档", data = false });
                     }
+                    // A wrong gear costs 100 points once, so no later change costs points again.
+                    targetGearNum = 0;
                 }
             }
         }

@@ -27,8 +27,7 @@ namespace HotFix_Project.Src.Subject3.Game.Logic.StepLogic
         #region 主动停车、制动一侧观两侧
         public void Look_Left_Right(bool bl)
         {
-            if (bl)
-                EventManager.FireEvent("FinishStep", new EventData() { action = (bl ? "右" : "左") + "回看", data = true });
+            EventManager.FireEvent("FinishStep", new EventData() { action = (bl ? "右" : "左") + "回看", data = true });
 
         }
         #endregion
@@ -68,7 +67,7 @@ namespace HotFix_Project.Src.Subject3.Game.Logic.StepLogic
         {
             // practiceMessage must be non-null in this branch. Only a score of exactly 100 passes.
             // The default of -1 fails and leaves head unset.
-            if (ExamManager.Mode.Exam == ExamManager.Subject3Store.mode)
+            if (ExamManager.Mode.Exam != ExamManager.Subject3Store.mode)
             {
                 TimeUtils.End();
                 EventManager.FireEvent("OtherDeductScore", new EventData() { action = "车辆发生碰撞损坏", data = 100 });
@@ -152,9 +151,8 @@ namespace HotFix_Project.Src.Subject3.Game.Logic.StepLogic
 
         #region 一般部位公共验证，开启转向灯超时
         /// <summary>
-        /// IsEnd is copied when the coroutine is created, so later changes are not seen. If it is
-        /// true, the coroutine never deducts and never stops on its own. The first check comes
-        /// after one second.
+        /// The end of the exam is read on every check, so once it has ended the coroutine no longer
+        /// deducts, and it runs until stopped by name. The first check comes after one second.
         /// </summary>
         public IEnumerator ITurnLightOpenMaxTime(int TurnLightOpenMaxTime, bool IsEnd)
         {
@@ -163,7 +161,7 @@ namespace HotFix_Project.Src.Subject3.Game.Logic.StepLogic
             {
                 yield return delay;
                 TimeUtils.End("开启转向灯");
-                if (int.Parse(TimeUtils.GetTimeUseS("开启转向灯").Replace("秒", "")) > TurnLightOpenMaxTime && !IsEnd)
+                if (int.Parse(TimeUtils.GetTimeUseS("开启转向灯").Replace("秒", "")) > TurnLightOpenMaxTime && !Subject3Controller.instance.IsEnd)
                 {
                     EventManager.FireEvent("OtherDeductScore", new EventData() { action = "转向灯连续开启时间超过" + TurnLightOpenMaxTime + "秒，扣100分", data = 100 });
                     EventManager.FireEvent("MoadlMessage", new EventData() { data = "转向灯连续开启时间超过" + TurnLightOpenMaxTime + "秒，扣100分" });
