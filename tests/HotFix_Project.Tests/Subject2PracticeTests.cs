@@ -3,6 +3,7 @@ using System.Linq;
 using HotFix_Project.Subject2.Game.Area;
 using HotFix_Project.Subject2.Game.Exam;
 using HotFix_Project.Subject2.Manager;
+using Ixdelin.Base;
 using Ixdelin.Component;
 using Ixdelin.Controller;
 using Ixdelin.Entity;
@@ -146,14 +147,7 @@ namespace HotFix_Project.Tests
             Drive(0, 15);
             for (int i = 0; i < 2; i++)
             {
-                Fire("PushBorderLine", true);
-                Frames(2);
-                Park(true);
-                Frames(2);
-                Fire("PushBorderLine", false);
-                _car.direction = -1;
-                Park(false);
-                Frames(10);
+                StopOnTheLineAndReverse();
                 Park(true);
                 Frames(2);
                 _car.direction = 1;
@@ -162,6 +156,19 @@ namespace HotFix_Project.Tests
             }
             Drive(0, 30);
             Gate();
+        }
+
+        /// <summary>Stop on the line, then reverse to the points (steps 2-5 or 8-11).</summary>
+        private void StopOnTheLineAndReverse()
+        {
+            Fire("PushBorderLine", true);
+            Frames(2);
+            Park(true);
+            Frames(2);
+            Fire("PushBorderLine", false);
+            _car.direction = -1;
+            Park(false);
+            Frames(10);
         }
 
         [Fact]
@@ -224,6 +231,45 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
+        public void J16_BayStopOutsideTheBay_StopMidway_TheBayStepWaitsForACountedStop()
+        {
+            Stores(ExamArea.Reversing, CheckMode.Teach, Mode.Teach);
+            Bay(Scene<ReversingData>());
+            var dialogs = Said("OpenGuidDialog");
+            Enter();
+            Drive(0, 15);
+            StopOnTheLineAndReverse();
+
+            _car.transform.position = new Vector3(10, 0, 15);
+            Park(true);
+            Frames(2);
+            Assert.Single(Events("StopMidway"));
+            Assert.DoesNotContain("第一次出库", dialogs);
+            Park(false);
+            _car.transform.position = new Vector3(0, 0, 15);
+            Park(true);
+            Frames(2);
+            Assert.Equal("第一次出库", dialogs.Last());
+        }
+
+        /// <summary>No area behind the car on entering: the route deduction, and no step or poll runs on the missing data.</summary>
+        [Theory]
+        [InlineData(ExamArea.Reversing, Mode.Teach)]
+        [InlineData(ExamArea.SideParking, Mode.Teach)]
+        [InlineData(ExamArea.CurveDriving, Mode.Teach)]
+        [InlineData(ExamArea.SeveralRamps, Mode.Exam)]
+        public void J16_J18_J20_J22_NoAreaBehind_DeductedAndNothingRunsOnTheMissingData(ExamArea area, Mode mode)
+        {
+            Stores(area, CheckMode.Teach, mode);
+            Object.Destroy(Scene<ReversingData>().gameObject);
+            Enter();
+            Drive(0, 15, 20);
+
+            Assert.Equal("未按照规定的路线行驶,扣一百分", ScoreManager.Instance.Messages[0]);
+            Assert.DoesNotContain("Exception", Logged);
+        }
+
+        [Fact]
         public void J16_AreaBehindWithoutReversingData_EnteringThrows()
         {
             Stores(ExamArea.Reversing, CheckMode.Free, Mode.Teach);
@@ -283,8 +329,7 @@ namespace HotFix_Project.Tests
             SideParkingRoute(3.5f);
 
             Assert.Equal(new[] { "SideParking" }, init);
-            // (停车 is not among them: CatchLeftFrontPoint leaves the setup flag set that StopInGarage waits on.)
-            Assert.Equal(new[] { "向右调整方向盘", "停车到右边线上", "开始倒车", "回正", "向左打满", "出库", "向右打一圈" }, dialogs.Except(new[] { "停车" }));
+            Assert.Equal(new[] { "向右调整方向盘", "停车到右边线上", "开始倒车", "回正", "向左打满", "停车", "出库", "向右打一圈" }, dialogs);
             Assert.Equal(("练习项目: 侧方停车", true), (Box.title, Box.isPass));
             Assert.Empty(Box.strs);
         }
@@ -304,6 +349,34 @@ namespace HotFix_Project.Tests
             Assert.Equal(new[] { "中途停车,扣一百分", "起步未打左转向灯,扣十分" }, ScoreManager.Instance.Messages);
             Assert.Empty(Events("StopMidway"));
             Assert.False(Box.isPass);
+        }
+
+        [Fact]
+        public void J18_NotFullyInTheBay_DeductedOnStoppingOnly()
+        {
+            Stores(ExamArea.SideParking, CheckMode.Free, Mode.Teach);
+            var messages = Said("ShowMessage");
+            SideParkingCourse();
+            Fire("PushBorderLine", true);
+            Park(true);
+            Park(false);
+            _car.transform.position = new Vector3(10, 0, 15);
+            Park(true);
+            Park(false);
+
+            Assert.Single(messages, "未完全停入车库,扣一百分");
+        }
+
+        [Fact]
+        public void J18_EightyAtTheEnd_IsAPass()
+        {
+            Stores(ExamArea.SideParking, CheckMode.Free, Mode.Teach);
+            SideParkingCourse();
+            ExamBase.Instance.ReduceScore("打转向灯不足三秒钟,扣十分", 10);
+
+            SideParkingRoute(0);
+
+            Assert.Equal((80, true), (Score, Box.isPass));
         }
 
         // ---- J19 GenerallyCheck (the right-angle course serves J21 too) ----
@@ -396,6 +469,21 @@ namespace HotFix_Project.Tests
             Assert.DoesNotContain("Exception", Logged);
         }
 
+        [Theory]
+        [InlineData(CheckMode.Teach, Mode.Teach)]
+        [InlineData(CheckMode.Exam, Mode.Exam)]
+        public void J19_J21_AreaBehindWithoutTurnData_LoggedAndNothingRunsOnIt(CheckMode check, Mode mode)
+        {
+            Stores(ExamArea.RightAngleTurn, check, mode);
+            Scene<ReversingData>();
+            Enter();
+
+            RightAngleTurn();
+
+            Assert.Contains("未找到RightTurnData组件", Logged);
+            Assert.DoesNotContain("Exception", Logged);
+        }
+
         // ---- J20 CurveDrivingFreeMode ----
 
         /// <summary>
@@ -447,7 +535,7 @@ namespace HotFix_Project.Tests
             Gate();
 
             Assert.Equal(new[] { "CurveDrivingFreeMode" }, pushes);
-            Assert.Equal(new[] { "中途停车,扣一百分", "汽车压到实线,扣一百分" }, Box.strs);
+            Assert.Equal(new[] { "中途停车,扣五分", "汽车压到实线,扣一百分" }, Box.strs);
             Assert.False(Box.isPass);
         }
 
@@ -489,6 +577,28 @@ namespace HotFix_Project.Tests
             Assert.Single(Events("StopMidway"));
             Assert.Equal(new[] { "未打转向灯,扣十分", "中途停车,扣一百分", null }, messages);
             Assert.Empty(Events("PracticeEndMessageBox"));
+        }
+
+        [Fact]
+        public void J21_EightyAtTheEnd_IsAPass()
+        {
+            Stores(ExamArea.RightAngleTurn, CheckMode.Teach, Mode.Teach);
+            RightAngleCourse();
+            ExamBase.Instance.ReduceScore("中途停车,扣十分", 10);
+
+            RightAngleTurn();
+
+            Assert.Equal((80, true), (Score, Box.isPass));
+        }
+
+        [Fact]
+        public void J21_LeftBeforeTheLine_TheLineStaysHidden()
+        {
+            Stores(ExamArea.RightAngleTurn, CheckMode.Teach, Mode.Teach);
+            var line = RightAngleCourse().rightLine.gameObject;
+            Gate();
+
+            Assert.All(Enumerable.Range(0, 90), _ => { Frames(1); Assert.False(line.activeSelf); });
         }
 
         // ---- J23 SeveralRampsFreeMode ----
@@ -571,6 +681,17 @@ namespace HotFix_Project.Tests
             Drive(0, 15, 20);
 
             Assert.Equal(new[] { (true, EBorderCamType.Left) }, Cameras());
+        }
+
+        [Fact]
+        public void J23_LeftBeforeTheStopLine_TheLinesStayHidden()
+        {
+            Stores(ExamArea.SeveralRamps, CheckMode.Teach, Mode.Teach);
+            var d = RampCourse();
+            Drive(0, 10);
+            Gate();
+
+            Assert.All(Enumerable.Range(0, 90), _ => { Frames(1); Assert.False(d.borderLine.gameObject.activeSelf); });
         }
 
         [Fact]

@@ -195,6 +195,36 @@ namespace HotFix_Project.Tests
             Assert.Contains("未按照规定的路线行驶,扣一百分", box.content);
         }
 
+        [Fact]
+        public void J11_CompositeCourse_EightyPasses_ResetRestartsTheTimerAndThePoll()
+        {
+            Course(CheckMode.Exam);
+            Listen("PracticeEndMessageBox");
+            foreach (var area in new[] { ExamArea.Reversing, ExamArea.SideParking, ExamArea.RightAngleTurn, ExamArea.SeveralRamps, ExamArea.CurveDriving })
+            {
+                Pass(area);
+                Seconds(1);
+                if (area != ExamArea.CurveDriving)
+                {
+                    Pass(area);
+                }
+            }
+            score.ResetState();
+            Fire("ReduceScore", 20);
+            Pass(ExamArea.CurveDriving);
+            var box = (ExamMessageEventData)Events("PracticeEndMessageBox").Single();
+            Assert.Equal(("考试完成", true, "考试时间:5秒"), (box.head, box.isPass, box.time));
+
+            var parent = new GameObject("reversingArea").transform;
+            Subject2Scene.Box("gate", "Area", new Vector3(0, 0, 3), Vector3.one, parent).gameObject.AddComponent<AreaChange>().examArea = ExamArea.Reversing;
+            var blink = Subject2Scene.Child(parent, "Area", Vector3.zero).gameObject;
+            blink.SetActive(false);
+            box.ResetEvnt();
+            Seconds(2);
+            Assert.Equal("2秒", TimeUtils.GetTimeUseS("subject2"));
+            Assert.True(blink.activeSelf);
+        }
+
         // Issue 9 item 9: the first commit logged _areaMsg[area.examArea] before the null test, so the bare hit ended the poll.
         [Fact]
         public void J11_AreaPoll_KeepsPollingPastAnAreaLayerHitWithoutAreaChange_AndBlinksEachAreaOnce()

@@ -212,7 +212,9 @@ namespace HotFix_Project.Subject2.Manager
             {
                 return;
             }
-            string message = "中途停车,扣一百分";
+            string message = AreaManager.Instance.ExamArea == ExamArea.CurveDriving
+                ? "中途停车,扣五分"
+                : "中途停车,扣一百分";
             EventManager.FireEvent("ShowMessage", new EventData { data = message });
             // The curve exercise deducts 5 per stop. From 100, four stops leave 80, and a fifth
             // gives 75 and fails.

@@ -172,15 +172,15 @@ namespace HotFix_Project.Subject2.Game.Area
 
         /// <summary>
         /// In single-area practice, entering an area whose parent differs from the one found at
-        /// placement fails the run for 100 points. This relies on _area having been set by
-        /// ChangePosition.
+        /// placement fails the run for 100 points. Without an area found by ChangePosition there
+        /// is nothing to compare.
         /// </summary>
         private void AfterSwitchExam(AreaChange area)
         {
             if (ExamStore.check == CheckMode.Free && ExamStore.mode == Mode.Teach)
             {
                 //当方向不正确
-                if (area.transform.parent != _area.parent)
+                if (_area && area.transform.parent != _area.parent)
                 {
                     //失败
                     Logs.LogError("检测高亮出错");
@@ -219,6 +219,11 @@ namespace HotFix_Project.Subject2.Game.Area
                 _areaMsg[examArea].isFinished = false;
                 _areaMsg[examArea].isHighLighted = false;
             }
+
+            // IsFinished ended the overall timer and the highlight poll, so the new run starts
+            // both again.
+            TimeUtils.Start("subject2");
+            TaskManager.Instance.AddTask(RaycastExamArea(), RaycastExamAreaCoro);
         }
         
         /// <summary>
@@ -267,7 +272,7 @@ namespace HotFix_Project.Subject2.Game.Area
             {
                 if (ExamStore.check != CheckMode.Exam)
                 {
-                    TimeUtils.End(examArea.ToString());
+                    TimeUtils.End(_examArea.ToString());
                     ModalMessageController.Instance.ClearMsgHistory();
                 }
 
@@ -397,7 +402,7 @@ namespace HotFix_Project.Subject2.Game.Area
                     TimeUtils.End("subject2");
                     EventManager.FireEvent("AbsoultStopCar", null);
                     EventManager.FireEvent("KillEngine", null);
-                    if (ScoreManager.Instance.Score > 80)
+                    if (ScoreManager.Instance.Score >= 80)
                     {
                         //练习模式
                         if (ExamStore.mode == Mode.Teach)
@@ -429,7 +434,7 @@ namespace HotFix_Project.Subject2.Game.Area
                     }
                     else
                     {
-                        //成绩未超过80
+                        //成绩未达到80
                         //练习模式
                         if (ExamStore.mode == Mode.Teach)
                         {

@@ -74,6 +74,8 @@ namespace HotFix_Project.Subject2.Game.Exam
             // Clear first so steps from a previous exercise do not remain. The order is steer
             // point, right line, left line, right middle point.
             Ixdelin.Base.Singleton<StepManager>.Instance.ClearStep();
+            // Without curve data there are no lines to guide along, so no step is added.
+            if (!_curveData) return;
             Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighLightSteerPoint);
             Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighLightRightLine);
             Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighLightLeftLine);
@@ -431,6 +433,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             CheckRoute();
             RemoveListener();
             Ixdelin.Base.Singleton<StepManager>.Instance.ClearStep();
+            StopTask();
             HighLightOff();
             if (ExamStore.check == CheckMode.Exam)
             {
@@ -438,8 +441,8 @@ namespace HotFix_Project.Subject2.Game.Exam
             }
             EventManager.FireEvent("AbsoultStopCar");
             _carControllerV3.KillEngine();
-            // Passing needs more than 80; a score of exactly 80 shows the failing summary.
-            if (ScoreManager.Instance.Score > 80)
+            // 80 points or more is a pass.
+            if (ScoreManager.Instance.Score >= 80)
             {
                 EventManager.FireEvent("PracticeEndMessageBox", new PracticeMessageEventData
                 {

@@ -92,10 +92,11 @@ namespace HotFix_Project.Subject2.Game.Exam
                 if (!_rightTurnData)
                 {
                     Logs.LogError("未找到RightTurnData组件");
+                    return;
                 }
 
-                // The highlight coroutine is started only when a wall was hit, because it reads
-                // _rightTurnData.frontLine.
+                // The highlight coroutine is started only when a wall with its data was hit,
+                // because it reads _rightTurnData.frontLine.
                 TaskManager.Instance.AddTask(HighLightRightLine());
             }
             else
@@ -145,8 +146,8 @@ namespace HotFix_Project.Subject2.Game.Exam
 
         /// <summary>
         /// Runs until the left front line shows in the left mirror camera, then closes the top
-        /// border camera. _isTurned is only cleared in Init, so this completes at most once per
-        /// instance.
+        /// border camera. _isTurned is only cleared in Init and set again in OnDestroy, so this
+        /// completes at most once per instance.
         /// </summary>
         private IEnumerator HighLightFrontLine()
         {
@@ -321,6 +322,11 @@ namespace HotFix_Project.Subject2.Game.Exam
             // fail is decided below.
             CheckRoute();
             RemoveListener();
+            // Both highlight polls end on their next pass and the stop timer is dropped, so none
+            // of them acts after the area has ended.
+            _isNearLine = true;
+            _isTurned = true;
+            TaskManager.Instance.RemoveTask("CalculateTime");
             if (TimeManager.Instance != null)
             {
                 TimeManager.Instance.onUpdate -= Update;

@@ -107,6 +107,8 @@ namespace HotFix_Project.Subject2.Game.Exam
             // are added twice, once per side, so they rely on _parkCount and the side-specific
             // lines rather than their own state.
             StepManager.Instance.ClearStep();
+            // Without bay data there are no lines or points to guide by, so no step is added.
+            if (!_reversingData) return;
             StepManager.Instance.AddStep(DriveRightSide);
             StepManager.Instance.AddStep(ParkRightLine);
             StepManager.Instance.AddStep(ReversingRight);
@@ -387,7 +389,9 @@ namespace HotFix_Project.Subject2.Game.Exam
                 _isTaskWorked = true;
             }
 
-            if (_isParking)
+            // Only a stop that OnParking counted as a bay stop (an even count) ends the step.
+            var isParked = _isParking && _parkCount % 2 == 0;
+            if (isParked)
             {
                 if (_isTeachingMode)
                 {
@@ -402,13 +406,13 @@ namespace HotFix_Project.Subject2.Game.Exam
                 TaskManager.Instance.RemoveTask(HIGH_LIGHT_LEFT_HANDLE_LINE);
             }
 
-            if (_isParking)
+            if (isParked)
             {
                 _eventData.data = false;
                 EventManager.FireEvent("HighLightHintLine", _eventData);
             }
 
-            return _isParking;
+            return isParked;
         }
 
         /// <summary>
@@ -832,6 +836,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             CheckRoute();
             RemoveListener();
             StepManager.Instance.ClearStep();
+            StopTask();
             HighLightOff();
             // Four counted stops mean both bay stops were made. With fewer, a score that would
             // still pass loses 100. For example, 90 with _parkCount 3 drops to -10.
@@ -846,9 +851,8 @@ namespace HotFix_Project.Subject2.Game.Exam
             {
                 EventManager.FireEvent("AbsoultStopCar", null);
                 _carControllerV3.KillEngine();
-                // The pass threshold is strictly above 80, while the check above uses 80 or more.
-                // A score of exactly 80 is shown as not passed without a further deduction.
-                if (ScoreManager.Instance.Score > 80)
+                // 80 points or more is a pass, the same threshold as the check above.
+                if (ScoreManager.Instance.Score >= 80)
                 {
                     var eventName = "PracticeEndMessageBox";
                     var data = new PracticeMessageEventData()

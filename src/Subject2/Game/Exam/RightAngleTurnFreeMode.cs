@@ -93,6 +93,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                 if (!_rightTurnData)
                 {
                     Logs.LogError("未找到RightTurnData组件");
+                    return;
                 }
 
                 // The task is registered under a fixed name so that StopTask can remove it on
@@ -304,6 +305,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             // Clearing this first ends the HighLightLeftFrontLine loop.
             _isTurned = false;
             StepManager.Instance.ClearStep();
+            StopTask();
             HighLightOff();
             // Runs before the dialog is built so that a route deduction is included in its score
             // and messages.
@@ -319,8 +321,8 @@ namespace HotFix_Project.Subject2.Game.Exam
 
                 string eventType;
                 PracticeMessageEventData data;
-                // The comparison is strict: a score of exactly 80 gets isPass = false.
-                if (ScoreManager.Instance.Score > 80)
+                // 80 points or more gets isPass = true.
+                if (ScoreManager.Instance.Score >= 80)
                 {
                     eventType = "PracticeEndMessageBox";
                     data = new PracticeMessageEventData

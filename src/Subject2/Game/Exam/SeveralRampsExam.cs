@@ -156,8 +156,8 @@ namespace HotFix_Project.Subject2.Game.Exam
 
         /// <summary>
         /// Polls every 0.1 s while the car is not parked. Once the car is within 2 units of the
-        /// stop line it opens the border camera and removes its own task. If stopLine is unset,
-        /// that pass is skipped.
+        /// stop line it opens the border camera and removes its own task. If the ramp data or its
+        /// stopLine is unset, that pass is skipped.
         /// </summary>
         private IEnumerator RaycastDistance()
         {
@@ -166,7 +166,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             {
                 yield return delay;
 
-                if (!_messageData.stopLine)
+                if (!_messageData || !_messageData.stopLine)
                 {
                     yield return null;
                     continue;

@@ -414,13 +414,14 @@ namespace HotFix_Project.Subject2.Game.Exam
 
         /// <summary>
         /// CheckRoute runs first so its deduction is counted in the score shown. Restores the idle
-        /// speed raised in Init and detaches Update.
+        /// speed raised in Init, stops the three tasks and detaches Update.
         /// </summary>
         public override void OnDestroy()
         {
             CheckRoute();
             _carControllerV3.idleSpeed = 5;
             SignController.Instance.Close();
+            StopTask();
             if (_messageData != null)
             {
                 _messageData.borderLine.gameObject.SetActive(false);
@@ -443,13 +444,13 @@ namespace HotFix_Project.Subject2.Game.Exam
             }
 
             RemoveListener();
-            // The result box appears in every mode except practice. Only a score above 80 passes
-            // here, so exactly 80 fails. Distinct lists repeated deduction messages once.
+            // The result box appears in every mode except practice. 80 points or more is a pass.
+            // Distinct lists repeated deduction messages once.
             if (ExamStore.check != CheckMode.Free)
             {
                 PracticeMessageEventData data;
                 EventManager.FireEvent("AbsoultStopCar");
-                if (ScoreManager.Instance.Score > 80)
+                if (ScoreManager.Instance.Score >= 80)
                 {
                     string key = "PracticeEndMessageBox";
                     data = new PracticeMessageEventData

@@ -88,6 +88,8 @@ namespace HotFix_Project.Subject2.Game.Exam
 
             // Clear first, so steps from an earlier run are not kept ahead of these.
             StepManager.Instance.ClearStep();
+            // Without parking data there are no lines or points to guide by, so no step is added.
+            if (!_sideParkingData) return;
             StepManager.Instance.AddStep(NearLine);
             StepManager.Instance.AddStep(FirstParked);
             StepManager.Instance.AddStep(CatchLeftFrontPoint);
@@ -230,6 +232,7 @@ namespace HotFix_Project.Subject2.Game.Exam
 
                     if (distanceRaycast.distance < 3f)
                     {
+                        _isTaskWorked = false;
                         return true;
                     }
                 }
@@ -398,7 +401,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                 }
             }
 
-            if (_parkedCount == 2)
+            if (_isParking && _parkedCount == 2)
             {
                 // Both rays point along world -Z, not along the car's heading. If either left
                 // wheel finds no border line within 5 units, the car is not fully in the garage.
@@ -555,6 +558,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             // Steps are cleared before markers are hidden so no step reactivates a marker
             // afterward.
             StepManager.Instance.ClearStep();
+            StopTask();
             HighLightOff();
 
             _parkedCount = 0;
@@ -563,9 +567,8 @@ namespace HotFix_Project.Subject2.Game.Exam
             {
                 EventManager.FireEvent("AbsoultStopCar");
                 _carControllerV3.KillEngine();
-                // A score of exactly 80 is shown as failed. Distinct drops repeated deduction
-                // messages.
-                if (ScoreManager.Instance.Score > 80)
+                // 80 points or more is a pass. Distinct drops repeated deduction messages.
+                if (ScoreManager.Instance.Score >= 80)
                 {
                     EventManager.FireEvent("PracticeEndMessageBox", new PracticeMessageEventData
                     {
