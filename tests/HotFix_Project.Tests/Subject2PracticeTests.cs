@@ -695,6 +695,17 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
+        public void J23_AreaBehindWithoutRampData_NothingPolled()
+        {
+            Stores(ExamArea.SeveralRamps, CheckMode.Teach, Mode.Teach);
+            Scene<ReversingData>();
+            Enter();
+            Drive(0, 15, 20);
+
+            Assert.DoesNotContain("Exception", Logged);
+        }
+
+        [Fact]
         public void J23_NoRampAreaBehind_DeductedAndNothingPolled_LeavingWithoutAStopDeducted()
         {
             Stores(ExamArea.SeveralRamps, CheckMode.Teach, Mode.Teach);

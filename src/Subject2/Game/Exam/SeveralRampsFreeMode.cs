@@ -89,7 +89,7 @@ namespace HotFix_Project.Subject2.Game.Exam
         /// <summary>
         /// The ray goes from the car toward its last recorded position, back along the path it came
         /// by. A miss costs 100, and no lighting or distance task is started, so _messageData stays
-        /// null.
+        /// null. A hit without ramp data starts no task either.
         /// </summary>
         private void GetData()
         {
@@ -102,6 +102,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             if (raycastTransformWithLayer != null)
             {
                 _messageData = raycastTransformWithLayer.GetComponent<RampsMessageData>();
+                if (!_messageData) return;
                 SignController.Instance.Move("RightMiddlePoint");
                 TaskManager.Instance.AddTask(BorderLighting(), BORDER_LIGHTING);
                 TaskManager.Instance.AddTask(RaycastDistance(), RACAST_DISTANCE);
