@@ -43,7 +43,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
         private float maxEngineSpeed;
         private float maxCarSpeed;
         private bool initGear = true;
-        private bool cluthState = false;
+        private bool clutchState = false;
         public bool pitStopSwitch = false;
         private float changeLineInterval = 0;//变道间隔
         private int gearRegionTime;
@@ -52,7 +52,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
         private int changeGearTime;
         private int turnLightOpenMaxTime;
         private int nullGearTime;
-        private int cluthMaxTime;
+        private int clutchMaxTime;
         private bool lastProjectAround;
         private string currentPartName;
 
@@ -111,9 +111,9 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
         public void SetChangeGearTime(int value) { changeGearTime = value; }
         public void SetTurnLightOpenMaxTime(int value) { turnLightOpenMaxTime = value; }
         public void SetNullGearTime(int value) { nullGearTime = value; }
-        public void SetCluthMaxTime(int value) { cluthMaxTime = value; }
+        public void SetCluthMaxTime(int value) { clutchMaxTime = value; }
         public void SetInitGear(bool value) { initGear = value; }
-        public void SetCluthState(bool value) { cluthState = value; }
+        public void SetCluthState(bool value) { clutchState = value; }
         public void SetCurrentScore(float value) { TopRecords.SetCurrentScore(value); }
 
         public int GetCurrentGear() { return currentGear; }
@@ -133,9 +133,9 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
         public int GetChangeGearTime() { return changeGearTime; }
         public int GetTurnLightOpenMaxTime() { return turnLightOpenMaxTime; }
         public int GetNullGearTime() { return nullGearTime; }
-        public int GetCluthMaxTime() { return cluthMaxTime; }
+        public int GetCluthMaxTime() { return clutchMaxTime; }
         public bool GetInitGear() { return initGear; }
-        public bool GetCluthState() { return cluthState; }
+        public bool GetCluthState() { return clutchState; }
         public float GetCurrentScore() { return TopRecords.currentScore; }
         public int GetUseMaxGearFun() { return useMaxGear; }
         public float GetMoreSecondMaxGearTimeFun() { return detection.useMoreSecondGearTime; }
@@ -178,7 +178,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
                 { CarWheelType.RL, 0 },
                 { CarWheelType.RR, 0 },
             };
-            // Regions exist for gears 0 to 4 only; HandGearCarSpeedCheack indexes this map by
+            // Regions exist for gears 0 to 4 only; HandGearCarSpeedCheck indexes this map by
             // currentGear.
             gearRegion = new Dictionary<int, GearRegion>
             {
@@ -317,7 +317,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
             // data.data must be a boxed float.
             currentSpeed = (float)data.data;
             PitStop(currentSpeed);
-            if (!RCC_Settings.Instance.useAutomaticGear) HandGearCarSpeedCheack(currentSpeed);
+            if (!RCC_Settings.Instance.useAutomaticGear) HandGearCarSpeedCheck(currentSpeed);
             // A limit of 0 turns the speed check off. PitStop and the manual gear check above
             // still run.
             if (maxCarSpeed == 0)
@@ -412,7 +412,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
         /// <summary>
         /// 超车换向
         /// </summary>
-        private void ChaneFrontOrBack()
+        private void ChangeFrontOrBack()
         {
             EventManager.FireEvent("QuickStop");
         }
@@ -441,7 +441,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
         /// 手动挡车速与档位
         /// </summary>
         /// <param name="carSpeed"></param>
-        public void HandGearCarSpeedCheack(float carSpeed)
+        public void HandGearCarSpeedCheck(float carSpeed)
         {
             // gearRegion only has keys 0 to 4, so negative gears are skipped. Indexing with a gear
             // above 4 throws KeyNotFoundException.
@@ -626,7 +626,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
             // since -2 is not above -1.
             if ((currentGear == -1 && (int)data.data != -1) || (currentGear > -1 && (int)data.data == -1))
             {
-                ChaneFrontOrBack();
+                ChangeFrontOrBack();
             }
             // The gear rules run against the old gear before the new one is stored.
             SetCurrentGear((int)data.data);
@@ -730,13 +730,13 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
         {
             // Only a change of state acts. Repeated reports do not restart the "使用离合" timer or its
             // coroutine.
-            if (cluthState != (bool)data.data)
+            if (clutchState != (bool)data.data)
             {
-                cluthState = (bool)data.data;
-                if (cluthState)
+                clutchState = (bool)data.data;
+                if (clutchState)
                 {
                     TimeUtils.Start("使用离合");
-                    ILRuntimeWrapper.Instance.DoCoroutineHotfix(detection.ICluthMaxTime(cluthMaxTime), "使用离合");
+                    ILRuntimeWrapper.Instance.DoCoroutineHotfix(detection.ICluthMaxTime(clutchMaxTime), "使用离合");
                 }
                 else
                 {
