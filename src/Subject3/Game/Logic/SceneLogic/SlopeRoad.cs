@@ -87,13 +87,13 @@ namespace HotFix_Project.Src.Subject3.Game.Logic.SceneLogic
             // The coroutine starts only when every component reports entered, and stops only when
             // every one reports left. Mixed states change nothing. On leaving, drag returns to
             // 0.05. The dictionary must hold backWheel and frontWheel.
-            bool onEnset = subject3Controller.componentLocationDic[CarComponentType.backWheel].isEnterCheckRoad;
+            bool entered = subject3Controller.componentLocationDic[CarComponentType.backWheel].isEnterCheckRoad;
             foreach (CarComponentType t in subject3Controller.componentLocationDic.Keys)
             {
-                if (subject3Controller.componentLocationDic[t].isEnterCheckRoad != onEnset)
+                if (subject3Controller.componentLocationDic[t].isEnterCheckRoad != entered)
                     return;
             }
-            if (onEnset)
+            if (entered)
             {
                 ILRuntimeWrapper.Instance.DoCoroutineHotfix(DirectionOfTravel(), "行进方向向量");//启动判断坡道方向协程
             }

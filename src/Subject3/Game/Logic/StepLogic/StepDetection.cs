@@ -128,7 +128,7 @@ namespace HotFix_Project.Src.Subject3.Game.Logic.StepLogic
         /// <summary>
         /// Same shape as INullGearTime, but the timer is ended before IsEnd is checked.
         /// </summary>
-        public IEnumerator ICluthMaxTime(int CluthMaxTime)
+        public IEnumerator ICluthMaxTime(int ClutchMaxTime)
         {
             WaitForSeconds delay = new WaitForSeconds(1);
             while (true)
@@ -137,10 +137,10 @@ namespace HotFix_Project.Src.Subject3.Game.Logic.StepLogic
                 if (Subject3Controller.instance.IsEnd)
                     break;
                 //判断是否超过最大使用离合时间
-                if (int.Parse(TimeUtils.GetTimeUseS("使用离合").Replace("秒", "")) > CluthMaxTime)
+                if (int.Parse(TimeUtils.GetTimeUseS("使用离合").Replace("秒", "")) > ClutchMaxTime)
                 {
-                    EventManager.FireEvent("OtherDeductScore", new EventData() { action = "离合器连续使用时间超过" + CluthMaxTime + "秒，扣100分", data = 100 });
-                    EventManager.FireEvent("MoadlMessage", new EventData() { data = "离合器连续使用时间超过" + CluthMaxTime + "秒，扣100分" });
+                    EventManager.FireEvent("OtherDeductScore", new EventData() { action = "离合器连续使用时间超过" + ClutchMaxTime + "秒，扣100分", data = 100 });
+                    EventManager.FireEvent("MoadlMessage", new EventData() { data = "离合器连续使用时间超过" + ClutchMaxTime + "秒，扣100分" });
 
                     break;
                 }
