@@ -75,9 +75,9 @@ namespace HotFix_Project.Src.Subject3.Game.Logic.SceneLogic
             else
                 subject3Controller.Car.GetComponent<Rigidbody>().drag = type == "ZR" ? upSlope : downSlope;
         }
-        public void UpDataCarLocation(CarComponentType carComponentType, bool bl)
+        public void UpDataCarLocation(CarComponentType carComponentType, bool isEnterCheckRoad)
         {
-            subject3Controller.componentLocationDic[carComponentType].isEnterCheckRoad = bl;
+            subject3Controller.componentLocationDic[carComponentType].isEnterCheckRoad = isEnterCheckRoad;
             CheckEnterRoadState();
         }
 

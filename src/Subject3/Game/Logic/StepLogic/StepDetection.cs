@@ -25,17 +25,17 @@ namespace HotFix_Project.Src.Subject3.Game.Logic.StepLogic
         public float useMoreSecondGearTime = 0;
 
         #region 主动停车、制动一侧观两侧
-        public void Look_Left_Right(bool bl)
+        public void Look_Left_Right(bool isRight)
         {
-            EventManager.FireEvent("FinishStep", new EventData() { action = (bl ? "右" : "左") + "回看", data = true });
+            EventManager.FireEvent("FinishStep", new EventData() { action = (isRight ? "右" : "左") + "回看", data = true });
 
         }
         #endregion
 
         #region 单车画圆
-        public void AcceleratorPedal(bool bl)
+        public void AcceleratorPedal(bool pressed)
         {
-            if (bl)
+            if (pressed)
                 EventManager.FireEvent("FinishStep", new EventData() { action = "踩油门", data = true });
         }
         #endregion
