@@ -22,7 +22,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         /// True until a left lane change is credited. It is cleared on the first accepted
         /// HandleLine so the delayed FinishStep fires only once.
         /// </summary>
-        private bool changLineLock;
+        private bool changeLineLock;
 
         public override void Register()
         {
@@ -37,7 +37,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             EventManager.RegisterEventListener("StepOver", StepOverAll);
             EventManager.RegisterEventListener("HandleLine", ChangeLineToLeft);
             Subject3ControllerBridge.Instance.Crossing = true;
-            changLineLock = true;
+            changeLineLock = true;
             Subject3ControllerBridge.Instance.IsCrimpingLock = true;
             // The task is keyed by this text. CheckStartMove and Remove cancel it by the same
             // text, so all three must stay identical.
@@ -58,7 +58,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             EventManager.RemoveEventListener("ModuleButton", Look_Left_Right);
             EventManager.RemoveEventListener("StepOver", StepOverAll);
             EventManager.RemoveEventListener("HandleLine", ChangeLineToLeft);
-            changLineLock = true;
+            changeLineLock = true;
             Singleton<TaskManager>.Instance.RemoveTask("具备起步条件但超过10S未起步");
             Singleton<TaskManager>.Instance.RemoveTask("检查车辆速度");
             EventManager.RemoveEventListener("CarSpeed", CheckStartMove);
@@ -108,9 +108,9 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             // In either outermost lane no lane change is credited and the lock stays set, so a
             // later HandleLine can still succeed.
             if(Subject3ControllerBridge.Instance.CurrentCarLine == RoadLine.最外车道1 || Subject3ControllerBridge.Instance.CurrentCarLine == RoadLine.最外车道2) return;
-            if (changLineLock)
+            if (changeLineLock)
             {
-                changLineLock = false;
+                changeLineLock = false;
                 // Credit arrives 1.5 s later, while Crossing is cleared at once.
                 Singleton<TaskManager>.Instance.WaitTimeTodo(1.5f,() =>
                 {

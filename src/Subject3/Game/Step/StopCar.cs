@@ -151,7 +151,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         private void CloseRightLight(EventData data)
         {
             LightData c = (LightData)data.data;
-            int waitCloselightTine = (bridge as StopCarBridge).closeLightTime;
+            int waitCloseLightTime = (bridge as StopCarBridge).closeLightTime;
             if (c.light == CarTurnLight.Null)
             {
                 EventManager.FireEvent("FinishStep",new EventData(){action = "关右转灯",data = true});
@@ -160,10 +160,10 @@ namespace HotFix_Project.Src.Subject3.Game.Step
                 // FormatException if what remains is not an integer.
                 int time = int.Parse(TimeUtils.GetTimeUseS("车辆停稳").Replace("秒",""));
                 // Switching off too early costs 100, e.g. closeLightTime 3 with 2 s elapsed.
-                if (time < waitCloselightTine)
+                if (time < waitCloseLightTime)
                 {
-                    EventManager.FireEvent("OtherDeductScore",new EventData(){action = "车辆停稳后" +waitCloselightTine+"秒内不能关闭转向灯，扣100分",data = 100});
-                    EventManager.FireEvent("MoadlMessage",new EventData(){data = "车辆停稳后" +waitCloselightTine+ "秒内不能关闭转向灯，扣100分"});
+                    EventManager.FireEvent("OtherDeductScore",new EventData(){action = "车辆停稳后" +waitCloseLightTime+"秒内不能关闭转向灯，扣100分",data = 100});
+                    EventManager.FireEvent("MoadlMessage",new EventData(){data = "车辆停稳后" +waitCloseLightTime+ "秒内不能关闭转向灯，扣100分"});
                 }
                 
             }

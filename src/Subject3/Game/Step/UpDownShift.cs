@@ -64,7 +64,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             // call must come before the queue is filled. For key 2 ({"4","5","4"}) it marks the
             // last target with a leading space so it differs from the first. The arrays are
             // rebuilt on every Register, so the mark never stacks.
-            CheakFirstLastGear(Subject3Controller.instance.CurrentGear);
+            CheckFirstLastGear(Subject3Controller.instance.CurrentGear);
             foreach (string gear in (bridge as UpDownShiftBridge).gearOrder[Subject3Controller.instance.CurrentGear])
             {
                 (bridge as UpDownShiftBridge).order.Enqueue(gear);
@@ -84,7 +84,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         /// Sets isEquals when the first and last targets match, and prefixes the stored last target
         /// with a space. Among the tables built in Register, only key 2 does this.
         /// </summary>
-        private void CheakFirstLastGear(int gear)
+        private void CheckFirstLastGear(int gear)
         {
             string[] gears = (bridge as UpDownShiftBridge).gearOrder[gear];
             isEquals = false;
