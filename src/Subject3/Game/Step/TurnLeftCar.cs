@@ -33,10 +33,10 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             EventManager.RegisterEventListener("ModuleButton", Look_Left_Right);
             EventManager.RegisterEventListener("HandleFootBrakeActive", HitBrakes);
             EventManager.RegisterEventListener("StepOver", StepOverAll);
-            // StopLine and TurnRightPoint both handle SpecialPoint. One marks the crossing, and
+            // StopLine and TurnLeftPoint both handle SpecialPoint. One marks the crossing, and
             // the other scores lane, left signal and gear.
             EventManager.RegisterEventListener("SpecialPoint", StopLine);
-            EventManager.RegisterEventListener("SpecialPoint", TurnRightPoint);
+            EventManager.RegisterEventListener("SpecialPoint", TurnLeftPoint);
 
             if (Subject3ControllerBridge.Instance.CurrentTurnLight == CarTurnLight.Left)
             {
@@ -59,7 +59,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             EventManager.RemoveEventListener("HandleFootBrakeActive", HitBrakes);
             EventManager.RemoveEventListener("StepOver", StepOverAll);
             EventManager.RemoveEventListener("SpecialPoint", StopLine);
-            EventManager.RemoveEventListener("SpecialPoint", TurnRightPoint);
+            EventManager.RemoveEventListener("SpecialPoint", TurnLeftPoint);
         }
 
         public void HitBrakes(EventData data)
@@ -87,7 +87,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             }
         }
 
-        private void TurnRightPoint(EventData data)
+        private void TurnLeftPoint(EventData data)
         {
             Subject3Controller c = Subject3Controller.instance;
             switch (Ixdelin.ExamManager.Subject3Store.ExamRoom)
