@@ -96,8 +96,8 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         /// <param name="data"></param>
         private void Look_Left_Right(EventData data)
         {
-            EventButtonData c = (EventButtonData)data;
-            EventManager.FireEvent("FinishStep",new EventData(){action = c.Bl ? "右回看" :"左回看",data = true});
+            EventButtonData eventData = (EventButtonData)data;
+            EventManager.FireEvent("FinishStep",new EventData(){action = eventData.Bl ? "右回看" :"左回看",data = true});
         }
         /// <summary>
         /// 向左变道

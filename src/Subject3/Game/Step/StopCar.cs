@@ -68,8 +68,8 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         /// <param name="data"></param>
         private void Look_Left_Right(EventData data)
         {
-            EventButtonData c = (EventButtonData)data;
-            EventManager.FireEvent("FinishStep",new EventData(){action = (c.Bl ? "右" : "左") + "回看",data = true});
+            EventButtonData eventData = (EventButtonData)data;
+            EventManager.FireEvent("FinishStep",new EventData(){action = (eventData.Bl ? "右" : "左") + "回看",data = true});
         }
         /// <summary>
         /// 判断车辆与路面边缘的距离
@@ -150,9 +150,9 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         /// <param name="data"></param>
         private void CloseRightLight(EventData data)
         {
-            LightData c = (LightData)data.data;
+            LightData lightData = (LightData)data.data;
             int waitCloseLightTime = (bridge as StopCarBridge).closeLightTime;
-            if (c.light == CarTurnLight.Null)
+            if (lightData.light == CarTurnLight.Null)
             {
                 EventManager.FireEvent("FinishStep",new EventData(){action = "关右转灯",data = true});
                 TimeUtils.End("车辆停稳");

@@ -89,29 +89,29 @@ namespace HotFix_Project.Src.Subject3.Game.Step
 
         public IEnumerator Deviation()
         {
-            Subject3Controller c = Subject3Controller.instance;
-            WaitForSeconds fun = new WaitForSeconds(0.1f);
-            Vector3 v3 = c.Car.transform.position;
+            Subject3Controller controller = Subject3Controller.instance;
+            WaitForSeconds delay = new WaitForSeconds(0.1f);
+            Vector3 v3 = controller.Car.transform.position;
             Vector3 newPos = Vector3.zero ;
             // The car-to-normalizationCar offset is taken once when the watcher starts. Each tick
             // moves normalizationCar by that same offset, so its localPosition.x tracks sideways
             // drift relative to its parent.
-            Vector3 distance = c.Car.transform.position- c.normalizationCar.position;
+            Vector3 distance = controller.Car.transform.position- controller.normalizationCar.position;
             while (true)
             {
-                newPos = c.Car.transform.position - distance;
+                newPos = controller.Car.transform.position - distance;
                 
-                c.normalizationCar.position = newPos;
+                controller.normalizationCar.position = newPos;
 
                 // Drift past 0.6 on either side fails 不偏移 and stops this watcher. For example, x =
                 // -0.7 fails and x = 0.5 does not.
-                if (Mathf.Abs(c.normalizationCar.localPosition.x) > 0.6f)
+                if (Mathf.Abs(controller.normalizationCar.localPosition.x) > 0.6f)
                 {
                     EventManager.FireEvent("FinishStep", new EventData() { action = "不偏移", data = false });
                     isPass = false;
                     ILRuntimeWrapper.Instance.StopCoroutineHotfix("不偏移");
                 }
-                yield return fun;
+                yield return delay;
             }
             
         }

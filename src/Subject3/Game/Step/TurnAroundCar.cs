@@ -113,11 +113,11 @@ namespace HotFix_Project.Src.Subject3.Game.Step
 
         private void Look_Left_Right(EventData data)
         {
-            EventButtonData _data = (EventButtonData)data;
+            EventButtonData eventData = (EventButtonData)data;
             // Bl true records a right look-back, and false records a left one.
             EventManager.FireEvent("FinishStep", new EventData()
             {
-                action = (_data.Bl ? "右" : "左") + "回看",
+                action = (eventData.Bl ? "右" : "左") + "回看",
                 data = true,
             });
         }
@@ -145,7 +145,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         {
             if (specialPoint)
             {
-                Subject3Controller c = Subject3Controller.instance;
+                Subject3Controller controller = Subject3Controller.instance;
                 // The lane passes in RoadLine.First or when CurrentSortindex is 0.
                 EventManager.FireEvent("FinishStep", new EventData() { action = "走最左侧车道", data = Subject3Controller.instance.CurrentCarLine == RoadLine.First || subject3Instance.CurrentSortindex == 0 });
                 Subject3Controller.instance.Crossing = true;
@@ -154,7 +154,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
                 // If the signal is off or set to right, 左转灯 fails. Otherwise, a left signal timed
                 // under 3 seconds deducts 100 points. The reading is parsed as a number after its
                 // 秒 suffix is stripped.
-                if (c.TurnLight == CarTurnLight.Null || c.TurnLight == CarTurnLight.Right)
+                if (controller.TurnLight == CarTurnLight.Null || controller.TurnLight == CarTurnLight.Right)
                 {
                     EventManager.FireEvent("FinishStep", new EventData() { action = "左转灯", data = false });
                 }

@@ -69,10 +69,10 @@ namespace HotFix_Project.Src.Subject3.Game.Step
 
         private void Look_Left_Right(EventData data)
         {
-            EventButtonData _data = (EventButtonData)data;
+            EventButtonData eventData = (EventButtonData)data;
             EventManager.FireEvent("FinishStep", new EventData()
             {
-                action = (_data.Bl ? "右" : "左") + "回看",
+                action = (eventData.Bl ? "右" : "左") + "回看",
                 data = true,
             });
         }
@@ -89,7 +89,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
 
         private void TurnLeftPoint(EventData data)
         {
-            Subject3Controller c = Subject3Controller.instance;
+            Subject3Controller controller = Subject3Controller.instance;
             switch (Ixdelin.ExamManager.Subject3Store.ExamRoom)
             {
                 // These rooms skip lane, signal and gear scoring at the point altogether.
@@ -103,7 +103,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
                 default:
                     {
                         // Elsewhere, only RoadLine.First or RoadLine.Fourth is an allowed lane.
-                        if (c.CurrentCarLine != RoadLine.First && c.CurrentCarLine != RoadLine.Fourth)
+                        if (controller.CurrentCarLine != RoadLine.First && controller.CurrentCarLine != RoadLine.Fourth)
                         {
                             EventManager.FireEvent("MoadlMessage", new EventData() { data = "未行驶在规定车道，扣100分" });
                             EventManager.FireEvent("OtherDeductScore", new EventData() { action = "未行驶在规定车道，扣100分", data = 100 });
@@ -116,7 +116,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
 
             // If the signal is off or set to right, 左转灯 fails. Otherwise, a left signal timed
             // under 3 seconds deducts 100 points.
-            if (c.TurnLight == CarTurnLight.Null || c.TurnLight == CarTurnLight.Right)
+            if (controller.TurnLight == CarTurnLight.Null || controller.TurnLight == CarTurnLight.Right)
             {
                 EventManager.FireEvent("FinishStep", new EventData() { action = "左转灯", data = false });
             }
@@ -129,11 +129,11 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             TurnLeftMaxGear(data.action);
         }
 
-        private void TurnLeftMaxGear(string _msg = "")
+        private void TurnLeftMaxGear(string pointAction = "")
         {
             if (RCC_Settings.Instance.useAutomaticGear == false)
             {
-                if (_msg == "边角线")
+                if (pointAction == "边角线")
                 {
                     return;
                 }

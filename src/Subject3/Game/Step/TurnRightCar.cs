@@ -85,10 +85,10 @@ namespace HotFix_Project.Src.Subject3.Game.Step
 
         private void Look_Left_Right(EventData data)
         {
-            EventButtonData _data = (EventButtonData)data;
+            EventButtonData eventData = (EventButtonData)data;
             EventManager.FireEvent("FinishStep", new EventData()
             {
-                action = (_data.Bl ? "右" : "左") + "回看",
+                action = (eventData.Bl ? "右" : "左") + "回看",
                 data = true,
             });
         }
@@ -110,7 +110,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
 
         private void TurnRightPoint(EventData data)
         {
-            Subject3Controller c = Subject3Controller.instance;
+            Subject3Controller controller = Subject3Controller.instance;
             switch (Ixdelin.ExamManager.Subject3Store.ExamRoom)
             {
                 // These rooms skip lane, signal and gear scoring at the point altogether.
@@ -124,14 +124,14 @@ namespace HotFix_Project.Src.Subject3.Game.Step
                     {
                         // Elsewhere, only RoadLine.Second or RoadLine.Fourth is an allowed lane.
                         // An allowed lane is only logged.
-                        if (c.CurrentCarLine != RoadLine.Fourth && c.CurrentCarLine != RoadLine.Second)
+                        if (controller.CurrentCarLine != RoadLine.Fourth && controller.CurrentCarLine != RoadLine.Second)
                         {
                             EventManager.FireEvent("MoadlMessage", new EventData() { data = "未行驶在规定车道，扣100分" });
                             EventManager.FireEvent("OtherDeductScore", new EventData() { action = "未行驶在规定车道，扣100分", data = 100 });
                         }
                         else
                         {
-                            Logs.Log(c.CurrentCarLine);
+                            Logs.Log(controller.CurrentCarLine);
                         }
                         break;
                     }
@@ -142,7 +142,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
 
             // If the signal is off or set to left, 右转灯 fails. Otherwise, a right signal timed
             // under 3 seconds deducts 100 points.
-            if (c.TurnLight == CarTurnLight.Null || c.TurnLight == CarTurnLight.Left)
+            if (controller.TurnLight == CarTurnLight.Null || controller.TurnLight == CarTurnLight.Left)
             {
                 EventManager.FireEvent("FinishStep", new EventData() { action = "右转灯", data = false });
             }
