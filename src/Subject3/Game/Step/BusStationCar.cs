@@ -46,10 +46,10 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
             var eventData = (EventButtonData)data;
             // Bl true means the right-side button and false the left, so one handler serves both
             // mirror items.
-            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = eventData.Bl ? $"右回看" : $"左回看", data = true});
+            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = eventData.Bl ? "右回看" : "左回看", data = true});
         }
         public void HitBrakes(EventData data) {
-            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"轻踩刹车", data = true});
+            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "轻踩刹车", data = true});
         }
         public void CarSpeed(EventData data) {
             // This fires a fail on every sample above the limit, not just the first, for as long
@@ -63,14 +63,14 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
             // StepOver goes to every registered step, so each step acts only on its own project
             // value.
             if (((Exam3Project) data.data) == Exam3Project.公共汽车站) {
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"左回看", data = false});
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"右回看", data = false});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "左回看", data = false});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "右回看", data = false});
                 // Speed is reported as passing at the end, so only an earlier over-limit sample
                 // marks it failed. Which result stands for an item already reported is up to the
                 // FinishStep handler.
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"30码内", data = true});
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"轻踩刹车", data = false});
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"通过公共汽车站", data = true});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "30码内", data = true});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "轻踩刹车", data = false});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "通过公共汽车站", data = true});
             }
         }
     }

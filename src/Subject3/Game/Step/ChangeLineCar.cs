@@ -52,7 +52,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         void Look_Left_Right(EventData data) {
             var eventData = (EventButtonData) data;
             EventManager.FireEvent(EventConsts.FinishStep,
-                new EventData {action = eventData.Bl ? $"右回看" : $"左回看", data = true});
+                new EventData {action = eventData.Bl ? "右回看" : "左回看", data = true});
         }
         void ChangeCarLineLeft(EventData data) {
             // Lane events are ignored while the controller is in its init state.

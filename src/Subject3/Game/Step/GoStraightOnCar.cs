@@ -60,7 +60,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         }
         
         public void HitBrakes(EventData data) {
-            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"轻踩刹车", data = true});
+            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "轻踩刹车", data = true});
         }
         /// 速度
         public void CarSpeed(EventData data) {
@@ -72,7 +72,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         void Look_Left_Right(EventData data) {
             var eventData = (EventButtonData) data;
             EventManager.FireEvent(EventConsts.FinishStep,
-                new EventData {action = eventData.Bl ? $"右回看" : $"左回看", data = true});
+                new EventData {action = eventData.Bl ? "右回看" : "左回看", data = true});
         }
 
         void StopLine(EventData data) {

@@ -49,13 +49,13 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
             // The listener then removes itself, so the deduction happens at most once.
             if (Mathf.Abs(eventData.steerInput) > deviationMax) {
                 EventManager.FireEvent(EventConsts.OtherDeductScore, new EventData {action="方向操控不稳，扣100分",data=100});
-                EventManager.FireEvent(EventConsts.MoadlMessage, new EventData {data=$"方向操控不稳，扣100分"});
+                EventManager.FireEvent(EventConsts.MoadlMessage, new EventData {data="方向操控不稳，扣100分"});
                 EventManager.RemoveEventListener(EventConsts.SteerChange, MonitorSteerChange);
             }
         }
         //监听踩住刹车
         public void HitBrakes(EventData data) {
-            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"踩刹车", data = true});
+            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "踩刹车", data = true});
         }
         //结束考试
         public void StepOverAll(EventData data) {

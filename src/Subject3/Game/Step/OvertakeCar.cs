@@ -59,7 +59,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         void Look_Left(EventData data) {
             var eventData = (EventButtonData) data;
             if (!eventData.Bl) {
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"左回看", data = true});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "左回看", data = true});
             }
         }
         //向左变道
@@ -103,7 +103,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         void Look_Right(EventData data) {
             var eventData = (EventButtonData) data;
             if (eventData.Bl) {
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"右回看", data = true});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "右回看", data = true});
             }
         }
         //返回原车道

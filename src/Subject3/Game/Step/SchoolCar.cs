@@ -32,10 +32,10 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         void Look_Left_Right(EventData data) {
             var eventData = (EventButtonData)data;
             // Bl selects the side: true reports the right mirror check and false the left.
-            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = eventData.Bl ? $"右回看" : $"左回看", data = true});
+            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = eventData.Bl ? "右回看" : "左回看", data = true});
         }
         public void HitBrakes(EventData data) {
-            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"轻踩刹车", data = true});
+            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "轻踩刹车", data = true});
         }
         /// 速度
         public void CarSpeed(EventData data) {
@@ -48,11 +48,11 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
             // Closing reports: mirror checks and braking default to failed, and speed and passing
             // the zone default to passed.
             if (((Exam3Project) data.data) == Exam3Project.学校区域) {
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"左回看", data = false});
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"右回看",data = false});
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"30码内", data = true});
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"轻踩刹车",data = false});
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"通过学校区域",data = true});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "左回看", data = false});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "右回看",data = false});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "30码内", data = true});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "轻踩刹车",data = false});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "通过学校区域",data = true});
             }
         }
     }

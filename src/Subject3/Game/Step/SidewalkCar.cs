@@ -68,7 +68,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
             EventManager.RemoveEventListener(EventConsts.StepOver, StepOverAll);
         }
         public void HitBrakes(EventData data) {
-            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"轻踩刹车", data = true});
+            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "轻踩刹车", data = true});
         }
         /// 速度
         public void CarSpeed(EventData data) {
@@ -80,9 +80,9 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
             // This step has no mirror items to close. Only braking, speed and passing the crossing
             // are reported.
             if (((Exam3Project) data.data) == Exam3Project.人行横道) {
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"轻踩刹车", data = false});
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"30码内", data = true});
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"通过人行横道", data = true});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "轻踩刹车", data = false});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "30码内", data = true});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "通过人行横道", data = true});
             }
         }
     }
