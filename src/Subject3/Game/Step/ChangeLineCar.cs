@@ -73,7 +73,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "左转灯", data = false});
                 // At the end only the road line is compared. A change that keeps the same RoadLine
                 // value but a different sort index reports false here.
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "变更车道", data = initRoad == Subject3Controller.instance.CurrentCarLine ? false : true});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "变更车道", data = initRoad != Subject3Controller.instance.CurrentCarLine});
             }
         }
         public void CarSpeed(EventData data) {

@@ -63,9 +63,9 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
                 // Unlike the other steps, speed is also judged from the current speed at the
                 // moment the step ends. A car at 31 then fails even if no sample fired earlier.
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData
-                    {action = "30码内", data = Subject3Controller.instance.CurrentSpeed <= maxCarSpeed ? true : false});
+                    {action = "30码内", data = Subject3Controller.instance.CurrentSpeed <= maxCarSpeed});
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData
-                    {action = "道内靠右", data = Subject3Controller.instance.CurrentCarLine == RoadLine.Right ? true : false});
+                    {action = "道内靠右", data = Subject3Controller.instance.CurrentCarLine == RoadLine.Right});
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "踩刹车", data = false});
             }
         }

@@ -91,7 +91,6 @@ namespace HotFix_Project.Src.Subject3.Game.Step
         {
             Subject3Controller controller = Subject3Controller.instance;
             WaitForSeconds delay = new WaitForSeconds(0.1f);
-            Vector3 v3 = controller.Car.transform.position;
             Vector3 newPos = Vector3.zero ;
             // The car-to-normalizationCar offset is taken once when the watcher starts. Each tick
             // moves normalizationCar by that same offset, so its localPosition.x tracks sideways

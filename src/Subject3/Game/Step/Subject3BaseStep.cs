@@ -54,7 +54,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
             // still used up.
             if (bridge.readText == "" || bridge.readText == null || bridge.readText == "\\") { }
             else
-                EventManager.FireEvent("TextToVoice", (EventData)new TtsEventData()
+                EventManager.FireEvent("TextToVoice", new TtsEventData()
                 {
                     data = bridge.readText,
                     OnSpeakComplete = speakCallBack
@@ -141,7 +141,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step
                     }
 
 
-                    EventManager.FireEvent("TextToVoice", (EventData)new TtsEventData()
+                    EventManager.FireEvent("TextToVoice", new TtsEventData()
                     {
                         data = endSpeakText
                     });
