@@ -52,7 +52,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
         void Look_Left_Right(EventData data) {
             var eventData = (EventButtonData) data;
             EventManager.FireEvent(EventConsts.FinishStep,
-                new EventData {action = eventData.Bl ? $"右回看" : $"左回看", data = true});
+                new EventData {action = eventData.Bl ? "右回看" : "左回看", data = true});
         }
         void ChangeCarLineLeft(EventData data) {
             // Lane events are ignored while the controller is in its init state.
@@ -73,7 +73,7 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "左转灯", data = false});
                 // At the end only the road line is compared. A change that keeps the same RoadLine
                 // value but a different sort index reports false here.
-                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "变更车道", data = initRoad == Subject3Controller.instance.CurrentCarLine ? false : true});
+                EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "变更车道", data = initRoad != Subject3Controller.instance.CurrentCarLine});
             }
         }
         public void CarSpeed(EventData data) {

@@ -49,13 +49,13 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
             // The listener then removes itself, so the deduction happens at most once.
             if (Mathf.Abs(eventData.steerInput) > deviationMax) {
                 EventManager.FireEvent(EventConsts.OtherDeductScore, new EventData {action="方向操控不稳，扣100分",data=100});
-                EventManager.FireEvent(EventConsts.MoadlMessage, new EventData {data=$"方向操控不稳，扣100分"});
+                EventManager.FireEvent(EventConsts.MoadlMessage, new EventData {data="方向操控不稳，扣100分"});
                 EventManager.RemoveEventListener(EventConsts.SteerChange, MonitorSteerChange);
             }
         }
         //监听踩住刹车
         public void HitBrakes(EventData data) {
-            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = $"踩刹车", data = true});
+            EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "踩刹车", data = true});
         }
         //结束考试
         public void StepOverAll(EventData data) {
@@ -63,9 +63,9 @@ namespace HotFix_Project.Src.Subject3.Game.Step {
                 // Unlike the other steps, speed is also judged from the current speed at the
                 // moment the step ends. A car at 31 then fails even if no sample fired earlier.
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData
-                    {action = "30码内", data = Subject3Controller.instance.CurrentSpeed <= maxCarSpeed ? true : false});
+                    {action = "30码内", data = Subject3Controller.instance.CurrentSpeed <= maxCarSpeed});
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData
-                    {action = "道内靠右", data = Subject3Controller.instance.CurrentCarLine == RoadLine.Right ? true : false});
+                    {action = "道内靠右", data = Subject3Controller.instance.CurrentCarLine == RoadLine.Right});
                 EventManager.FireEvent(EventConsts.FinishStep, new EventData {action = "踩刹车", data = false});
             }
         }
