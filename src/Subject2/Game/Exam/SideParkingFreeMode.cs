@@ -214,7 +214,7 @@ namespace HotFix_Project.Subject2.Game.Exam
 
             // Finishes once the front point is visible in the right mirror camera and lies within
             // 3 units of the rear right wheel.
-            var isCamera = Utils.IsVisibleInCamera(_carControllerV3.rightMirrorCamera, _sideParkingData.frontPoint);
+            var isInView = Utils.IsVisibleInCamera(_carControllerV3.rightMirrorCamera, _sideParkingData.frontPoint);
             var pos = _sideParkingData.frontPoint.position;
             var distanceRaycast =
                 RaycastUtil.GetRaycastWithLayer(pos,
@@ -222,7 +222,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                     1 << LayerMask.NameToLayer("Player"));
             if (distanceRaycast != null)
             {
-                if (isCamera)
+                if (isInView)
                 {
                     if (!_isTaskWorked)
                     {
@@ -249,14 +249,14 @@ namespace HotFix_Project.Subject2.Game.Exam
                 return false;
             }
 
-            var isCamera = Utils.IsVisibleInCamera(_carControllerV3.leftMirrorCamera, _sideParkingData.backPoint);
-            var rearLeftRaycast =
+            var isInView = Utils.IsVisibleInCamera(_carControllerV3.leftMirrorCamera, _sideParkingData.backPoint);
+            var rearRightRaycast =
                 RaycastUtil.GetRaycastTransformWithLayer(_carControllerV3.RearRightWheelTransform.position,
                     -_car.forward, 5f, 1 << LayerMask.NameToLayer("BorderLine"));
             // A border line within 5 units behind the rear right wheel counts the same as seeing
             // the back point in the left mirror.
-            if (rearLeftRaycast != null) isCamera = true;
-            if (isCamera)
+            if (rearRightRaycast != null) isInView = true;
+            if (isInView)
             {
                 TaskManager.Instance.RemoveTask(HIGH_LIGHT_FRONT_POINT);
                 if (_isTeachingMode)
@@ -333,15 +333,15 @@ namespace HotFix_Project.Subject2.Game.Exam
             _isStepFinished = _carControllerV3.currentGear >= 0 && !_isParking;
             if (_isStepFinished)
             {
-                var signControl = Subject2LightManager.Instance;
+                var lightManager = Subject2LightManager.Instance;
                 // No light and no lit time costs 10 points. A left light lit for more than 0 but
                 // under 3 seconds also costs 10. Any other state costs nothing.
-                if (!signControl.IsLighting && signControl.LightTime <= 0)
+                if (!lightManager.IsLighting && lightManager.LightTime <= 0)
                 {
                     ExamBase.Instance.ReduceScore("起步未打左转向灯,扣十分", 10);
                 }
-                else if (signControl.IsLighting && signControl.Light == CarTurnLight.Left &&
-                         signControl.LightTime > 0 && signControl.LightTime < 3)
+                else if (lightManager.IsLighting && lightManager.Light == CarTurnLight.Left &&
+                         lightManager.LightTime > 0 && lightManager.LightTime < 3)
                 {
                     ExamBase.Instance.ReduceScore("打转向灯不足三秒钟,扣十分", 10);
                 }
@@ -386,9 +386,9 @@ namespace HotFix_Project.Subject2.Game.Exam
             return false;
         }
 
-        private void OnParking(EventData obj)
+        private void OnParking(EventData eventData)
         {
-            _isParking = (bool)obj.data;
+            _isParking = (bool)eventData.data;
             // The count rises first and is then checked. A first stop without the line pushed is
             // undone and costs 100 points, so FirstParked keeps waiting.
             if (_isParking) _parkedCount++;
@@ -520,11 +520,11 @@ namespace HotFix_Project.Subject2.Game.Exam
 
         private void CheckRoute()
         {
-            var carPos = _carControllerV3.FrontLeftWheelTransform.position;
+            var wheelPosition = _carControllerV3.FrontLeftWheelTransform.position;
             // Casts from the front-left wheel toward the rear-left wheel. Any hit on a
             // SideParkingData area at teardown costs 100 points.
-            var area = RaycastUtil.GetRaycastTransformWithLayer(carPos,
-                _carControllerV3.RearLeftWheelTransform.position - carPos, 5f,
+            var area = RaycastUtil.GetRaycastTransformWithLayer(wheelPosition,
+                _carControllerV3.RearLeftWheelTransform.position - wheelPosition, 5f,
                 1 << LayerMask.NameToLayer("Area"));
             if (area)
             {
