@@ -264,7 +264,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                     EventManager.FireEvent("OpenGuidDialog", new EventData { data = "回正" });
                 }
 
-                TaskManager.Instance.AddTask(HighRightPoint(), HIGH_LIGHT_BACK_POINT);
+                TaskManager.Instance.AddTask(HighLightRightPoint(), HIGH_LIGHT_BACK_POINT);
                 return true;
             }
 
@@ -439,7 +439,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             }
         }
 
-        private IEnumerator HighRightPoint()
+        private IEnumerator HighLightRightPoint()
         {
             // Hides the front point, which the previous step left blinking.
             _isHighLighting = false;
