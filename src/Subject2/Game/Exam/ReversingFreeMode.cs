@@ -251,8 +251,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             // Only checked while the car is rolling backwards. Within 1.2 units of the right
             // border line the line blinks. Once the car is farther away but still within the
             // 5-unit ray, the step ends.
-            var flag = !_isParking &&_carControllerV3.direction == -1;
-            if (flag)
+            if (!_isParking &&_carControllerV3.direction == -1)
             {
                 if (Time.frameCount % 2 == 0)
                 {
@@ -517,8 +516,7 @@ namespace HotFix_Project.Subject2.Game.Exam
         private bool ReversingLeft()
         {
             // Same pattern as ReversingRight, measured from the left border line.
-            var flag = !_isParking &&_carControllerV3.direction == -1;
-            if (flag)
+            if (!_isParking &&_carControllerV3.direction == -1)
             {
                 if (Time.frameCount % 2 == 0)
                 {
