@@ -770,7 +770,7 @@ namespace HotFix_Project.Subject2.Game.Exam
         }
 
         /// <summary>
-        /// Restart from the result dialog. The score is reset only in Usual mode, then blinking
+        /// Restart from the result dialog. The score is reset only in Free mode, then blinking
         /// tasks and highlights are stopped and the car goes back to the start of area A.
         /// </summary>
         private void ResetState()
@@ -844,7 +844,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             }
 
             _parkCount = 0;
-            // TeachingOnly leaves the car running and shows no result dialog.
+            // Teach mode leaves the car running and shows no result dialog.
             if (ExamStore.check != CheckMode.Teach)
             {
                 EventManager.FireEvent("AbsoultStopCar", null);
