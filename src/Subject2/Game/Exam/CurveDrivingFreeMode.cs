@@ -79,7 +79,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighLightSteerPoint);
             Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighLightRightLine);
             Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighLightLeftLine);
-            Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighRightMiddlePoint);
+            Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighLightRightMiddlePoint);
         }
 
         public override void RemoveListener()
@@ -88,7 +88,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             EventManager.RemoveEventListener("ParkingOrRunning", OnParking);
         }
 
-        bool HighRightMiddlePoint()
+        bool HighLightRightMiddlePoint()
         {
             if (!_isTaskWorked)
             {
