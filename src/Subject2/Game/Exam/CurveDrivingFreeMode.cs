@@ -328,11 +328,11 @@ namespace HotFix_Project.Subject2.Game.Exam
                 TaskManager.Instance.AddTask(OnLeftLineLight(), HighLightLeftLineCoro, false, true);
                 _isTaskWorked = true;
             }
-            RayCastInfo distance = GetDistance();
+            RayCastInfo borderHit = GetDistance();
             // A hit counts only if its parent has the same name as the left line's grandparent,
             // and only within 7 units.
-            bool flag = distance != null && distance.item != null && distance.item.transform.parent.name.Equals(_curveData.leftLine.parent.parent.name);
-            _isStepFinished = flag && distance.distance > 0f && distance.distance < 7f;
+            bool isCurveBorder = borderHit != null && borderHit.item != null && borderHit.item.transform.parent.name.Equals(_curveData.leftLine.parent.parent.name);
+            _isStepFinished = isCurveBorder && borderHit.distance > 0f && borderHit.distance < 7f;
             if (_isStepFinished)
             {
                 _isTaskWorked = false;

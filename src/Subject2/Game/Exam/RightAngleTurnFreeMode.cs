@@ -353,10 +353,10 @@ namespace HotFix_Project.Subject2.Game.Exam
             }
         }
 
-        private void OnParking(EventData obj)
+        private void OnParking(EventData eventData)
         {
             // Any stop during this item is reported as stopping midway.
-            bool isStop = (bool) obj.data;
+            bool isStop = (bool) eventData.data;
             if (isStop)
             {
                 EventManager.FireEvent("StopMidway", null);

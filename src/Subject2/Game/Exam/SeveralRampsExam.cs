@@ -233,16 +233,16 @@ namespace HotFix_Project.Subject2.Game.Exam
             bool isFirstStop = _parkedCount == 1;
             if (_angle < 90f && !_isParking)
             {
-                Subject2LightManager instance = Subject2LightManager.Instance;
-                if (instance.IsLighting == false && instance.LightTime <= 0 && isFirstStop == true)
+                Subject2LightManager lightManager = Subject2LightManager.Instance;
+                if (lightManager.IsLighting == false && lightManager.LightTime <= 0 && isFirstStop == true)
                 {
                     ExamBase.Instance.ReduceScore("起步未打左转向灯,扣十分", 10);
                 }
-                else if (instance.IsLighting)
+                else if (lightManager.IsLighting)
                 {
                     // The comparison includes 3: a left indicator that has been on for exactly 3 s
                     // is still penalised.
-                    if (instance.Light == CarTurnLight.Left && instance.LightTime <= 3 && isFirstStop == true)
+                    if (lightManager.Light == CarTurnLight.Left && lightManager.LightTime <= 3 && isFirstStop == true)
                     {
                         ExamBase.Instance.ReduceScore("打转向灯不足三秒钟,扣十分", 10);
                     }

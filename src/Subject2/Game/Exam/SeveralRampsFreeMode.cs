@@ -287,22 +287,22 @@ namespace HotFix_Project.Subject2.Game.Exam
         /// </summary>
         private bool RestartCar()
         {
-            bool stop = _parkedCount == 1;
+            bool isFirstStop = _parkedCount == 1;
             if (_angle < 90 && !_isParking)
             {
                 Logs.Log("执行到这里" + _angle + "  --- " + !_isParking);
                 //起步判断是否打开左转向灯(前半段)
                 Subject2LightManager lightManager = Subject2LightManager.Instance;
                 Logs.Log(
-                    $"灯光开启{lightManager.IsLighting}  开启时间 {lightManager.LightTime} 开启灯{lightManager.Light} 是否停过车 {stop}");
-                if (!lightManager.IsLighting && lightManager.LightTime <= 0 && stop)
+                    $"灯光开启{lightManager.IsLighting}  开启时间 {lightManager.LightTime} 开启灯{lightManager.Light} 是否停过车 {isFirstStop}");
+                if (!lightManager.IsLighting && lightManager.LightTime <= 0 && isFirstStop)
                 {
                     Logs.Log("未打转向灯");
                     ExamBase.Instance.ReduceScore("起步未打左转向灯,扣十分", 10);
                 }
                 //起步判断是否打开左转向灯(后半段)
                 else if (lightManager.IsLighting && lightManager.Light == CarTurnLight.Left &&
-                         lightManager.LightTime <= 3 && stop)
+                         lightManager.LightTime <= 3 && isFirstStop)
                 {
                     Logs.Log("打转向灯未超过三秒");
                     ExamBase.Instance.ReduceScore("打转向灯不足三秒钟,扣十分", 10);
