@@ -264,7 +264,7 @@ namespace HotFix_Project.Subject2.Game.Exam
 
         private void SteerChange(EventData eventData)
         {
-            var steerData = (float) ((EventSteerData) eventData).steerInput;
+            var steerData = ((EventSteerData) eventData).steerInput;
             // Steering past -180 triggers a single turn-signal check. _isLighted is set even when
             // the signal was on, so no later steering can cost the 10 points. Only ResetState
             // clears it.
@@ -354,7 +354,6 @@ namespace HotFix_Project.Subject2.Game.Exam
                     ScreenShotUtil.Instance.GetShot(_carControllerV3.topCamera,
                         texture2D =>
                         {
-                            var eventName = "ExamMessageBox";
                             var data = new ExamMessageEventData
                             {
                                 head = "考试完成",
@@ -367,7 +366,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                                 ResetEvnt = ResetState,
                                 isPass = true
                             };
-                            EventManager.FireEvent(eventName, data);
+                            EventManager.FireEvent("ExamMessageBox", data);
                         });
                 }
                 else
@@ -375,7 +374,6 @@ namespace HotFix_Project.Subject2.Game.Exam
                     ScreenShotUtil.Instance.GetShot(_carControllerV3.topCamera,
                         texture2D =>
                         {
-                            var eventName = "ExamMessageBox";
                             var data = new ExamMessageEventData
                             {
                                 head = "考试失败",
@@ -388,7 +386,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                                 isPass = false,
                                 ResetEvnt = ResetState
                             };
-                            EventManager.FireEvent(eventName, data);
+                            EventManager.FireEvent("ExamMessageBox", data);
                         });
                 }
             }

@@ -319,12 +319,10 @@ namespace HotFix_Project.Subject2.Game.Exam
                 EventManager.FireEvent("AbsoultStopCar", null);
                 _carControllerV3.KillEngine();
 
-                string eventType;
                 PracticeMessageEventData data;
                 // 80 points or more gets isPass = true.
                 if (ScoreManager.Instance.Score >= 80)
                 {
-                    eventType = "PracticeEndMessageBox";
                     data = new PracticeMessageEventData
                     {
                         head = "练习完成", title = "练习项目: 直角转弯",
@@ -334,11 +332,10 @@ namespace HotFix_Project.Subject2.Game.Exam
                         ResetEvnt = ResetState, isPass = true
                     };
 
-                    EventManager.FireEvent(eventType, data);
+                    EventManager.FireEvent("PracticeEndMessageBox", data);
                 }
                 else
                 {
-                    eventType = "PracticeEndMessageBox";
                     data = new PracticeMessageEventData
                     {
                         head = "练习完成", title = "练习项目: 直角转弯",
@@ -348,7 +345,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                         ResetEvnt = ResetState, isPass = false
                     };
 
-                    EventManager.FireEvent(eventType, data);
+                    EventManager.FireEvent("PracticeEndMessageBox", data);
                 }
             }
         }
@@ -365,8 +362,7 @@ namespace HotFix_Project.Subject2.Game.Exam
 
         private void SteerChange(EventData eventData)
         {
-            EventSteerData data = (EventSteerData) eventData;
-            float steerInput = data.steerInput;
+            float steerInput = ((EventSteerData) eventData).steerInput;
             // Checked once per attempt. The first steering input below -180 deducts 10 if no
             // indicator is on, and _isLighted is then set whether or not points were taken.
             if (steerInput < -180f && !_isLighted)

@@ -351,7 +351,6 @@ namespace HotFix_Project.Subject2.Game.Exam
                     // top-camera capture has been taken.
                     ScreenShotUtil.Instance.GetShot(_carControllerV3.topCamera, (texture2D) =>
                     {
-                        string eventType = "ExamMessageBox";
                         ExamMessageEventData data = new ExamMessageEventData
                         {
                             head = "考试完成", title = "坡道起步",
@@ -361,15 +360,13 @@ namespace HotFix_Project.Subject2.Game.Exam
                             ExitEvent = Utils.BackToSubject2Home, ResetEvnt = ResetState, isPass = true
                         };
 
-                        EventManager.FireEvent(eventType, data);
+                        EventManager.FireEvent("ExamMessageBox", data);
                     }, 0f);
                 }
                 else
                 {
-                    string eventType;
                     ScreenShotUtil.Instance.GetShot(_carControllerV3.topCamera, (texture2D) =>
                     {
-                        eventType = "ExamMessageBox";
                         ExamMessageEventData data = new ExamMessageEventData
                         {
                             head = "考试失败", title = "坡道起步", score = ScoreManager.Instance.Score,
@@ -378,7 +375,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                             ExitEvent = Utils.BackToSubject2Home,
                             isPass = false, ResetEvnt = ResetState
                         };
-                        EventManager.FireEvent(eventType, data);
+                        EventManager.FireEvent("ExamMessageBox", data);
                     }, 0f);
                 }
             }

@@ -453,7 +453,6 @@ namespace HotFix_Project.Subject2.Game.Exam
                 EventManager.FireEvent("AbsoultStopCar");
                 if (ScoreManager.Instance.Score >= 80)
                 {
-                    string key = "PracticeEndMessageBox";
                     data = new PracticeMessageEventData
                     {
                         head = "练习完成",
@@ -464,11 +463,10 @@ namespace HotFix_Project.Subject2.Game.Exam
                         ResetEvnt = ResetState,
                         isPass = true
                     };
-                    EventManager.FireEvent(key, data);
+                    EventManager.FireEvent("PracticeEndMessageBox", data);
                 }
                 else
                 {
-                    string key = "PracticeEndMessageBox";
                     data = new PracticeMessageEventData
                     {
                         head = "练习完成",
@@ -479,7 +477,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                         ResetEvnt = ResetState,
                         isPass = false
                     };
-                    EventManager.FireEvent(key, data);
+                    EventManager.FireEvent("PracticeEndMessageBox", data);
                 }
             }
         }
