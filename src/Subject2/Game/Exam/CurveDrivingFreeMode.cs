@@ -79,7 +79,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighLightSteerPoint);
             Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighLightRightLine);
             Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighLightLeftLine);
-            Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighRightMiddlePoint);
+            Ixdelin.Base.Singleton<StepManager>.Instance.AddStep(HighLightRightMiddlePoint);
         }
 
         public override void RemoveListener()
@@ -88,7 +88,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             EventManager.RemoveEventListener("ParkingOrRunning", OnParking);
         }
 
-        bool HighRightMiddlePoint()
+        bool HighLightRightMiddlePoint()
         {
             if (!_isTaskWorked)
             {
@@ -328,11 +328,11 @@ namespace HotFix_Project.Subject2.Game.Exam
                 TaskManager.Instance.AddTask(OnLeftLineLight(), HighLightLeftLineCoro, false, true);
                 _isTaskWorked = true;
             }
-            RayCastInfo distance = GetDistance();
+            RayCastInfo borderHit = GetDistance();
             // A hit counts only if its parent has the same name as the left line's grandparent,
             // and only within 7 units.
-            bool flag = distance != null && distance.item != null && distance.item.transform.parent.name.Equals(_curveData.leftLine.parent.parent.name);
-            _isStepFinished = flag && distance.distance > 0f && distance.distance < 7f;
+            bool isCurveBorder = borderHit != null && borderHit.item != null && borderHit.item.transform.parent.name.Equals(_curveData.leftLine.parent.parent.name);
+            _isStepFinished = isCurveBorder && borderHit.distance > 0f && borderHit.distance < 7f;
             if (_isStepFinished)
             {
                 _isTaskWorked = false;

@@ -233,16 +233,16 @@ namespace HotFix_Project.Subject2.Game.Exam
             bool isFirstStop = _parkedCount == 1;
             if (_angle < 90f && !_isParking)
             {
-                Subject2LightManager instance = Subject2LightManager.Instance;
-                if (instance.IsLighting == false && instance.LightTime <= 0 && isFirstStop == true)
+                Subject2LightManager lightManager = Subject2LightManager.Instance;
+                if (lightManager.IsLighting == false && lightManager.LightTime <= 0 && isFirstStop == true)
                 {
                     ExamBase.Instance.ReduceScore("起步未打左转向灯,扣十分", 10);
                 }
-                else if (instance.IsLighting)
+                else if (lightManager.IsLighting)
                 {
                     // The comparison includes 3: a left indicator that has been on for exactly 3 s
                     // is still penalised.
-                    if (instance.Light == CarTurnLight.Left && instance.LightTime <= 3 && isFirstStop == true)
+                    if (lightManager.Light == CarTurnLight.Left && lightManager.LightTime <= 3 && isFirstStop == true)
                     {
                         ExamBase.Instance.ReduceScore("打转向灯不足三秒钟,扣十分", 10);
                     }
@@ -351,7 +351,6 @@ namespace HotFix_Project.Subject2.Game.Exam
                     // top-camera capture has been taken.
                     ScreenShotUtil.Instance.GetShot(_carControllerV3.topCamera, (texture2D) =>
                     {
-                        string eventType = "ExamMessageBox";
                         ExamMessageEventData data = new ExamMessageEventData
                         {
                             head = "考试完成", title = "坡道起步",
@@ -361,15 +360,13 @@ namespace HotFix_Project.Subject2.Game.Exam
                             ExitEvent = Utils.BackToSubject2Home, ResetEvnt = ResetState, isPass = true
                         };
 
-                        EventManager.FireEvent(eventType, data);
+                        EventManager.FireEvent("ExamMessageBox", data);
                     }, 0f);
                 }
                 else
                 {
-                    string eventType;
                     ScreenShotUtil.Instance.GetShot(_carControllerV3.topCamera, (texture2D) =>
                     {
-                        eventType = "ExamMessageBox";
                         ExamMessageEventData data = new ExamMessageEventData
                         {
                             head = "考试失败", title = "坡道起步", score = ScoreManager.Instance.Score,
@@ -378,7 +375,7 @@ namespace HotFix_Project.Subject2.Game.Exam
                             ExitEvent = Utils.BackToSubject2Home,
                             isPass = false, ResetEvnt = ResetState
                         };
-                        EventManager.FireEvent(eventType, data);
+                        EventManager.FireEvent("ExamMessageBox", data);
                     }, 0f);
                 }
             }
