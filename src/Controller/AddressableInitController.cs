@@ -298,20 +298,20 @@ namespace HotFix_Project.Controller
                         }
 
                         Logs.LogInfo("reportName " + reportName);
-                        var asyncOpeartion = AddressableUtil.LoadAssetAsync<TextAsset>(reportName);
-                        asyncOpeartion.Completed += (handle) =>
+                        var asyncOperation = AddressableUtil.LoadAssetAsync<TextAsset>(reportName);
+                        asyncOperation.Completed += (handle) =>
                         {
                             if (handle.Result == null)
                             {
                                 Logs.LogError("未找到的录像文件");
-                                AddressableUtil.Release(asyncOpeartion);
+                                AddressableUtil.Release(asyncOperation);
                                 return;
                             }
 
                             FSPManager.instance.fspStatus = JsonConvert.DeserializeObject<FSPData>(handle.Result.text);
                             Ixdelin.Event.EventManager.FireEvent("OnReplayReady", null);
                             Fire();
-                            AddressableUtil.Release(asyncOpeartion);
+                            AddressableUtil.Release(asyncOperation);
                         };
                     }
                 }

@@ -28,7 +28,7 @@ namespace HotFix_Project.Controller
             _rpmChild = DashBoardBridge.rpm.GetChild(0);
             EventManager.RegisterEventListener("ReadyToStart", OnReady);
             EventManager.RegisterEventListener("BackToPreviousScene", OnBack);
-            Singleton<TaskManager>.Instance.AddTask(UpdataSpeedText(), UpdateSpeedCoro, false, true);
+            Singleton<TaskManager>.Instance.AddTask(UpdateSpeedText(), UpdateSpeedCoro, false, true);
             Singleton<TimeManager>.Instance.onUpdate += Update;
 
             // Fallback lookup in case "ReadyToStart" has already fired. OnReady overwrites it with
@@ -73,7 +73,7 @@ namespace HotFix_Project.Controller
         }
 
         //设置仪表数据
-        private IEnumerator UpdataSpeedText() //迭代器：为了降低update对cpu的消耗
+        private IEnumerator UpdateSpeedText() //迭代器：为了降低update对cpu的消耗
         {
             // A single WaitForSeconds is reused for every pass.
             WaitForSeconds delay = new WaitForSeconds(0.2f);
