@@ -345,9 +345,9 @@ namespace HotFix_Project.Controller
 
         private void OnDestroy()
         {
-            foreach (var VARIABLE in abCache)
+            foreach (var handle in abCache)
             {
-                AddressableUtil.Release(VARIABLE);
+                AddressableUtil.Release(handle);
             }
         }
     }

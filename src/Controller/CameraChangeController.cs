@@ -25,7 +25,7 @@ namespace HotFix_Project.Controller
             _cameraType = ECameraType.Fps;
         }
 
-        private GameObject Find()
+        private GameObject FindTpsCamera()
         {
             // FindObjectsOfTypeAll also returns inactive objects, so a disabled third-person
             // camera is still found. Throws if none has TPSCameraController.
@@ -46,7 +46,7 @@ namespace HotFix_Project.Controller
             // Both transforms are set only here, so "ChangeCamera" must not arrive before
             // "ReadyToStart".
             fpsCamera = Object.FindObjectOfType<RCC_Camera>().transform;
-            tpsCamera = Find().transform;
+            tpsCamera = FindTpsCamera().transform;
         }
 
         private void OnChangeCamera(EventData obj)

@@ -23,9 +23,9 @@ namespace HotFix_Project.Controller
         {
             // Every object tagged HideOnTeach is destroyed before the map is set up.
             GameObject[] gameObjects = GameObject.FindGameObjectsWithTag("HideOnTeach");
-            foreach (var VARIABLE in gameObjects)
+            foreach (var hiddenObject in gameObjects)
             {
-                Object.Destroy(VARIABLE);
+                Object.Destroy(hiddenObject);
             }
             
             GameObject go = GameObject.FindGameObjectWithTag("Player");
