@@ -170,12 +170,12 @@ namespace HotFix_Project.Subject2.Manager
         {
             // The event data is the line's key. A key already pressed is ignored until
             // ResetUIState.
-            string m = eventData.data.ToString();
-            if (pushedLines.Contains(m))
+            string lineKey = eventData.data.ToString();
+            if (pushedLines.Contains(lineKey))
             {
                 return;
             }
-            pushedLines.Add(m);
+            pushedLines.Add(lineKey);
             string message = "汽车压到实线,扣一百分";
             EventManager.FireEvent("ShowMessage", new EventData { data = message });
             Score -= 100;
@@ -193,14 +193,14 @@ namespace HotFix_Project.Subject2.Manager
             {
                 return;
             }
-            string m = eventData.data.ToString();
+            string lineKey = eventData.data.ToString();
             // Shares pushedLines with OnPushDeathLine, so a key counted by either handler is not
             // counted again.
-            if (pushedLines.Contains(m))
+            if (pushedLines.Contains(lineKey))
             {
                 return;
             }
-            pushedLines.Add(m);
+            pushedLines.Add(lineKey);
             string message = "汽车压到库位边线,扣一百分";
             EventManager.FireEvent("ShowMessage", new EventData { data = message });
             Score -= 100;

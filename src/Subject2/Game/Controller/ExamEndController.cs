@@ -48,7 +48,7 @@ namespace HotFix_Project.Subject2.Game.Controller
                 EventManager.FireEvent("KillEngine");
                 // The result box is shown from the screenshot callback, after the capture
                 // completes.
-                ScreenShotUtil.Instance.GetShot(_topCamera, GetTexture, 0f);
+                ScreenShotUtil.Instance.GetShot(_topCamera, ShowFailedResult, 0f);
             }
 
             Logs.LogInfo("isfinish" + ScoreManager.Instance.isFinish);
@@ -67,7 +67,7 @@ namespace HotFix_Project.Subject2.Game.Controller
         /// <summary>
         /// This path always reports a failed exam, with both pass flags set to false.
         /// </summary>
-        private void GetTexture(Texture2D texture2D)
+        private void ShowFailedResult(Texture2D texture2D)
         {
             Playback_Settings.Instance.pass = false;
             EventManager.FireEvent("ExamMessageBox", new ExamMessageEventData
