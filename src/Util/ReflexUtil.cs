@@ -18,8 +18,7 @@ namespace HotFix_Project.Util
                 // Only public static properties are found. A missing name leaves propertyInfo
                 // null, and the next line throws. A non-string value fails the cast.
                 PropertyInfo propertyInfo = type.GetProperty(fieldName, BindingFlags.Static | BindingFlags.Public);
-                string Value = (string)(propertyInfo.GetValue(null));
-                return Value;
+                return (string)propertyInfo.GetValue(null);
             }
             catch (Exception e)
             {

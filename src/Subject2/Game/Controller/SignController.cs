@@ -51,8 +51,7 @@ namespace HotFix_Project.Subject2.Game.Controller
             // An unknown name leaves both the sign and the highlight flag unchanged.
             if (!_positions.ContainsKey(pos)) return;
             _sign.SetActive(true);
-            var position = _positions[pos];
-            _sign.transform.localPosition = position;
+            _sign.transform.localPosition = _positions[pos];
             _isHighLighting = true;
         }
 
