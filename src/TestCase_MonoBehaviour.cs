@@ -9,7 +9,7 @@ namespace HotFix_Project
 
         public void Test2()
         {
-            UnityEngine.Debug.Log($"!!! SomeMonoBehaviour2.Test2");
+            UnityEngine.Debug.Log("!!! SomeMonoBehaviour2.Test2");
         }
     }
 
