@@ -18,8 +18,7 @@ namespace Ixdelin.Tasks
             {
                 if (!_instance)
                 {
-                    var go = new GameObject("[Ixdelin.TaskRunner]");
-                    _instance = go.AddComponent<TaskRunner>();
+                    _instance = new GameObject("[Ixdelin.TaskRunner]").AddComponent<TaskRunner>();
                 }
 
                 return _instance;
