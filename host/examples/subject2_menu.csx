@@ -2,8 +2,7 @@
 GlobalStore.SceneName = "Subject2Menu";
 foreach (var name in new[] { "SwitchPage", "ExamAreaChange", "ShowMessage" })
 {
-    var eventName = name;
-    EventManager.RegisterEventListener(eventName, e => Console.WriteLine($"事件 {eventName}: {e.data}"));
+    EventManager.RegisterEventListener(name, e => Console.WriteLine($"事件 {name}: {e.data}"));
 }
 
 var menu = Create("HotFix_Project.Controller.ModuleBtnClick");
