@@ -28,11 +28,11 @@ area.examArea = ExamArea.Reversing;
 trigger.AddComponent<ReversingData>();
 
 var car = new GameObject("car").AddComponent<RCC_CarControllerV3>();
-foreach (var wheel in new[] { "FL", "FR", "RL", "RR" })
+foreach (var wheelName in new[] { "FL", "FR", "RL", "RR" })
 {
-    var w = new GameObject(wheel).transform;
-    w.SetParent(car.transform);
-    w.localPosition = new Vector3(wheel[1] == 'L' ? -0.8f : 0.8f, 0, wheel[0] == 'F' ? 1.3f : -1.3f);
+    var wheel = new GameObject(wheelName).transform;
+    wheel.SetParent(car.transform);
+    wheel.localPosition = new Vector3(wheelName[1] == 'L' ? -0.8f : 0.8f, 0, wheelName[0] == 'F' ? 1.3f : -1.3f);
 }
 car.FrontLeftWheelTransform = car.transform.Find("FL");
 car.FrontRightWheelTransform = car.transform.Find("FR");
