@@ -42,7 +42,7 @@ namespace HotFix_Project.Tests
         private string[] Names => Fired.Select(f => f.name).ToArray();
 
         [Fact]
-        public void J1_NewVersion_LoadsQueue_ThenOnInitFinish_ThenStartEngine()
+        public void NewVersion_LoadsQueue_ThenOnInitFinish_ThenStartEngine()
         {
             var dash = new GameObject("dash") { tag = "DashBoard" };
             var face = Subject2Scene.Child(dash.transform, "face", Vector3.zero).gameObject;
@@ -66,7 +66,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J1_ExamTeach_LoadsRecordingFromContentFolder_ThenReplayReady()
+        public void ExamTeach_LoadsRecordingFromContentFolder_ThenReplayReady()
         {
             ContentFolder = Temp();
             File.WriteAllText(Path.Combine(ContentFolder, "临沂罗庄线自动挡.json"), "{\"frames\":[{\"t\":0,\"position\":[1,2,3],\"rotation\":[0,0,0]}]}");
@@ -83,7 +83,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J1_ExamTeach_WithoutRecording_NeverStartsEngine()
+        public void ExamTeach_WithoutRecording_NeverStartsEngine()
         {
             ContentFolder = Temp();
             Subject3Store.ExamRoom = "无录像线";
@@ -97,7 +97,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J1_EmptyQueue_ClosesPanelWithoutStartEngine()
+        public void EmptyQueue_ClosesPanelWithoutStartEngine()
         {
             Loader("subject1", CheckMode.Free, "Subject2Menu");
             Assert.Contains("[错误] 缺少需要加载的包名", Logged);
@@ -110,7 +110,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J1_OldVersion_HandsQueueToBridge_Slip7_OnDestroyDoesNotThrow()
+        public void OldVersion_HandsQueueToBridge_OnDestroyDoesNotThrow()
         {
             GlobalStore.Version = "1.5.4.9";
             AddressInitBridge.GetInitQueue = null;
@@ -148,7 +148,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J2_Subject2_SideParkingClick_ThenStart()
+        public void Subject2_SideParkingClick_ThenStart()
         {
             var m = Menu("Subject2Menu");
             Click("侧方停车");
@@ -168,7 +168,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J2_Subject3_ProjectClick_ThenPractice()
+        public void Subject3_ProjectClick_ThenPractice()
         {
             var m = Menu("Subject3Menu");
             Subject3Store.mode = Mode.Exam;
@@ -185,7 +185,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J2_MockExam_PerMenuAndVersion()
+        public void MockExam_PerMenuAndVersion()
         {
             Menu("Subject3Menu");
             GlobalStore.VideoTeachName = "";
@@ -207,7 +207,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J2_RoutesAndPlaces()
+        public void RoutesAndPlaces()
         {
             Menu("Subject3Menu");
             Click("临沂郯城线");
@@ -224,7 +224,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J2_EmptyAndUnknownNames()
+        public void EmptyAndUnknownNames()
         {
             var m = Menu("Subject3Menu");
             Playback_Settings.Instance.projectName = "x";
@@ -247,7 +247,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J2_StartButtons()
+        public void StartButtons()
         {
             var m = Create(C + "ModuleBtnClick");
             GlobalStore.SceneName = "Subject2Menu";
@@ -276,7 +276,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J3_ChangeCamera_TogglesFpsAndTps()
+        public void ChangeCamera_TogglesFpsAndTps()
         {
             GlobalStore.SceneName = "Subject3Menu";
             var fps = new GameObject("fps").AddComponent<RCC_Camera>();
@@ -297,7 +297,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J3_NoTpsCamera_ThrowsClearMessage()
+        public void NoTpsCamera_ThrowsClearMessage()
         {
             new GameObject("fps").AddComponent<RCC_Camera>();
             Call(Create(C + "CameraChangeController"), "Init");
@@ -321,7 +321,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J4_Chair_StepsAndLimits()
+        public void Chair_StepsAndLimits()
         {
             var seat = Chair();
             Adjust(ChairAction.Up);
@@ -338,7 +338,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J4_Chair_UnknownActionLogsAndStays()
+        public void Chair_UnknownActionLogsAndStays()
         {
             var seat = Chair();
             Adjust(ChairAction.Up);
@@ -359,7 +359,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J5_Dashboard_NeedlesAndText_StopOnBack()
+        public void Dashboard_NeedlesAndText_StopOnBack()
         {
             var (speed, rpm) = Dash();
             var car = new GameObject("car").AddComponent<RCC_CarControllerV3>();
@@ -379,7 +379,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J5_Dashboard_NoCar_SkipsUpdates()
+        public void Dashboard_NoCar_SkipsUpdates()
         {
             var (speed, rpm) = Dash();
             Frames(30);
@@ -391,7 +391,7 @@ namespace HotFix_Project.Tests
         private static double R(float f) => System.Math.Round(f, 4);
 
         [Fact]
-        public void J6_Minimap_SetsUpOnReplayReady_RotatingOneRoom()
+        public void Minimap_SetsUpOnReplayReady_RotatingOneRoom()
         {
             var hide = new GameObject("hide") { tag = "HideOnTeach" };
             var car = new GameObject("car") { tag = "Player" };
@@ -413,7 +413,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J7_Replay_ReadyToStart_ThenPlayback_ThenBackMenu()
+        public void Replay_ReadyToStart_ThenPlayback_ThenBackMenu()
         {
             var car = new GameObject("car").AddComponent<RCC_CarControllerV3>();
             car.autoGear = CurrentGears.R;
@@ -451,7 +451,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J8_ReplayList_OneItemPerFile()
+        public void ReplayList_OneItemPerFile()
         {
             var root = Temp();
             var file = Path.Combine(root, "subject2", "张三&倒车入库&90.json");
@@ -467,7 +467,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J8_ReplayList_CreatesMissingFolder_AndClearsOldItems()
+        public void ReplayList_CreatesMissingFolder_AndClearsOldItems()
         {
             var root = Temp();
             var list = ReplayList(root);
@@ -497,7 +497,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J9_RequireDetails_NumberedTexts()
+        public void RequireDetails_NumberedTexts()
         {
             Details("Subject2Menu", "倒车入库");
             Assert.Equal("1、a\n2、b\n", RequireDetailsBridge.GetRequireBody());
@@ -507,7 +507,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J9_RequireDetails_UnknownOrNullKey_Empty()
+        public void RequireDetails_UnknownOrNullKey_Empty()
         {
             Details("Subject3Menu", "倒车入库");
             Assert.Equal("", RequireDetailsBridge.GetRequireBody());

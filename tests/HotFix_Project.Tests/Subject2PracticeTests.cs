@@ -15,7 +15,7 @@ using Xunit;
 namespace HotFix_Project.Tests
 {
     /// <summary>
-    /// J16, J18-J21, J23: the exercise checks AreaManager creates when the car enters an area, their steps run on frames
+    /// The exercise checks AreaManager creates when the car enters an area, their steps run on frames
     /// as the car moves, their rules and end boxes. The car starts at the point Reversing (origin) facing +z, crosses the
     /// area's data box (Area layer, z 5) and enters at the gate (z 7); the course pieces sit around z 15.
     /// </summary>
@@ -119,7 +119,7 @@ namespace HotFix_Project.Tests
             Assert.Equal((1, 95), (Events("StopMidway").Count, Score));
         }
 
-        // ---- J16 ReversingFreeMode ----
+        // ---- ReversingFreeMode ----
 
         /// <summary>
         /// Bay pieces around the bay pose (0, 15): lines beside the car, front points 0.8 behind it, rear points ahead of
@@ -172,7 +172,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J16_MenuPractice_ReversingRouteOnFrames_PassBoxOnLeaving()
+        public void MenuPractice_ReversingRouteOnFrames_PassBoxOnLeaving()
         {
             GlobalStore.SceneName = "Subject2Menu";
             var menu = Create("HotFix_Project.Controller.ModuleBtnClick");
@@ -195,7 +195,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J16_TeachingCheck_GuideDialogsFollowTheSteps_NoBox()
+        public void TeachingCheck_GuideDialogsFollowTheSteps_NoBox()
         {
             Stores(ExamArea.Reversing, CheckMode.Teach, Mode.Teach);
             Bay(Scene<ReversingData>());
@@ -215,7 +215,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J16_OddStopOffTheLine_StopMidwayAndTakenBackOutOfTheCount()
+        public void OddStopOffTheLine_StopMidwayAndTakenBackOutOfTheCount()
         {
             Stores(ExamArea.Reversing, CheckMode.Free, Mode.Teach);
             Bay(Scene<ReversingData>());
@@ -231,7 +231,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J16_BayStopOutsideTheBay_StopMidway_TheBayStepWaitsForACountedStop()
+        public void BayStopOutsideTheBay_StopMidway_TheBayStepWaitsForACountedStop()
         {
             Stores(ExamArea.Reversing, CheckMode.Teach, Mode.Teach);
             Bay(Scene<ReversingData>());
@@ -258,7 +258,7 @@ namespace HotFix_Project.Tests
         [InlineData(ExamArea.SideParking, Mode.Teach)]
         [InlineData(ExamArea.CurveDriving, Mode.Teach)]
         [InlineData(ExamArea.SeveralRamps, Mode.Exam)]
-        public void J16_J18_J20_J22_NoAreaBehind_DeductedAndNothingRunsOnTheMissingData(ExamArea area, Mode mode)
+        public void NoAreaBehind_DeductedAndNothingRunsOnTheMissingData(ExamArea area, Mode mode)
         {
             Stores(area, CheckMode.Teach, mode);
             Object.Destroy(Scene<ReversingData>().gameObject);
@@ -270,7 +270,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J16_AreaBehindWithoutReversingData_EnteringThrows()
+        public void AreaBehindWithoutReversingData_EnteringThrows()
         {
             Stores(ExamArea.Reversing, CheckMode.Free, Mode.Teach);
             Scene<SideParkingData>();
@@ -279,7 +279,7 @@ namespace HotFix_Project.Tests
             Assert.Equal("未找到ReversingData组件", Assert.Throws<System.Exception>(Gate).Message);
         }
 
-        // ---- J18 SideParkingFreeMode ----
+        // ---- SideParkingFreeMode ----
 
         /// <summary>
         /// The right line to push (tagged PushLine, z 19), the bay's back line (BorderLine, z 12-13: 0.7 behind the rear
@@ -319,7 +319,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J18_SideParkingRoute_SignalHeld_StepsGuideAndPassBox()
+        public void SideParkingRoute_SignalHeld_StepsGuideAndPassBox()
         {
             Stores(ExamArea.SideParking, CheckMode.Teach, Mode.Teach);
             var init = Said("InitGuidMessage");
@@ -335,7 +335,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J18_FirstStopOffTheLine_UndoneAndDeducted_NoSignalAtStartCostsTen()
+        public void FirstStopOffTheLine_UndoneAndDeducted_NoSignalAtStartCostsTen()
         {
             Stores(ExamArea.SideParking, CheckMode.Free, Mode.Teach);
             SideParkingCourse();
@@ -352,7 +352,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J18_NotFullyInTheBay_DeductedOnStoppingOnly()
+        public void NotFullyInTheBay_DeductedOnStoppingOnly()
         {
             Stores(ExamArea.SideParking, CheckMode.Free, Mode.Teach);
             var messages = Said("ShowMessage");
@@ -368,7 +368,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J18_EightyAtTheEnd_IsAPass()
+        public void SideParking_EightyAtTheEnd_IsAPass()
         {
             Stores(ExamArea.SideParking, CheckMode.Free, Mode.Teach);
             SideParkingCourse();
@@ -379,7 +379,7 @@ namespace HotFix_Project.Tests
             Assert.Equal((80, true), (Score, Box.isPass));
         }
 
-        // ---- J19 GenerallyCheck (the right-angle course serves J21 too) ----
+        // ---- GenerallyCheck (the right-angle course serves RightAngleTurnFreeMode too) ----
 
         /// <summary>
         /// The turn's front line 20 ahead, its left front line at (-8, 15): in the left mirror only once the car has
@@ -412,7 +412,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J19_RightAngleExam_SignalOn_BorderCameraFollowsTheTurn_PassBox()
+        public void RightAngleExam_SignalOn_BorderCameraFollowsTheTurn_PassBox()
         {
             Stores(ExamArea.RightAngleTurn, CheckMode.Exam, Mode.Exam);
             RightAngleCourse();
@@ -428,7 +428,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J19_CurveExam_LongStopOnly_OneReverseDeduction_FirstLinePushOnly_FailBox()
+        public void CurveExam_LongStopOnly_OneReverseDeduction_FirstLinePushOnly_FailBox()
         {
             Stores(ExamArea.CurveDriving, CheckMode.Exam, Mode.Exam);
             Scene<CurveDrivingData>();
@@ -453,7 +453,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J19_RightAngleExam_NoWallBehindTheGate_LoggedAndDeducted_SignalCheckedOnce()
+        public void RightAngleExam_NoWallBehindTheGate_LoggedAndDeducted_SignalCheckedOnce()
         {
             Stores(ExamArea.RightAngleTurn, CheckMode.Exam, Mode.Exam);
             Object.Destroy(Scene<RightTurnData>().gameObject);
@@ -472,7 +472,7 @@ namespace HotFix_Project.Tests
         [Theory]
         [InlineData(CheckMode.Teach, Mode.Teach)]
         [InlineData(CheckMode.Exam, Mode.Exam)]
-        public void J19_J21_AreaBehindWithoutTurnData_LoggedAndNothingRunsOnIt(CheckMode check, Mode mode)
+        public void AreaBehindWithoutTurnData_LoggedAndNothingRunsOnIt(CheckMode check, Mode mode)
         {
             Stores(ExamArea.RightAngleTurn, check, mode);
             Scene<ReversingData>();
@@ -484,7 +484,7 @@ namespace HotFix_Project.Tests
             Assert.DoesNotContain("Exception", Logged);
         }
 
-        // ---- J20 CurveDrivingFreeMode ----
+        // ---- CurveDrivingFreeMode ----
 
         /// <summary>
         /// The left line point (Point layer, z 20); a border mark of the left line's curve (BorderLine, a child of the
@@ -500,7 +500,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J20_CurveTeaching_StepsOnFrames_LastStepLastsUntilTheCurveIsLeft_PassBox()
+        public void CurveTeaching_StepsOnFrames_LastStepLastsUntilTheCurveIsLeft_PassBox()
         {
             Stores(ExamArea.CurveDriving, CheckMode.Teach, Mode.Teach);
             CurveCourse();
@@ -521,7 +521,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J20_CurvePractice_OnlyStopsOfTwoSecondsCostFive_FirstLinePushOnly()
+        public void CurvePractice_OnlyStopsOfTwoSecondsCostFive_FirstLinePushOnly()
         {
             Stores(ExamArea.CurveDriving, CheckMode.Free, Mode.Teach);
             CurveCourse();
@@ -539,10 +539,10 @@ namespace HotFix_Project.Tests
             Assert.False(Box.isPass);
         }
 
-        // ---- J21 RightAngleTurnFreeMode ----
+        // ---- RightAngleTurnFreeMode ----
 
         [Fact]
-        public void J21_RightAngleTeaching_SignalOn_LinesCameraAndHandleFollowTheTurn_PassBox()
+        public void RightAngleTeaching_SignalOn_LinesCameraAndHandleFollowTheTurn_PassBox()
         {
             Stores(ExamArea.RightAngleTurn, CheckMode.Teach, Mode.Teach);
             var dialogs = Said("OpenGuidDialog");
@@ -562,7 +562,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J21_RightAnglePractice_NoSignalCostsTenOnce_StopIsMidway_NoBox()
+        public void RightAnglePractice_NoSignalCostsTenOnce_StopIsMidway_NoBox()
         {
             Stores(ExamArea.RightAngleTurn, CheckMode.Free, Mode.Teach);
             var messages = Said("ShowMessage");
@@ -580,7 +580,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J21_EightyAtTheEnd_IsAPass()
+        public void RightAngleTurn_EightyAtTheEnd_IsAPass()
         {
             Stores(ExamArea.RightAngleTurn, CheckMode.Teach, Mode.Teach);
             RightAngleCourse();
@@ -592,7 +592,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J21_LeftBeforeTheLine_TheLineStaysHidden()
+        public void LeftBeforeTheLine_TheLineStaysHidden()
         {
             Stores(ExamArea.RightAngleTurn, CheckMode.Teach, Mode.Teach);
             var line = RightAngleCourse().rightLine.gameObject;
@@ -601,7 +601,7 @@ namespace HotFix_Project.Tests
             Assert.All(Enumerable.Range(0, 90), _ => { Frames(1); Assert.False(line.activeSelf); });
         }
 
-        // ---- J23 SeveralRampsFreeMode ----
+        // ---- SeveralRampsFreeMode ----
 
         /// <summary>
         /// The stop line 1.8 before the bumper at the stop pose (0, 15), a StopLine box under the bumper there (tagged
@@ -618,7 +618,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J23_RampTeaching_StopAtTheLine_SignalHeld_PassBox()
+        public void RampTeaching_StopAtTheLine_SignalHeld_PassBox()
         {
             Stores(ExamArea.SeveralRamps, CheckMode.Teach, Mode.Teach);
             var dialogs = Said("OpenGuidDialog");
@@ -644,7 +644,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J23_RampRules_NearLineAndWideGap_RollBackOnce_LaterStopMidway_NoSignal()
+        public void RampRules_NearLineAndWideGap_RollBackOnce_LaterStopMidway_NoSignal()
         {
             Stores(ExamArea.SeveralRamps, CheckMode.Exam, Mode.Teach);
             RampCourse("NearStopLine", 0.5f);
@@ -669,7 +669,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J23_StopLineMissingAtFirst_PollSkipsThosePasses_ThenFindsTheLine()
+        public void StopLineMissingAtFirst_PollSkipsThosePasses_ThenFindsTheLine()
         {
             Stores(ExamArea.SeveralRamps, CheckMode.Teach, Mode.Teach);
             var d = RampCourse();
@@ -684,7 +684,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J23_LeftBeforeTheStopLine_TheLinesStayHidden()
+        public void LeftBeforeTheStopLine_TheLinesStayHidden()
         {
             Stores(ExamArea.SeveralRamps, CheckMode.Teach, Mode.Teach);
             var d = RampCourse();
@@ -695,7 +695,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J23_AreaBehindWithoutRampData_NothingPolled()
+        public void AreaBehindWithoutRampData_NothingPolled()
         {
             Stores(ExamArea.SeveralRamps, CheckMode.Teach, Mode.Teach);
             Scene<ReversingData>();
@@ -706,7 +706,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J23_NoRampAreaBehind_DeductedAndNothingPolled_LeavingWithoutAStopDeducted()
+        public void NoRampAreaBehind_DeductedAndNothingPolled_LeavingWithoutAStopDeducted()
         {
             Stores(ExamArea.SeveralRamps, CheckMode.Teach, Mode.Teach);
             Object.Destroy(Scene<RampsMessageData>().gameObject);

@@ -17,7 +17,7 @@ using Xunit;
 namespace HotFix_Project.Tests
 {
     /// <summary>
-    /// 科目二 jobs J10-J14: score keeping, the area flow, line triggers, hint lines and sign, the exam end.
+    /// 科目二: score keeping, the area flow, line triggers, hint lines and sign, the exam end.
     /// </summary>
     public class Subject2Tests : WorldTest
     {
@@ -114,7 +114,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J10_ReduceScoreThenDeathLine_ClampsAtZeroAndLogsInExam()
+        public void ReduceScoreThenDeathLine_ClampsAtZeroAndLogsInExam()
         {
             Course(CheckMode.Exam);
             Fire("ReduceScore", 10);
@@ -126,7 +126,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J10_LineKeysCountOnceUntilResetUIState_CutLineAndStopNeedAnArea_CurveStopCostsFive()
+        public void LineKeysCountOnceUntilResetUIState_CutLineAndStopNeedAnArea_CurveStopCostsFive()
         {
             Course(CheckMode.Free, ExamArea.CurveDriving);
             Fire("PushCutLine", "RL");
@@ -151,7 +151,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J10_BelowEighty_EndsTheExamOnlyInPlaybackModeOutsideAReplay()
+        public void BelowEighty_EndsTheExamOnlyInPlaybackModeOutsideAReplay()
         {
             Course(CheckMode.Exam);
             Listen("ExamEnd");
@@ -173,7 +173,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J11_CompositeCourse_FiveAreasFinishedEndInTheOverallBox()
+        public void CompositeCourse_FiveAreasFinishedEndInTheOverallBox()
         {
             Course(CheckMode.Exam, ExamArea.SideParking);
             Assert.Equal(Vector3.zero, car.transform.position);
@@ -196,7 +196,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J11_CompositeCourse_EightyPasses_ResetRestartsTheTimerAndThePoll()
+        public void CompositeCourse_EightyPasses_ResetRestartsTheTimerAndThePoll()
         {
             Course(CheckMode.Exam);
             Listen("PracticeEndMessageBox");
@@ -225,9 +225,8 @@ namespace HotFix_Project.Tests
             Assert.True(blink.activeSelf);
         }
 
-        // Issue 9 item 9: the first commit logged _areaMsg[area.examArea] before the null test, so the bare hit ended the poll.
         [Fact]
-        public void J11_AreaPoll_KeepsPollingPastAnAreaLayerHitWithoutAreaChange_AndBlinksEachAreaOnce()
+        public void AreaPoll_KeepsPollingPastAnAreaLayerHitWithoutAreaChange_AndBlinksEachAreaOnce()
         {
             Course(CheckMode.Exam);
             var bare = Subject2Scene.Box("bare", "Area", new Vector3(0, 0, 3), Vector3.one);
@@ -249,7 +248,7 @@ namespace HotFix_Project.Tests
 
         // A single-area exam from the menu: check Free, mode Exam, the chosen area SideParking.
         [Fact]
-        public void J11_SingleArea_PlacedAtItsPoint_WrongAreaReplayAndOtherTagsIgnored_EnterThenLeave()
+        public void SingleArea_PlacedAtItsPoint_WrongAreaReplayAndOtherTagsIgnored_EnterThenLeave()
         {
             Course(CheckMode.Free, ExamArea.SideParking);
             Assert.Equal(new Vector3(50, 0, 0), car.transform.position);
@@ -276,7 +275,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J12_DeathLineUnderAWheel_DeductsThroughScoreManager_RepeatedKeyIgnored()
+        public void DeathLineUnderAWheel_DeductsThroughScoreManager_RepeatedKeyIgnored()
         {
             Course(CheckMode.Free);
             Pass(ExamArea.Reversing);
@@ -289,7 +288,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J12_EachTagAndLayer_GivesItsEventPerArea()
+        public void EachTagAndLayer_GivesItsEventPerArea()
         {
             Course(CheckMode.Exam);
             Listen("PushDeathLine", "PushCurveLine", "PushCutLine", "PushBorderLine", "CarBodyOutOfLine");
@@ -322,7 +321,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J13_Sign_MovesToTheNamedPoint()
+        public void Sign_MovesToTheNamedPoint()
         {
             Course(CheckMode.Free, ExamArea.Reversing, "SignController");
             var sign = HotFix_Project.Base.Singleton<SignController>.Instance;
@@ -334,7 +333,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J13_Sign_UnknownNameChangesNothing_CloseHides_AndIsSafeBeforeReadyToStart()
+        public void Sign_UnknownNameChangesNothing_CloseHides_AndIsSafeBeforeReadyToStart()
         {
             var early = (SignController)Create(Ns + "Game.Controller.SignController");
             Call(early, "Init");
@@ -349,7 +348,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J13_HintAndBorderHintLines_TrueOnlyFlags_FalseHides()
+        public void HintAndBorderHintLines_TrueOnlyFlags_FalseHides()
         {
             HintLineBridge.target = new GameObject("hint").transform;
             BorderHintBridge.target = new GameObject("border").transform;
@@ -369,7 +368,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J14_ExamEnd_ShowsTheFailureBox_TearsDownOnce_AndResetRestarts()
+        public void ExamEnd_ShowsTheFailureBox_TearsDownOnce_AndResetRestarts()
         {
             Course(CheckMode.Exam, ExamArea.Reversing, "ExamEndController");
             Listen("ResetUIState");
@@ -398,7 +397,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J15_Reversing_FourCountedStops_PassBox()
+        public void Reversing_FourCountedStops_PassBox()
         {
             Course(CheckMode.Exam);
             Listen("PlayBackRec");
@@ -422,7 +421,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J15_Reversing_StopsOffTheLineOrOutOfTheBayRollBackOrCost100_CountdownRunsOut()
+        public void Reversing_StopsOffTheLineOrOutOfTheBayRollBackOrCost100_CountdownRunsOut()
         {
             Course(CheckMode.Exam);
             Pass(ExamArea.Reversing);
@@ -445,7 +444,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J17_SideParking_StopOnTheLine_ReverseIn_SignalledPullOut_PassBox()
+        public void SideParking_StopOnTheLine_ReverseIn_SignalledPullOut_PassBox()
         {
             Course(CheckMode.Exam);
             Line(-0.8f, -3);
@@ -471,7 +470,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J17_SideParking_StopBeforeTheLine_ReversingUnsignalled_NotInTheBay_ThirdStop_Countdown()
+        public void SideParking_StopBeforeTheLine_ReversingUnsignalled_NotInTheBay_ThirdStop_Countdown()
         {
             Course(CheckMode.Exam);
             Pass(ExamArea.SideParking);
@@ -487,9 +486,8 @@ namespace HotFix_Project.Tests
             Assert.Equal(new[] { "中途停车,扣一百分", "倒车未打右转向灯,扣十分", "未完全停入车库,扣一百分", "中途停车,扣一百分", "在规定时间内未完成,扣一百分" }, Shown());
         }
 
-        // Issue 14 item 2: the first commit timed the left signal here, so a right one on for 1 s cost nothing.
         [Fact]
-        public void J17_SideParking_ReversingWithTheRightSignalOnUnder3sCosts10()
+        public void SideParking_ReversingWithTheRightSignalOnUnder3sCosts10()
         {
             Course(CheckMode.Exam);
             Pass(ExamArea.SideParking);
@@ -503,9 +501,8 @@ namespace HotFix_Project.Tests
             Assert.Equal(90, score.Score);
         }
 
-        // Issue 9 item 6: the first commit deducted only when the left signal was on for 0 s, so no signal cost nothing.
         [Fact]
-        public void J17_SideParking_PullingAwayWithNoSignalCosts10_ShortSignalCosts10()
+        public void SideParking_PullingAwayWithNoSignalCosts10_ShortSignalCosts10()
         {
             Course(CheckMode.Exam);
             Line(-0.8f, -3);
@@ -522,7 +519,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J22_Ramp_StopOnTheLine_SignalledStart_PassBox()
+        public void Ramp_StopOnTheLine_SignalledStart_PassBox()
         {
             Ramp(false, 0.3f);
             Listen("OpenOrCloseBorderCamera");
@@ -548,7 +545,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J22_Ramp_NearLineAndWideGapCost10Each_UnsignalledStart10_LaterStopMidway()
+        public void Ramp_NearLineAndWideGapCost10Each_UnsignalledStart10_LaterStopMidway()
         {
             Ramp(true, 1f);
             Drive(0);
@@ -562,7 +559,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J22_Ramp_RollBack10Once_Then100Past30cm_StopOffTheLine100()
+        public void Ramp_RollBack10Once_Then100Past30cm_StopOffTheLine100()
         {
             Ramp(false, 0.3f);
             Drive(-3.1f);
@@ -576,7 +573,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J22_Ramp_LeftWithoutStopping_Costs100_FailBox()
+        public void Ramp_LeftWithoutStopping_Costs100_FailBox()
         {
             Ramp(false, 0.3f);
             Pass(ExamArea.SeveralRamps);

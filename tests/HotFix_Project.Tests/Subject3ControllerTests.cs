@@ -10,7 +10,7 @@ using Bridge = Ixdelin.HotFix.Subject3ControllerBridge;
 
 namespace HotFix_Project.Tests
 {
-    /// <summary>The hot-fix 科目三 controller wired to the main one as the scene wires it, started by the first frame (J24, J25, J26).</summary>
+    /// <summary>The hot-fix 科目三 controller wired to the main one as the scene wires it, started by the first frame.</summary>
     public class Subject3ControllerTests : WorldTest
     {
         private object s3;
@@ -68,7 +68,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_SceneStart_HandsOverSettingsAndGearBands_RegistersTheListeners()
+        public void SceneStart_HandsOverSettingsAndGearBands_RegistersTheListeners()
         {
             Start(false, scene =>
             {
@@ -99,7 +99,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_Overspeed_DeductsOncePerTextIntoTopRecords()
+        public void Overspeed_DeductsOncePerTextIntoTopRecords()
         {
             Start();
             var scores = new List<float>();
@@ -127,7 +127,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_BorderCollision_Deducts100FromTheScore()
+        public void BorderCollision_Deducts100FromTheScore()
         {
             Start();
             Fire("BorderCollision");
@@ -138,7 +138,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_StopMidway_OncePerStopOutsideInitStateAndPullingOver()
+        public void StopMidway_OncePerStopOutsideInitStateAndPullingOver()
         {
             Start();
             Fire("CarSpeed", 5f);
@@ -158,7 +158,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_SteerAngle_DeductsBeyondTheAngleAndRearmsWithin()
+        public void SteerAngle_DeductsBeyondTheAngleAndRearmsWithin()
         {
             Start();
             EventManager.FireEvent("SteerChange", new EventSteerData { steerInput = 90 });
@@ -171,7 +171,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_Gears_ManualSkipsAndReverse_AutomaticReverse()
+        public void Gears_ManualSkipsAndReverse_AutomaticReverse()
         {
             Start(automatic: false);
             foreach (var gear in new[] { 1, 3, 1, -1, 0, -2, 2, -2, 0 })
@@ -190,7 +190,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_Neutral_TimedOnlyAfterFirstGearAndStoppedByAGear()
+        public void Neutral_TimedOnlyAfterFirstGearAndStoppedByAGear()
         {
             Start();
             Set("SetNullGearTime", 2);
@@ -210,7 +210,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_FirstGearDistance_Over55Deducts_PullingOverStopsIt()
+        public void FirstGearDistance_Over55Deducts_PullingOverStopsIt()
         {
             Start();
             Fire("HandChangeGear", 0);
@@ -238,7 +238,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_Clutch_HeldPastLimitDeducts_ReleaseStopsIt()
+        public void Clutch_HeldPastLimitDeducts_ReleaseStopsIt()
         {
             Start();
             Set("SetCluthMaxTime", 2);
@@ -255,7 +255,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_SignalLeftOn_CountsAcrossSidesUntilTurnedOff()
+        public void SignalLeftOn_CountsAcrossSidesUntilTurnedOff()
         {
             Start();
             Set("SetTurnLightOpenMaxTime", 3);
@@ -276,7 +276,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_GearSpeedBand_ManualMismatchForGearRegionTimeDeducts10()
+        public void GearSpeedBand_ManualMismatchForGearRegionTimeDeducts10()
         {
             Start(false, scene => scene.gearRegion[1] = new GearRegion { mixSpeed = 10, maxSpeed = 20 });
             Set("SetGearRegionTime", 2);
@@ -297,7 +297,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J24_Crimping_LockedFor3Seconds_Project6IgnoresFR()
+        public void Crimping_LockedFor3Seconds_Project6IgnoresFR()
         {
             Start();
             EventManager.FireEvent("Crimping", new EventData { action = "FL" });
@@ -314,7 +314,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J25_RightLaneChange_NoSignalDeductsOnce_ReportedAsRight()
+        public void RightLaneChange_NoSignalDeductsOnce_ReportedAsRight()
         {
             Start();
             Wheels(RoadLine.FrontLeft, 1);
@@ -336,7 +336,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J25_SignalSideAndOnTime_CheckedOnTheFirstWheel()
+        public void SignalSideAndOnTime_CheckedOnTheFirstWheel()
         {
             Start(scene: scene => scene.config.globalConfig.settings["activeTurnLightTime"] = true);
             Set("SetTurnLightOpenMaxTime", 100);
@@ -357,7 +357,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J25_TurnLightRules_UnwantedSortNewRoadNewHeadingCrossing()
+        public void TurnLightRules_UnwantedSortNewRoadNewHeadingCrossing()
         {
             Start();
             Set("SetTurnLightOpenMaxTime", 100);
@@ -385,7 +385,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J26_GearChangeGap_UnderLimitDeducts_NotAfterEnd()
+        public void GearChangeGap_UnderLimitDeducts_NotAfterEnd()
         {
             Start();
             Set("SetChangeGearTime", 2);
@@ -401,7 +401,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J26_LookPedalWhistle_FinishSteps()
+        public void LookPedalWhistle_FinishSteps()
         {
             Start();
             EventManager.FireEvent("ModuleButton", new EventButtonData { Bl = false });
@@ -413,7 +413,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J26_CollisionCar_PracticeShowsPracticeBoxAndStops_ExamMessage()
+        public void CollisionCar_PracticeShowsPracticeBoxAndStops_ExamMessage()
         {
             Start();
             Subject3Store.mode = Mode.Exam;
@@ -432,7 +432,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J26_SecondHighGearTime_AddsUpAbove2InGearShifting()
+        public void SecondHighGearTime_AddsUpAbove2InGearShifting()
         {
             Start();
             Subject3Store.exam3 = Exam3Project.加减档;

@@ -7,13 +7,13 @@ using Xunit;
 
 namespace HotFix_Project.Tests
 {
-    /// <summary>科目三 score records, the stop button and the slope road (J27-J29).</summary>
+    /// <summary>科目三 score records, the stop button and the slope road.</summary>
     public class Subject3LogicTests : WorldTest
     {
         private const string Records = "HotFix_Project.Src.Subject3.Game.Logic.TopRecord.TopRecords";
 
         [Fact]
-        public void J27_TopRecords_DeductsWithoutFloor_ListenersOnce_ResetKeepsListeners()
+        public void TopRecords_DeductsWithoutFloor_ListenersOnce_ResetKeepsListeners()
         {
             CallStatic(Records, "ResetRecords");
             CallStatic(Records, "RemoveScoreEventListenerAll");
@@ -34,7 +34,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J28_StopButton_BrakeRisesWhileHeld_QuickRepressKeepsIt()
+        public void StopButton_BrakeRisesWhileHeld_QuickRepressKeepsIt()
         {
             GlobalStore.SceneName = "Subject3";
             Listen("HandleFootBrakeActive");
@@ -62,7 +62,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J29_SlopeRoad_DragFollowsSlopeWhileAllWheelsOnTheRoad()
+        public void SlopeRoad_DragFollowsSlopeWhileAllWheelsOnTheRoad()
         {
             var main = new GameObject().AddComponent<Subject3Controller>();
             main.Car = new GameObject("car");

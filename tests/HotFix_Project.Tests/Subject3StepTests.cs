@@ -14,7 +14,7 @@ using Main = Ixdelin.Controller.Subject3Controller;
 namespace HotFix_Project.Tests
 {
     /// <summary>
-    /// 科目三 steps (J30-J45): the hot-fix controller Init'ed and joined to the bridge, the main controller in the
+    /// 科目三 steps: the hot-fix controller Init'ed and joined to the bridge, the main controller in the
     /// scene, the step's bridge set, the step created, started and registered, events fired, then "StepOver".
     /// </summary>
     public class Subject3StepTests : WorldTest
@@ -110,7 +110,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J30_BaseRegister_SpeaksAtOnceRegistersAfterDelayAndRemoveResetsGlobalConfig()
+        public void BaseRegister_SpeaksAtOnceRegistersAfterDelayAndRemoveResetsGlobalConfig()
         {
             World(new BaseHotfixBridge { readTexts = new[] { "请起步" }, delayed = 1 });
             Main.instance.config.globalConfig.settings["SetCrossing"] = true;
@@ -127,7 +127,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J30_Prompts_SkipBlanksRepeatTheLastRewindOnProjectEnd_EndPromptOncePerRegistration()
+        public void Prompts_SkipBlanksRepeatTheLastRewindOnProjectEnd_EndPromptOncePerRegistration()
         {
             var bridge = World(new BaseHotfixBridge { readTexts = new[] { "一", "", null, "\\", "二" }, endSpeakTexts = new[] { "null", null, "加减档结束" } });
             var step = Step("Subject3BaseStep");
@@ -152,7 +152,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J31_StartCar_CreditsGearAndHandbrake_MovingOffCancelsTheTimer_StepOverClosesItems()
+        public void StartCar_CreditsGearAndHandbrake_MovingOffCancelsTheTimer_StepOverClosesItems()
         {
             World(new BaseHotfixBridge { readTexts = new[] { "请起步", "请挂挡" } });
             Step("StartCar");
@@ -173,7 +173,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J31_StartCar_RightLookIsTheRightLookItem()
+        public void StartCar_RightLookIsTheRightLookItem()
         {
             World(new BaseHotfixBridge());
             Step("StartCar");
@@ -183,7 +183,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J31_StartCar_NoGearBelowZero_OuterLaneIgnored_NoMoveIn25sDeducts10()
+        public void StartCar_NoGearBelowZero_OuterLaneIgnored_NoMoveIn25sDeducts10()
         {
             World(new BaseHotfixBridge());
             Step("StartCar");
@@ -205,7 +205,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J31_J33_StepOverWithTheProjectTheMenuSet_ClosesThatStepsItems()
+        public void StepOverWithTheProjectTheMenuSet_ClosesThatStepsItems()
         {
             World(new BaseHotfixBridge());
             GlobalStore.SceneName = "Subject3Menu";
@@ -219,7 +219,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J32_StopCar_StopAt1mThenHandbrake_CreditsDistance_LightOffTooSoonDeducts_StepOverCloses()
+        public void StopCar_StopAt1mThenHandbrake_CreditsDistance_LightOffTooSoonDeducts_StepOverCloses()
         {
             var bridge = World(new StopCarBridge { stopCarOver = new GameObject().AddComponent<RCC_Camera>(), changeNullGearTime = 5, pullHandbrakeTime = 5, closeLightTime = 3 });
             Main.instance.Car = new GameObject("car");
@@ -242,7 +242,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J32_StopCar_NoStopBelow1_TimersDeductAfterARealStop_NeutralStopsOne_DistanceBands()
+        public void StopCar_NoStopBelow1_TimersDeductAfterARealStop_NeutralStopsOne_DistanceBands()
         {
             World(new StopCarBridge { stopCarOver = new GameObject().AddComponent<RCC_Camera>(), changeNullGearTime = 1, pullHandbrakeTime = 1 });
             Main.instance.Car = new GameObject("car");
@@ -268,7 +268,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J33_SchoolCar_LooksBrakeAndSpeed_30IsNotOver_StepOverCloses()
+        public void SchoolCar_LooksBrakeAndSpeed_30IsNotOver_StepOverCloses()
         {
             World(new BaseHotfixBridge());
             Step("SchoolCar");
@@ -284,7 +284,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J34_MeetCar_SteadyAndRightLane_Passes_SteerOver5point5DeductsOnce()
+        public void MeetCar_SteadyAndRightLane_Passes_SteerOver5point5DeductsOnce()
         {
             World(new BaseHotfixBridge());
             Step("MeetCar");
@@ -305,7 +305,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J35_BusStationCar_HornAddedInLanling_OtherProjectIgnored_StepOverCloses()
+        public void BusStationCar_HornAddedInLanling_OtherProjectIgnored_StepOverCloses()
         {
             World(new BaseHotfixBridge(), "临沂兰陵三号线");
             Main.instance.config.stepsConfig["公共汽车站"] = new Dictionary<string, JudgeData>();
@@ -320,7 +320,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J36_SidewalkCar_LanlingAddsHornAndTipsOnceOverTwoStarts_ShowsPoints_StepOverCloses_RemoveSkipsNullPoints()
+        public void SidewalkCar_LanlingAddsHornAndTipsOnceOverTwoStarts_ShowsPoints_StepOverCloses_RemoveSkipsNullPoints()
         {
             var point = new GameObject("error");
             point.SetActive(false);
@@ -344,7 +344,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J37_ChangeLineCar_LeftSignalOn_MoveToALowerSortAfterInit_StepOverComparesTheLane()
+        public void ChangeLineCar_LeftSignalOn_MoveToALowerSortAfterInit_StepOverComparesTheLane()
         {
             World(new BaseHotfixBridge());
             Light(CarTurnLight.Left, "左转灯");
@@ -364,7 +364,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J37_ChangeLineCar_FeixianTwoDeductsSpeedOverOnceElsewhereNever()
+        public void ChangeLineCar_FeixianTwoDeductsSpeedOverOnceElsewhereNever()
         {
             World(new BaseHotfixBridge());
             var step = Step("ChangeLineCar");
@@ -379,7 +379,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J38_GoStraightOnCar_ZebraPointSpeaks_SpeedWatchedFrom3s_StepOverCloses_RemoveGoesPastDestroyedPoints()
+        public void GoStraightOnCar_ZebraPointSpeaks_SpeedWatchedFrom3s_StepOverCloses_RemoveGoesPastDestroyedPoints()
         {
             var points = new[] { new GameObject("p1"), new GameObject("p2") };
             World(new GoStraightOnBridge { errorPoints = points });
@@ -403,7 +403,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J39_OvertakeCar_LeftThenBackToTheBaselineLane_StepOverClosesAll()
+        public void OvertakeCar_LeftThenBackToTheBaselineLane_StepOverClosesAll()
         {
             World(new BaseHotfixBridge());
             Call(hot, "SetCurrentCarLine", RoadLine.FrontRight);
@@ -421,7 +421,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J39_OvertakeCar_PhaseTwoRightLookCreditsTheItemStepOverCloses()
+        public void OvertakeCar_PhaseTwoRightLookCreditsTheItemStepOverCloses()
         {
             World(new BaseHotfixBridge());
             Set(hot, "currentSortindex", 2);
@@ -435,7 +435,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J39_OvertakeCar_StartOnRoad_FirstLaneOnlySetsTheBaseline_SameSortNeedsALegalLineMove()
+        public void OvertakeCar_StartOnRoad_FirstLaneOnlySetsTheBaseline_SameSortNeedsALegalLineMove()
         {
             World(new BaseHotfixBridge());
             Call(hot, "SetCurrentCarLine", RoadLine.Road);
@@ -457,7 +457,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J40_StraightTravelCar_NoDriftSameLanePasses_SpeedOverTheBridgeLimitDeductsOnce()
+        public void StraightTravelCar_NoDriftSameLanePasses_SpeedOverTheBridgeLimitDeductsOnce()
         {
             World(new StraightTravelBridge { maxCarSpeed = 50 });
             Main.instance.Car = new GameObject("car");
@@ -474,7 +474,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J40_StraightTravelCar_DriftOver0point6OrAWheelOnALineFails()
+        public void StraightTravelCar_DriftOver0point6OrAWheelOnALineFails()
         {
             World(new StraightTravelBridge());
             Main.instance.Car = new GameObject("car");
@@ -488,7 +488,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J41_TurnAroundCar_Signal4sLeftmostLaneLowGear_NoDeduction_StepOverCloses()
+        public void TurnAroundCar_Signal4sLeftmostLaneLowGear_NoDeduction_StepOverCloses()
         {
             World(new TurnAroundBridge { _maxGear = 3 });
             Call(hot, "SetCurrentCarLine", RoadLine.First);
@@ -505,7 +505,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J41_TurnAroundCar_RoomRules_ShortSignalHighGearNoSignal()
+        public void TurnAroundCar_RoomRules_ShortSignalHighGearNoSignal()
         {
             World(new TurnAroundBridge { _maxGear = 3 }, "临沂兰陵三号线");
             Main.instance.config.stepsConfig["掉头"] = new Dictionary<string, JudgeData> { { "走最左侧车道", null } };
@@ -535,7 +535,7 @@ namespace HotFix_Project.Tests
         [Theory]
         [InlineData("TurnAroundCar", CarTurnLight.Left, "左转灯")]
         [InlineData("TurnRightCar", CarTurnLight.Right, "右转灯")]
-        public void J41_J43_SignalOnUnder3sAtTheTurnPoint_Deducts(string step, CarTurnLight light, string timer)
+        public void SignalOnUnder3sAtTheTurnPoint_Deducts(string step, CarTurnLight light, string timer)
         {
             World(light == CarTurnLight.Left ? new TurnAroundBridge { _maxGear = 3 } : (BaseHotfixBridge)new TurnRightBridge { errorpoint1 = new GameObject(), errorpoint2 = new GameObject(), maxGear = 3 });
             Light(light, timer);
@@ -546,7 +546,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J42_TurnLeftCar_FourthLaneSignal3s_NoDeduction_StepOverCloses()
+        public void TurnLeftCar_FourthLaneSignal3s_NoDeduction_StepOverCloses()
         {
             var bridge = World(new TurnLeftBridge { errorpoint1 = new GameObject(), errorpoint2 = new GameObject(), maxGear = 3 });
             bridge.errorpoint2.SetActive(false);
@@ -569,7 +569,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J42_TurnLeftCar_WrongLaneAndSignalUnder3sDeduct_CornerPointSkipsGear_LuozhuangSkipsScoring()
+        public void TurnLeftCar_WrongLaneAndSignalUnder3sDeduct_CornerPointSkipsGear_LuozhuangSkipsScoring()
         {
             World(new TurnLeftBridge { errorpoint1 = new GameObject(), errorpoint2 = new GameObject(), maxGear = 1 });
             Call(hot, "SetCurrentCarLine", RoadLine.Second);
@@ -591,7 +591,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J43_TurnRightCar_SecondLaneSignal3s_OnlyLogsTheLane_SecondPointOnlyInSubject2Mode()
+        public void TurnRightCar_SecondLaneSignal3s_OnlyLogsTheLane_SecondPointOnlyInSubject2Mode()
         {
             var bridge = World(new TurnRightBridge { errorpoint1 = new GameObject(), errorpoint2 = new GameObject(), maxGear = 3 });
             Call(hot, "SetCurrentCarLine", RoadLine.Second);
@@ -619,7 +619,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J44_SimulationCar_ManualRouteGetsTheShiftStep_NextStepMovesThroughTheRoute_RemoveRewinds()
+        public void SimulationCar_ManualRouteGetsTheShiftStep_NextStepMovesThroughTheRoute_RemoveRewinds()
         {
             var route = World(new SimulationBridge
             {
@@ -661,7 +661,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J44_SimulationCar_AutomaticFeixianThree_DelaysTheShiftSlotAndMovesItsPoint()
+        public void SimulationCar_AutomaticFeixianThree_DelaysTheShiftSlotAndMovesItsPoint()
         {
             var route = World(new SimulationBridge { uodownPOS = new GameObject("pos") }, "临沂费县三号线");
             for (int i = 0; i < 10; i++)
@@ -676,7 +676,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J45_UpDownShift_FromGearIndex0_ChangesTo234_Credited_StepOverClosesWithoutDeduction()
+        public void UpDownShift_FromGearIndex0_ChangesTo234_Credited_StepOverClosesWithoutDeduction()
         {
             World(new UpDownShiftBridge(), "临沂费县二号线");
             Main.instance.config.stepsConfig["加减档"] = new Dictionary<string, JudgeData> { { "2档", null } };
@@ -694,7 +694,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J45_UpDownShift_WrongChangeDeductsAndFailsTheRest_LaterWrongOnesIgnored_LowGearDeductsAtTheEnd()
+        public void UpDownShift_WrongChangeDeductsAndFailsTheRest_LaterWrongOnesIgnored_LowGearDeductsAtTheEnd()
         {
             World(new UpDownShiftBridge());
             Step("UpDownShift");

@@ -23,7 +23,7 @@ namespace HotFix_Project.Tests
         [InlineData(RuntimePlatform.OSXEditor, "10.8.0", true, "OSX Editor", "符合")]
         [InlineData(RuntimePlatform.IPhonePlayer, "10.7.3", false, "iOS", "落后")]
         [InlineData((RuntimePlatform)1, "1.5.5.5", false, "Others", "长度")]
-        public void J46_CheckVersion_PerPlatform(RuntimePlatform platform, string version, bool ok, string name, string verdict)
+        public void CheckVersion_PerPlatform(RuntimePlatform platform, string version, bool ok, string name, string verdict)
         {
             Application.platform = platform;
             GlobalStore.Version = version;
@@ -34,7 +34,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J46_CheckVersion_AgainstLastVersion()
+        public void CheckVersion_AgainstLastVersion()
         {
             GlobalStore.Version = "2.0.1";
             Assert.Equal(true, CallStatic(U + "HotFixUtils", "CheckVersion", "2.0.0"));
@@ -44,7 +44,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J47_ReflexUtil_SetsAndGetsStaticStrings()
+        public void ReflexUtil_SetsAndGetsStaticStrings()
         {
             Assert.Equal(true, CallStatic(U + "ReflexUtil", "SetModelValue", "VideoTeachName", "临沂罗庄线", typeof(GlobalStore)));
             Assert.Equal("临沂罗庄线", GlobalStore.VideoTeachName);
@@ -56,7 +56,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J48_Logs_Forms()
+        public void Logs_Forms()
         {
             CallStatic(U + "Logs", "LogInfo", "abc");
             CallStatic(U + "Logs", "LogInfo", (object)null);
@@ -69,7 +69,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J49_Singleton_OneLazyInstance_OrTheOneInitSet()
+        public void Singleton_OneLazyInstance_OrTheOneInitSet()
         {
             var a = HotFix_Project.Base.Singleton<SignController>.Instance;
             Assert.Same(a, HotFix_Project.Base.Singleton<SignController>.Instance);
@@ -81,7 +81,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J50_Demos_BindingRedirectionInheritance()
+        public void Demos_BindingRedirectionInheritance()
         {
             CallStatic("HotFix_Project.TestCLRBinding", "RunTest");
             CallStatic("HotFix_Project.TestCLRRedirection", "RunTest");
@@ -95,7 +95,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J50_Demo_CoroutineWaitsThreeSeconds()
+        public void Demo_CoroutineWaitsThreeSeconds()
         {
             CallStatic("HotFix_Project.TestCoroutine", "RunTest");
             Assert.Contains("开始协程,t=" + Time.time, Logged);
@@ -106,7 +106,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J50_Demo_MonoBehaviours()
+        public void Demo_MonoBehaviours()
         {
             var go = new GameObject("go");
             CallStatic("HotFix_Project.TestMonoBehaviour", "RunTest", go);
@@ -119,7 +119,7 @@ namespace HotFix_Project.Tests
         }
 
         [Fact]
-        public void J51_NullTest_LogsTextOrNull()
+        public void NullTest_LogsTextOrNull()
         {
             var n = Create("HotFix_Project.Src.Subject3.Test.NullTest");
             Call(n, "TTT", "hi");
