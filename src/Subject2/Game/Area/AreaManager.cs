@@ -109,7 +109,7 @@ namespace HotFix_Project.Subject2.Game.Area
             _areaMsg.Add(ExamArea.SideParking, new Ixdelin.Entity.ExamState());
             
             Logs.LogInfo("check  "+ExamStore.check);
-            // Assessment runs every area in one session: start the overall timer, poll for areas
+            // Exam runs every area in one session: start the overall timer, poll for areas
             // to highlight, and place the car at the default point. Otherwise the car starts at
             // the point named after the chosen area.
             if (ExamStore.check == CheckMode.Exam)

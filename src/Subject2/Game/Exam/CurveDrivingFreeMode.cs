@@ -382,7 +382,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             // Full handbrake holds the car while it is moved back to the curve start.
             _carControllerV3.handbrakeInput = 1f;
             _isRemove = false;
-            // The score is reset only in Practice; in other modes a retry keeps it.
+            // The score is reset only in Free mode; in other modes a retry keeps it.
             if (ExamStore.check == CheckMode.Free)
             {
                 ScoreManager.Instance.ResetState();

@@ -19,7 +19,7 @@ using UnityEngine;
 namespace HotFix_Project.Subject2.Game.Exam
 {
     /// <summary>
-    /// Exam check for the curve-driving (Arc) and right-angle-turn areas. Init subscribes to events
+    /// Exam check for the curve-driving and right-angle-turn areas. Init subscribes to events
     /// and the per-frame update. OnDestroy unsubscribes, applies the final route check and shows
     /// the result box.
     /// </summary>

@@ -247,7 +247,7 @@ namespace HotFix_Project.Subject2.Game.Exam
 
         /// <summary>
         /// Passed to the result dialog as the retry action. It restarts the engine with the
-        /// handbrake on, moves the car back to the RightTurn start, and stops all three flashing
+        /// handbrake on, moves the car back to the RightAngleTurn start, and stops all three flashing
         /// tasks.
         /// </summary>
         private void ResetState()
@@ -312,7 +312,7 @@ namespace HotFix_Project.Subject2.Game.Exam
             CheckRoute();
             RemoveListener();
             EventManager.FireEvent("ShowMessage", null);
-            // Learn and exam modes both stop the car and show the dialog. Practice mode shows
+            // Teach and Exam modes both stop the car and show the dialog. Free mode shows
             // nothing.
             if (ExamStore.check != CheckMode.Free)
             {
