@@ -683,7 +683,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
                     case Exam3Project.加减档:
                     case Exam3Project.Exam3Project_19:
                     case Exam3Project.Exam3Project_20:
-                        if (lastProjectAround) ILRuntimeWrapper.Instance.DoCoroutineHotfix(detection.FristGearTravelDistance(), "一挡连续距离");
+                        if (lastProjectAround) ILRuntimeWrapper.Instance.DoCoroutineHotfix(detection.FirstGearTravelDistance(), "一挡连续距离");
                         lastProjectAround = false;
                         break;
                     case Exam3Project.Exam3Project_6:
@@ -692,7 +692,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
                         lastProjectAround = true;
                         break;
                     default:
-                        ILRuntimeWrapper.Instance.DoCoroutineHotfix(detection.FristGearTravelDistance(), "一挡连续距离");
+                        ILRuntimeWrapper.Instance.DoCoroutineHotfix(detection.FirstGearTravelDistance(), "一挡连续距离");
                         break;
                 }
             }
@@ -736,7 +736,7 @@ namespace HotFix_Project.Src.Subject3.Game.Controller
                 if (clutchState)
                 {
                     TimeUtils.Start("使用离合");
-                    ILRuntimeWrapper.Instance.DoCoroutineHotfix(detection.ICluthMaxTime(clutchMaxTime), "使用离合");
+                    ILRuntimeWrapper.Instance.DoCoroutineHotfix(detection.IClutchMaxTime(clutchMaxTime), "使用离合");
                 }
                 else
                 {

@@ -128,7 +128,7 @@ namespace HotFix_Project.Src.Subject3.Game.Logic.StepLogic
         /// <summary>
         /// Same shape as INullGearTime, but the timer is ended before IsEnd is checked.
         /// </summary>
-        public IEnumerator ICluthMaxTime(int ClutchMaxTime)
+        public IEnumerator IClutchMaxTime(int ClutchMaxTime)
         {
             WaitForSeconds delay = new WaitForSeconds(1);
             while (true)
@@ -177,7 +177,7 @@ namespace HotFix_Project.Src.Subject3.Game.Logic.StepLogic
         /// it deducts and stops itself by the name 一挡连续距离. If it was started under another name, it
         /// would deduct again on every later tick.
         /// </summary>
-        public IEnumerator FristGearTravelDistance()
+        public IEnumerator FirstGearTravelDistance()
         {
             float distance = 0;
             Vector3 lastPos = Subject3Controller.instance.Car.transform.position;
